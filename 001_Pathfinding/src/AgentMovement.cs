@@ -230,7 +230,7 @@ public class AgentMovement : Photon.MonoBehaviour
 			//***
 			//  CHANGE PRICE DEPENDING ON WHAT PLAY MODE THIS IS
 			//***
-			if(GameManager.settings.opt_playMode != PlayModes.Standard)
+			if(GameManager.settings.opt_playMode != PlayModes.Defense)
 			{
 				m_value = ((int)m_type + 1) * 4;
 			}
@@ -330,7 +330,7 @@ public class AgentMovement : Photon.MonoBehaviour
 			m_stepStart = 5;
 			m_step = 0;
 			m_Rigidbody.mass = 1;
-			if(GameManager.settings.opt_playMode == PlayModes.Standard)
+			if(GameManager.settings.opt_playMode == PlayModes.Defense)
 			{
 				if(Level.inst.endlessEscalate > 0)
 				{
@@ -367,7 +367,7 @@ public class AgentMovement : Photon.MonoBehaviour
 				}
 			}
 			
-			if(GameManager.settings.opt_playMode == PlayModes.Standard)
+			if(GameManager.settings.opt_playMode == PlayModes.Defense)
 				nextFire = Time.time + 0.2f;
 			else
 				nextFire = Time.time - 1;
@@ -560,7 +560,7 @@ public class AgentMovement : Photon.MonoBehaviour
 								nextNetworkSync = Time.time + 1f;
 							}
 						}
-						if(!m_bArrived && distMag > 0.5f && GameManager.settings.opt_playMode == PlayModes.Standard)
+						if(!m_bArrived && distMag > 0.5f && GameManager.settings.opt_playMode == PlayModes.Defense)
 						{
 							distMagTimer += Time.deltaTime;
 							if(distMagTimer > 2.0f)
@@ -569,7 +569,7 @@ public class AgentMovement : Photon.MonoBehaviour
 							}
 						}
 					}
-					if(GameManager.settings.opt_playMode == PlayModes.Defence && !m_amPlayer)
+					if(GameManager.settings.opt_playMode == PlayModes.Mayhem && !m_amPlayer)
 					{
 						if(GameManager.connectionList.ContainsKey(m_oppPlayerID) && GameManager.connectionList[m_oppPlayerID].pLives == 0)
 						{
@@ -595,7 +595,7 @@ public class AgentMovement : Photon.MonoBehaviour
 	{
 		if(nextTarget < Time.time)
 		{
-			if( GameManager.settings.opt_playMode != PlayModes.Standard ||
+			if( GameManager.settings.opt_playMode != PlayModes.Defense ||
 				(m_amPlayer && Level.inst.agentUpdates.Count > 0) ||
 				(!m_amPlayer && Level.inst.playerUpdates.Count > 0)
 			  )
@@ -874,7 +874,7 @@ public class AgentMovement : Photon.MonoBehaviour
 	// Do Agent Facing, Rotation and Movement
 	public void LateUpdate()
 	{
-		if(!isReady || GameManager.GameState == State.PlayerVictory || m_Dead || (GameManager.GameState != State.ExecuteWave && PhotonNetwork.offlineMode))
+		if(!isReady || GameManager.GameState == State.PreGameOver || m_Dead || (GameManager.GameState != State.Game && PhotonNetwork.offlineMode))
 			return;
 
 		LU_Part_01();
@@ -1186,7 +1186,7 @@ public class AgentMovement : Photon.MonoBehaviour
 			m_laser.SetVertexCount(2);
 			float laserTime = 2f;
 			_SoundManager.inst.PlayLaser(true);
-			while(laserTime > 0 && m_laserFiring && GameManager.GameState != State.EnemyVictory && Enemy_Target != null && Enemy_Target.m_hits > 0)
+			while(laserTime > 0 && m_laserFiring && GameManager.GameState != State.PreGameOver && Enemy_Target != null && Enemy_Target.m_hits > 0)
 			{
 				if(Enemy_Target != null)
 				{
@@ -1235,7 +1235,7 @@ public class AgentMovement : Photon.MonoBehaviour
 			m_specialWeapon.SendMessage("Fire", true);
 			firingFlame = true;
 			float timer = 2;
-			while(timer > 0 && GameManager.GameState != State.EnemyVictory && Enemy_Target != null && Enemy_Target.m_hits > 0)
+			while(timer > 0 && GameManager.GameState != State.PreGameOver && Enemy_Target != null && Enemy_Target.m_hits > 0)
 			{
 				timer -= Time.deltaTime;
 				nextFire += Time.deltaTime;
@@ -1914,7 +1914,7 @@ public class AgentMovement : Photon.MonoBehaviour
 			pathIndex = 0;
 			
 			//Endless Mode - this is 0
-			if(GameManager.settings.opt_playMode == PlayModes.Standard)
+			if(GameManager.settings.opt_playMode == PlayModes.Defense)
 			{
 				m_oppPlayerID = 0; 
 			}else{
@@ -2089,7 +2089,7 @@ public class AgentMovement : Photon.MonoBehaviour
 				}
 			}else if(type == 3)
 			{
-				if(GameManager.settings.opt_playMode == PlayModes.Defence && GameManager.settings.opt_teams)
+				if(GameManager.settings.opt_playMode == PlayModes.Mayhem && GameManager.settings.opt_teams)
 				{
 					m_side = (Side)((int)photonView.instantiationData[5]);
 				}else

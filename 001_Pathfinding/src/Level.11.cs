@@ -48,7 +48,7 @@ public partial class Level : Photon.MonoBehaviour
 			Resources.UnloadUnusedAssets ();
 			GC.Collect ();
 			GameManager.GameState = menuState;
-			if (menuState == State.MainMenu || menuState == State.LoadingBase || menuState == State.GameOverMenu) {
+			if (menuState == State.Menu || menuState == State.Loading || menuState == State.GameOver) {
 				if (AdManager.inst.ShowInterstitial ()) {
 					yield return new WaitForSeconds (0.1f);
 				}			
@@ -98,7 +98,7 @@ public partial class Level : Photon.MonoBehaviour
 	{
 		if (!showingNewEnemy) {
 			showingNewEnemy = true;
-			if (GameManager.settings.opt_gameMode == GameModes.VARIANTB) {
+			if (GameManager.settings.opt_gameMode == GameModes.Classic) {
 				Go.to (newEnemyGO, 1f, new TweenConfig ().position (new Vector3 (0f, 10f, 0f), false).setEaseType (EaseType.easeInCirc));
 			} else {
 				Go.to (newEnemyGO, 1f, new TweenConfig ().position (new Vector3 (0f, 30f, 0f), false).setEaseType (EaseType.easeInCirc));
@@ -138,9 +138,9 @@ public partial class Level : Photon.MonoBehaviour
 			delayOffset += 0.2f;
 		}
 		yield return new WaitForSeconds (1.5f + delayOffset);
-		GameManager.GameState = State.GameNoPlace;
+		GameManager.GameState = State.Loading;
 		inst.lState = LevelState.None;
-		StartCoroutine (ChangeState (State.GamePlayPause));
+		StartCoroutine (ChangeState (State.Intro));
 		yield return null;
 		ShowNextHint ();
 
@@ -163,19 +163,19 @@ public partial class Level : Photon.MonoBehaviour
 			Go.to (achievementGO, 1f, new TweenConfig ().position (new Vector3 (0f, sHeight + 10f, 0f), false).setEaseType (EaseType.easeOutCirc));
 		}
 
-		if (GameManager.settings.opt_playMode == PlayModes.MAYHEM && GameManager.settings.opt_firstMayhem && !GameManager.settings.opt_teams) {
+		if (GameManager.settings.opt_playMode == PlayModes.Mayhem && GameManager.settings.opt_firstMayhem && !GameManager.settings.opt_teams) {
 			nextHint = "Welcome to your first Mayhem game. Click on an enemy base to attack that base. The game is over when there is one man left standing or the waves run out. Click your flashing ready toggle to begin. Good luck!".ToUpper();
 			GameManager.show_firstMayhem = false;
 			GameManager.settings.opt_firstMayhem = false;
-		} else if (GameManager.settings.opt_playMode == PlayModes.MAYHEM && GameManager.settings.opt_firstTeams && GameManager.settings.opt_teams) {
+		} else if (GameManager.settings.opt_playMode == PlayModes.Mayhem && GameManager.settings.opt_firstTeams && GameManager.settings.opt_teams) {
 			nextHint = "Welcome to your first Teams Mayhem game. Click on an opposing teams base to attack that base. The game is over when one team is wiped out or the waves run out. Click your flashing ready toggle to begin.".ToUpper();
 			GameManager.show_firstTeams = false;
 			GameManager.settings.opt_firstTeams = false;
-		} else if (GameManager.settings.opt_playMode == PlayModes.MAYHEM && GameManager.settings.opt_firstTeamBalance && GameManager.settings.opt_teams) {
+		} else if (GameManager.settings.opt_playMode == PlayModes.Mayhem && GameManager.settings.opt_firstTeamBalance && GameManager.settings.opt_teams) {
 			nextHint = "You can see which team is winning by looking at the realtime Team Balance Indicator at the top centre of the game interface. Your team members are the same colour as you but a lighter shade.".ToUpper();
 			GameManager.show_firstTeamBalance = false;
 			GameManager.settings.opt_firstTeamBalance = false;
-		} else if ((GameManager.settings.opt_playMode == PlayModes.MAYHEM || GameManager.settings.opt_playMode == PlayModes.SKIRMISH) && GameManager.settings.opt_firstInfo) {
+		} else if ((GameManager.settings.opt_playMode == PlayModes.Mayhem || GameManager.settings.opt_playMode == PlayModes.Skirmish) && GameManager.settings.opt_firstInfo) {
 				nextHint = "You can now turn extra player info on/off in Skirmish and Mayhem games by clicking on the new [i] button during the game. Changing game speed is not available in online games.".ToUpper();
 				GameManager.show_firstInfo = false;
 				GameManager.settings.opt_firstInfo = false;
@@ -230,7 +230,7 @@ public partial class Level : Photon.MonoBehaviour
 		for (int i = 0; i < spawnLocations.Count; i++) {
 			spawnLocations [i].SendMessage ("SetFire", false);
 		}
-		if (GameManager.settings.opt_playMode != PlayModes.SINGLE) {
+		if (GameManager.settings.opt_playMode != PlayModes.Defense) {
 			for (int i = 0; i < baseLocations.Count; i++) {
 				baseLocations [i].SendMessage ("SetFire", false);
 			}
@@ -250,21 +250,21 @@ public partial class Level : Photon.MonoBehaviour
 			agents = waves[waveNumber].waveAgents[j];
 			
 			if (agents.spawner < spawnLocations.Count){
-				if (GameManager.settings.opt_playMode != PlayModes.MAYHEM) {
+				if (GameManager.settings.opt_playMode != PlayModes.Mayhem) {
 					spawnLocations [agents.spawner].SendMessage ("SetFire", true);
 				}
-				if (GameManager.settings.opt_playMode != PlayModes.SINGLE) {
+				if (GameManager.settings.opt_playMode != PlayModes.Defense) {
 					baseLocations[agents.spawner].SendMessage("SetFire", true);
 				}
 			} else {
-				if (GameManager.settings.opt_playMode != PlayModes.MAYHEM && spawnLocations.Count > 0 && spawnLocations [0] != null) {
+				if (GameManager.settings.opt_playMode != PlayModes.Mayhem && spawnLocations.Count > 0 && spawnLocations [0] != null) {
 					spawnLocations[0].SendMessage("SetFire", true);
 				}
 
-				if (GameManager.settings.opt_playMode == PlayModes.SKIRMISH && baseLocations.Count > 0 && baseLocations [0] != null){
+				if (GameManager.settings.opt_playMode == PlayModes.Skirmish && baseLocations.Count > 0 && baseLocations [0] != null){
 					baseLocations[0].SendMessage("SetFire", true);
 				}
-				if (GameManager.settings.opt_playMode == PlayModes.MAYHEM){
+				if (GameManager.settings.opt_playMode == PlayModes.Mayhem){
 					if (baseLocations.Count > 0){
 						for (int i = 0; i < baseLocations.Count; i++){
 							baseLocations[i].SendMessage("SetFire", true);
@@ -285,7 +285,7 @@ public partial class Level : Photon.MonoBehaviour
 				}
 			}
 		}
-		if (_PackageManager.inst && GameManager.settings.opt_playMode == PlayModes.SINGLE)
+		if (_PackageManager.inst && GameManager.settings.opt_playMode == PlayModes.Defense)
 			_PackageManager.inst.doUpdate ();
 	}
 
@@ -360,7 +360,7 @@ public partial class Level : Photon.MonoBehaviour
         if (PhotonNetwork.player != player)
         {
             D.Log("Another player just left this network game!");
-            if (GameManager.GameState == State.GamePlay || GameManager.GameState == State.GamePlayPause)
+            if (GameManager.GameState == State.Game || GameManager.GameState == State.Intro)
             {
                 if (GameManager.connectionList.ContainsKey(player.ID - 1))
                 {
@@ -394,7 +394,7 @@ public partial class Level : Photon.MonoBehaviour
 				}
 				ResetAIWaitStates();
             }
-            else if (GameManager.GameState == State.LobbyClient || GameManager.GameState == State.Lobby)
+            else if (GameManager.GameState == State.LobbySkirmish || GameManager.GameState == State.LobbyMayhem)
             {
                 if (GameManager.connectionList.ContainsKey(player.ID - 1))
                 {
@@ -461,7 +461,7 @@ public partial class Level : Photon.MonoBehaviour
 		D.Log ("Disconnection Logged: " + success);
 		D.Log ("Data: " + data);
 		if (data == "5") {
-			StartCoroutine (ExitGame ("__Menu", State.MainMenu));
+			StartCoroutine (ExitGame ("__Menu", State.Menu));
 		}
 	}
 
@@ -472,7 +472,7 @@ public partial class Level : Photon.MonoBehaviour
 
 	void OnApplicationPause(bool paused) 
 	{
-		if (paused && GameManager.GameState == State.GamePlay) {
+		if (paused && GameManager.GameState == State.Game) {
 			if (PhotonNetwork.offlineMode) {
 				GameManager.GameState = State.GameOver;
 				Time.timeScale = 0f;

@@ -13,7 +13,7 @@ public partial class Level : Photon.MonoBehaviour
 {        
 	//------------------------------------------------------
 	//------------------------------------------------------	    
-    public IEnumerator Load(bool flip)
+    public IEnumerator LoadLevelLocal()
     {
         loadLevelMesh = true;
         baseCounter = 0;                
@@ -71,7 +71,7 @@ public partial class Level : Photon.MonoBehaviour
         }
         yield return null;
 
-        if (GameManager.settings.opt_playMode != PlayModes.PlayDefense)
+        if (GameManager.settings.opt_playMode != PlayModes.Defense)
         {
             cubeBase = (Transform)(Resources.Load("CubeSpawnPlayer", typeof(Transform)));
         }
@@ -177,22 +177,22 @@ public partial class Level : Photon.MonoBehaviour
 
             if (thet == 99) //spawn
             {
-                if (GameManager.settings.opt_playMode != PlayModes.PlayMayhem || spawnCount < 6)
+                if (GameManager.settings.opt_playMode != PlayModes.Mayhem || spawnCount < 6)
                 {
                     //------------
 
                     Transform spawnTile = null;
 
-                    if (GameManager.settings.opt_playMode == PlayModes.PlayMayhem ||
-                       (GameManager.settings.opt_playMode == PlayModes.PlaySkirmish && GameManager.settings.opt_skirmishTowerPlacement == 0) ||
-                       (GameManager.settings.opt_playMode == PlayModes.PlayDefense && GameManager.settings.opt_defenseTowerPlacement == 0))
+                    if (GameManager.settings.opt_playMode == PlayModes.Mayhem ||
+                       (GameManager.settings.opt_playMode == PlayModes.Skirmish && GameManager.settings.opt_skirmishTowerPlacement == 0) ||
+                       (GameManager.settings.opt_playMode == PlayModes.Defense && GameManager.settings.opt_defenseTowerPlacement == 0))
                     {
                         spawnTile = (Transform)Instantiate(cubeBase, new Vector3(y + levelOffset, yLevel - 0.7f, x + levelOffset), Quaternion.identity);                        
                         Destroy(spawnTile.GetComponent<Special>());
                         spawnTile.GetComponent<Collider>().enabled = false;
                         spawnTile.position = spawnTile.position + new Vector3(0, depth + 16, 0);
                         spawnTile.name = param[0] + "_base";                                                                       
-                        if (GameManager.settings.opt_playMode == PlayModes.PlayMayhem)
+                        if (GameManager.settings.opt_playMode == PlayModes.Mayhem)
                         {
                             tempBaseLocations.Add(spawnTile);
                         }
@@ -201,7 +201,7 @@ public partial class Level : Photon.MonoBehaviour
                             baseLocations.Add(spawnTile);
                         }
                     }
-                    else if (GameManager.settings.opt_playMode == PlayModes.PlaySkirmish && GameManager.settings.opt_skirmishTowerPlacement == 1)
+                    else if (GameManager.settings.opt_playMode == PlayModes.Skirmish && GameManager.settings.opt_skirmishTowerPlacement == 1)
                     {
                         spawnTile = (Transform)Instantiate(cubeSpawn, new Vector3(y + levelOffset, yLevel - 0.7f, x + levelOffset), Quaternion.identity);
                         Destroy(spawnTile.GetComponent<Special>());                        
@@ -213,7 +213,7 @@ public partial class Level : Photon.MonoBehaviour
                         spawnTile.SendMessage("SetupRings", GameManager.connectionList[1].pPlayerProjectiles);
                         spawnLocations.Add(spawnTile);
                     }
-                    else if (GameManager.settings.opt_playMode == PlayModes.PlayDefense && GameManager.settings.opt_defenseTowerPlacement == 1)
+                    else if (GameManager.settings.opt_playMode == PlayModes.Defense && GameManager.settings.opt_defenseTowerPlacement == 1)
                     {
                         spawnTile = (Transform)Instantiate(cubeSpawn, new Vector3(y + levelOffset, yLevel - 0.7f, x + levelOffset), Quaternion.identity);
                         Destroy(spawnTile.GetComponent<Special>());                        
@@ -233,8 +233,8 @@ public partial class Level : Photon.MonoBehaviour
             {
                 Transform spawnTile = null;
                 
-                if ((GameManager.settings.opt_playMode == PlayModes.PlaySkirmish && GameManager.settings.opt_skirmishTowerPlacement == 0) ||
-                    (GameManager.settings.opt_playMode == PlayModes.PlayDefense && GameManager.settings.opt_defenseTowerPlacement == 0))
+                if ((GameManager.settings.opt_playMode == PlayModes.Skirmish && GameManager.settings.opt_skirmishTowerPlacement == 0) ||
+                    (GameManager.settings.opt_playMode == PlayModes.Defense && GameManager.settings.opt_defenseTowerPlacement == 0))
                 {
                     spawnTile = (Transform)Instantiate(cubeSpawn, new Vector3(y + levelOffset, yLevel - 0.7f, x + levelOffset), Quaternion.identity);
                     Destroy(spawnTile.GetComponent<Special>());
@@ -246,7 +246,7 @@ public partial class Level : Photon.MonoBehaviour
                     spawnTile.SendMessage("SetupRings", GameManager.connectionList[1].pPlayerProjectiles);
                     spawnLocations.Add(spawnTile);
                 }
-                else if (GameManager.settings.opt_playMode == PlayModes.PlaySkirmish && GameManager.settings.opt_skirmishTowerPlacement == 1)
+                else if (GameManager.settings.opt_playMode == PlayModes.Skirmish && GameManager.settings.opt_skirmishTowerPlacement == 1)
                 {
                     spawnTile = (Transform)Instantiate(cubeBase, new Vector3(y + levelOffset, yLevel - 0.7f, x + levelOffset), Quaternion.identity);
                     Destroy(spawnTile.GetComponent<Special>());
@@ -255,7 +255,7 @@ public partial class Level : Photon.MonoBehaviour
                     spawnTile.name = param[0] + "_base";                    
                     baseLocations.Add(spawnTile);
                 }
-                else if (GameManager.settings.opt_playMode == PlayModes.PlayDefense && GameManager.settings.opt_defenseTowerPlacement == 1)
+                else if (GameManager.settings.opt_playMode == PlayModes.Defense && GameManager.settings.opt_defenseTowerPlacement == 1)
                 {
                     if (numPositions == randPosition)
                     {
@@ -403,7 +403,7 @@ public partial class Level : Photon.MonoBehaviour
         
         yield return new WaitForSeconds(0.5f);//wait for updates before checking baseLocations
 
-        if (GameManager.settings.opt_playMode == PlayModes.PlayMayhem)
+        if (GameManager.settings.opt_playMode == PlayModes.Mayhem)
         {
             for (int i = 0; i < tempBaseLocations.Count; i++)
             {
@@ -421,7 +421,7 @@ public partial class Level : Photon.MonoBehaviour
                 
         for (int i = 0; i < baseLocations.Count; i++)
         {            	        		            
-	        if (GameManager.settings.opt_playMode == PlayModes.PlayMayhem && GameManager.settings.opt_teams == true)	        
+	        if (GameManager.settings.opt_playMode == PlayModes.Mayhem && GameManager.settings.opt_teams == true)	        
 	        {                
                 baseLocations[i].SendMessage("SetTowerTeam", GameManager.connectionList[i].pIndex);                
                 baseLocations[i].SendMessage("SetTowerSide", GameManager.connectionList[i].pTeam);        		
@@ -439,7 +439,7 @@ public partial class Level : Photon.MonoBehaviour
             baseLocations[i].GetComponent<Renderer>().material.SetColor("_Color", GameManager.connectionList[i].pPlayerMaterial.GetColor("_Color"));
             baseLocations[i].GetComponent<Renderer>().material.SetColor("_Emission", GameManager.connectionList[i].pPlayerMaterial.GetColor("_Color"));
             baseLocations[i].SendMessage("SetupRings", GameManager.connectionList[i].pPlayerProjectiles);
-            if (GameManager.settings.opt_playMode != PlayModes.PlayMayhem)
+            if (GameManager.settings.opt_playMode != PlayModes.Mayhem)
             {
                 baseLocations[i].SendMessage("SetEnemyColor", GameManager.connectionList[1].pPlayerProjectiles);
             }
@@ -467,7 +467,7 @@ public partial class Level : Photon.MonoBehaviour
             cameraNull.transform.position = cameraNull.transform.position + (Vector3.up * (maxHeight - 5));
         }
 
-        if (GameManager.settings.opt_playMode != PlayModes.PlayDefense)
+        if (GameManager.settings.opt_playMode != PlayModes.Defense)
         {
             for (int i = 0; i < baseLocations.Count; i++)
             {                
@@ -488,7 +488,7 @@ public partial class Level : Photon.MonoBehaviour
         foreach (Transform option_temp in spawnLocations)
         {
             option_temp.SendMessage("SetBase", false);
-            if (GameManager.settings.opt_playMode == PlayModes.PlaySkirmish)
+            if (GameManager.settings.opt_playMode == PlayModes.Skirmish)
             {
                 GameManager.connectionList[1].pBaseTransform = option_temp;
             }
@@ -498,7 +498,7 @@ public partial class Level : Photon.MonoBehaviour
 
         switch (GameManager.settings.opt_playMode)
         {
-            case PlayModes.PlayDefense:
+            case PlayModes.Defense:
                 if (LoadWaveDetails("NOTHING"))
                 {                    
                     StartCoroutine(WaveStuffDefense());
@@ -508,7 +508,7 @@ public partial class Level : Photon.MonoBehaviour
                     D.Log("*** Problem with Wave data!");
                 }
                 break;
-            case PlayModes.PlaySkirmish:
+            case PlayModes.Skirmish:
                 if (LoadWaveDetails("NOTHING"))
                 {                    
                     StartCoroutine(WaveStuffSkirmish());
@@ -518,7 +518,7 @@ public partial class Level : Photon.MonoBehaviour
                     D.Log("*** Problem with Wave data!");
                 }
                 break;
-            case PlayModes.PlayMayhem:
+            case PlayModes.Mayhem:
                 if (LoadWaveDetails("NOTHING"))
                 {                    
                     StartCoroutine(WaveStuffMayhem());
@@ -530,7 +530,7 @@ public partial class Level : Photon.MonoBehaviour
                 break;
         }
 
-        if (GameManager.settings.opt_playMode != PlayModes.PlayDefense)
+        if (GameManager.settings.opt_playMode != PlayModes.Defense)
         {
             for (int i = 0; i < placementLocations.Count - 1; i++)
             {                            

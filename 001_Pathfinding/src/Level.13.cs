@@ -93,8 +93,8 @@ public partial class Level : Photon.MonoBehaviour {
 				}
 				
 				// this is the equation to work out location
-				int w = GetWidth(cellId, height) - Mathf.RoundToInt(width/2.0f);
-				int h = GetHeight(cellId, height) - Mathf.RoundToInt(height/2.0f);
+				int w = GetWidth(cellId, (int)height) - Mathf.RoundToInt(width/2.0f);
+				int h = GetHeight(cellId, (int)height) - Mathf.RoundToInt(height/2.0f);
 				
 				Transform t = null;
 				

@@ -18,7 +18,7 @@ IEnumerator Setup()
 	
 
 	if (Level_GUI) Level_GUI.SetActive(false);							// Make sure the game GUI doesn't activate before it should
-	GameManager.GameState = State.WaitForWaveFinishBegin;				// Set the game manager's state to wait before the wave starts
+	GameManager.GameState = State.Loading;				// Set the game manager's state to wait before the wave starts
 	
 	// Get the links for the first time, add the move and stuff them in the tile decision array
 	links = GameObject.FindGameObjectsWithTag("NavLink");				// Get all the A* links
@@ -129,7 +129,7 @@ IEnumerator Setup()
 	PlayerDetailsGO = (Transform)Instantiate((Transform)Resources.Load("PlayerDetailsGO", typeof(Transform)), Vector3.zero, Quaternion.identity);	// Load the player details window
 	PlayerDetailsGO.position = new Vector3(8, sHeight + 10, 0);						// For some reason this was being intantiated in the middle of the screen when launched, this moved it back
 	
-	networkGame = (GameManager.settings.opt_playMode == PlayModes.Mayhem || (GameManager.settings.opt_playMode == PlayModes.Skirmish && GameManager.settings.opt_versus == Versus.PvP));
+	networkGame = (GameManager.settings.opt_playMode == PlayModes.Mayhem || (GameManager.settings.opt_playMode == PlayModes.Skirmish && GameManager.settings.opt_versus == Versus.Human));
 	
 	if (networkGame) {
 		Application.runInBackground = true;												// We have to set the run in background flag in Photon no matter what we set to make sure the game runs when the user is in a network game
@@ -271,7 +271,7 @@ IEnumerator Setup()
 void SetupSlotsForEverything() {
 	if (GameManager.settings.opt_playMode == PlayModes.Defense) {
 		for (int i = 0; i < resources.Length; i++) {
-			if (GameManager.settings.opt_gameMode == GameModes.Score) {					// If we are in the Score Attack mode, lets double the resources to spend so they aren't out of resources
+			if (GameManager.settings.opt_gameMode == GameModes.LimitedCubes) {					// If we are in the Score Attack mode, lets double the resources to spend so they aren't out of resources
 				resources[i] = 400;
 				tempResources[i] = resources[i];
 			} else if (GameManager.settings.opt_gameMode == GameModes.Endless && GameManager.settings.opt_playMode == PlayModes.Defense) {

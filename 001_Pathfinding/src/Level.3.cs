@@ -17,18 +17,18 @@ public partial class Level : Photon.MonoBehaviour {
 			return;
 		}
 							
-		if(GameManager.GameState == State.PauseMenu) {
+		if(GameManager.GameState == State.Paused) {
 			flashColor.a = Mathf.PingPong(Time.time*2.0f,0.5f)+0.75f;
 			return;
 		}
-		else if(GameManager.GameState == State.LoseMenu || GameManager.GameState == State.OptionsMenu) {
+		else if(GameManager.GameState == State.GameOver || GameManager.GameState == State.Options) {
 			flashColor.a = Mathf.PingPong(Time.time*2.0f,0.5f)+0.5f;
 			return;
 		}
-		if(GameManager.GameState == State.WinMenu) {
+		if(GameManager.GameState == State.GameOver) {
 			return;
 		}
-		if(GameManager.GameState == State.Tutorial) {
+		if(GameManager.GameState == State.FirstPlay) {
 			return;
 		}
 		
@@ -41,7 +41,7 @@ public partial class Level : Photon.MonoBehaviour {
 			}
 		}
 		//End level if the player has insufficient credits to buy anymore units and has no units left.
-		if(GameManager.settings.opt_playMode == PlayModes.SinglePlayer && resources[GameManager.m_playerid] < 10 && playerUpdates.Count == 0) {
+		if(GameManager.settings.opt_playMode == PlayModes.Defense && resources[GameManager.m_playerid] < 10 && playerUpdates.Count == 0) {
 			forcedEnd = true;
 			EndGame();
 		}
@@ -49,20 +49,20 @@ public partial class Level : Photon.MonoBehaviour {
 		if(GameManager.GameState == State.Game) {
 			if(Input.GetKey(KeyCode.LeftShift) || Input.GetKey(KeyCode.RightShift)){
 				if(Input.GetKey(KeyCode.Tab)){
-					StartCoroutine(ChangeState(State.WinMenu));
+					StartCoroutine(ChangeState(State.GameOver));
 				}	
 			}
 			else if(Input.GetKey(KeyCode.LeftAlt) || Input.GetKey(KeyCode.RightAlt)){
 				//End this level now!
 				if(Input.GetKey(KeyCode.Tab)) {
-					StartCoroutine(ChangeState(State.WinMenu));
+					StartCoroutine(ChangeState(State.GameOver));
 				}
 			}
 			
 			//Only show player details in versus mode.
-			if(GameManager.settings.opt_showUIInfo && GameManager.settings.opt_playMode != PlayModes.SinglePlayer) {
+			if(GameManager.settings.opt_showUIInfo && GameManager.settings.opt_playMode != PlayModes.Defense) {
 				for(int i=0; i<playerNameBadges.Count; i++) {
-					if(throwCamera == CamType.POV)
+					if(throwCamera == CamType.Normal)
 						playerNameBadges[i].LookAt(cameraT);
 					else if(throwCamera == CamType.Ortho)
 						playerNameBadges[i].LookAt(cameraOrthT);
@@ -74,7 +74,7 @@ public partial class Level : Photon.MonoBehaviour {
 				nextSave = Time.time+20.0f;			
 			}
 			
-			if(GameManager.settings.opt_firstPurchase && !GameManager.show_firstLevel && !changingState && GameManager.settings.opt_playMode == PlayModes.SinglePlayer) {
+			if(GameManager.settings.opt_firstPurchase && !GameManager.show_firstLevel && !changingState && GameManager.settings.opt_playMode == PlayModes.Defense) {
 				GameManager.show_firstPurchase = true;	
 				Time.timeScale = 0.0f;
 			}
@@ -105,7 +105,7 @@ public partial class Level : Photon.MonoBehaviour {
 					}
 				}
 				
-				if(GameManager.settings.opt_playMode == PlayModes.Internet && agentUpdates.Count == 0) {
+				if(GameManager.settings.opt_playMode == PlayModes.Mayhem && agentUpdates.Count == 0) {
 					for(int i=0; i<waitForWaveToStart.Length; i++) {
 						waitForWaveToStart[i] = false;
 					}
@@ -213,7 +213,7 @@ public partial class Level : Photon.MonoBehaviour {
 						}
 					}
 					
-					if(GameManager.settings.opt_playMode == PlayModes.SinglePlayer && GameManager.settings.opt_gameMode == GameModes.Endless) {
+					if(GameManager.settings.opt_playMode == PlayModes.Defense && GameManager.settings.opt_gameMode == GameModes.Endless) {
 						characterIndex[characterTooltip] += 1;		
 						if(characterIndex[characterTooltip] == imagesRocket.Length) {
 							characterIndex[characterTooltip] = 0;				
@@ -282,7 +282,7 @@ public partial class Level : Photon.MonoBehaviour {
 			}
 			
 			//Do the fog of war logic for single player.
-			if(GameManager.settings.opt_playMode == PlayModes.SinglePlayer) {
+			if(GameManager.settings.opt_playMode == PlayModes.Defense) {
 				if(fogOfWarTime < Time.time) {
 					if(selectedPlayer == null && fogOfWarState == true) {
 						for(int i=0; i<inst.agentUpdates.Count; i++) {
@@ -301,7 +301,7 @@ public partial class Level : Photon.MonoBehaviour {
 				}
 			}
 			//Do the teamBalance calculation
-			else if(GameManager.settings.opt_playMode == PlayModes.Internet && GameManager.settings.opt_teams) {		
+			else if(GameManager.settings.opt_playMode == PlayModes.Mayhem && GameManager.settings.opt_teams) {		
 				//Check if it's time to refresh the team bar.
 				if(nextStateUpdate < Time.time) {
 					nextStateUpdate = Time.time + 2.0f;
@@ -334,13 +334,13 @@ public partial class Level : Photon.MonoBehaviour {
 				//Check for normal left mouse clicking
 				if(Input.GetMouseButtonDown(0)) {
 					//Cast ray and check for hit of one of the tile colliders - these handel all click actions
-					if(throwCamera == CamType.POV)
+					if(throwCamera == CamType.Normal)
 						ray = normalCamera.ScreenPointToRay(new Vector3(Input.mousePosition.x, Input.mousePosition.y, 0.0f));
 					else if(throwCamera == CamType.Ortho)
 						ray = orthCamera.ScreenPointToRay(new Vector3(Input.mousePosition.x, Input.mousePosition.y, 0.0f));
 					
 					if(Physics.Raycast(ray, out rayHitTile, 200.0f, tileLayerMask)){
-						if(rayHitTile.collider.CompareTag("Base") && GameManager.settings.opt_playMode == PlayModes.Internet) {							
+						if(rayHitTile.collider.CompareTag("Base") && GameManager.settings.opt_playMode == PlayModes.Mayhem) {							
 							SpawnTower sTower = rayHitTile.collider.GetComponent<SpawnTower>();
 							if(sTower != null) {
 								//Tell the player base to move towards this enemy base.
@@ -371,7 +371,7 @@ public partial class Level : Photon.MonoBehaviour {
 							if(selectedPlayer.m_amPlayer && selectedPlayer.m_myPlayerID == GameManager.connectionDetails.pIndex) {
 								selectedPlayer.SetSelected(true,true,selectedPlayer.m_side);
 								
-								if(throwCamera == CamType.POV)
+								if(throwCamera == CamType.Normal)
 									selectedPlayerPos = normalCamera.WorldToScreenPoint(selectedPlayer.transform.position);
 								else if(throwCamera == CamType.Ortho)
 									selectedPlayerPos = orthCamera.WorldToScreenPoint(selectedPlayer.transform.position);
@@ -389,7 +389,7 @@ public partial class Level : Photon.MonoBehaviour {
 								ClearPlayerSelection();						
 								
 								//Move the unit icons
-								if(throwCamera == CamType.POV)
+								if(throwCamera == CamType.Normal)
 									selectedAlternatePos = normalCamera.WorldToScreenPoint(selectedAlternate.transform.position);
 								else if(throwCamera == CamType.Ortho)
 									selectedAlternatePos = orthCamera.WorldToScreenPoint(selectedAlternate.transform.position);
@@ -412,7 +412,7 @@ public partial class Level : Photon.MonoBehaviour {
 					}
 				}
 				if(selectedAlternate != null) {
-					if(throwCamera == CamType.POV)
+					if(throwCamera == CamType.Normal)
 						selectedAlternatePos = Vector3.Lerp(selectedAlternatePos,normalCamera.WorldToScreenPoint(selectedAlternate.m_Transform.position),Time.deltaTime*10.0f);
 					else if(throwCamera == CamType.Ortho)
 						selectedAlternatePos = Vector3.Lerp(selectedAlternatePos,orthCamera.WorldToScreenPoint(selectedAlternate.m_Transform.position),Time.deltaTime*10.0f);
@@ -426,7 +426,7 @@ public partial class Level : Photon.MonoBehaviour {
 			
 				//Move the player selected onscreen icon to float over the player.
 				if(selectedPlayer != null) {
-						if(throwCamera == CamType.POV)
+						if(throwCamera == CamType.Normal)
 							selectedPlayerPos = Vector3.Lerp(selectedPlayerPos,normalCamera.WorldToScreenPoint(selectedPlayer.transform.position),Time.deltaTime*10.0f);
 						else if(throwCamera == CamType.Ortho)
 							selectedPlayerPos = Vector3.Lerp(selectedPlayerPos,orthCamera.WorldToScreenPoint(selectedPlayer.transform.position),Time.deltaTime*10.0f);
@@ -445,7 +445,7 @@ public partial class Level : Photon.MonoBehaviour {
 				//#################################################
 				if(Input.GetMouseButtonDown(0) && insideUI == false) {
 					//Cast ray and check for hit of one of the tile colliders - these handel all click actions
-					if(throwCamera == CamType.POV)
+					if(throwCamera == CamType.Normal)
 						ray = normalCamera.ScreenPointToRay(new Vector3(Input.mousePosition.x, Input.mousePosition.y, 0.0f));
 					else if(throwCamera == CamType.Ortho)
 						ray = orthCamera.ScreenPointToRay(new Vector3(Input.mousePosition.x, Input.mousePosition.y, 0.0f));
@@ -613,7 +613,7 @@ public partial class Level : Photon.MonoBehaviour {
 			else if(Input.GetTouch(0).phase == TouchPhase.Moved || Input.GetTouch(1).phase == TouchPhase.Moved) {
 				float amount = Mathf.Abs(currentPinch-oldPinch);
 				if(amount > 0.4f) {
-					if(throwCamera == CamType.POV)
+					if(throwCamera == CamType.Normal)
 						pinchAmount = 2.0f;
 					else if(throwCamera == CamType.Ortho)
 						pinchAmount = 0.3f;
@@ -666,7 +666,7 @@ public partial class Level : Photon.MonoBehaviour {
 				cameraMoveDistance = orthographicStartSize-orthCamera.orthographicSize;
 			}
 		}
-		else if(throwCamera == CamType.POV) {
+		else if(throwCamera == CamType.Normal) {
 			if(zState == ZoomState.ZoomOut || zState == ZoomState.ZoomIn) {
 				cameraZoomFOV = Mathf.Clamp(cameraZoomFOV+zoomAmount,-18,5);
 			}
@@ -678,7 +678,7 @@ public partial class Level : Photon.MonoBehaviour {
 		if(adjustingAudio) return;
 		
 		if(Input.touchCount == 1) {
-			if(throwCamera == CamType.POV) {
+			if(throwCamera == CamType.Normal) {
 				if(Input.GetTouch(0).phase == TouchPhase.Moved) {
 					levelAngle.x = Mathf.Clamp(levelAngle.x-(Input.GetTouch(0).deltaPosition.y*0.3f),0,50);
 					levelAngle.y += Input.GetTouch(0).deltaPosition.x*0.3f;

@@ -75,7 +75,7 @@ public partial class Level : Photon.MonoBehaviour
 
         switch (cameraType)
         {
-            case CamType.Forward:
+            case CamType.Normal:
                 // Turn on the right stuff
                 cameraGO.SetActive(true);
                 cameraOrthGO.SetActive(false);
@@ -128,17 +128,17 @@ public partial class Level : Photon.MonoBehaviour
 
     void EndGame()
     {
-        if (GameManager.GameState == State.GameEnd)
+        if (GameManager.GameState == State.PreGameOver)
             return;
 
         D.Log("Calling end of game!!!!!");
         CloseHint();
 
-        GameManager.GameState = State.GameEnd;
+        GameManager.GameState = State.PreGameOver;
         // Stop all timed services
         switch (GameManager.settings.opt_playMode)
         {
-            case PlayModes.Campaign:
+            case PlayModes.Defense:
                 StopCoroutine("WaveStuffDefense");
                 break;
             case PlayModes.Skirmish:
@@ -264,7 +264,7 @@ public partial class Level : Photon.MonoBehaviour
     {
         D.Log("Start EndGameMiddle");
 
-        if (GameManager.settings.opt_playMode == PlayModes.Skirmish && GameManager.settings.opt_versus == Versus.AI)
+        if (GameManager.settings.opt_playMode == PlayModes.Skirmish && GameManager.settings.opt_versus == Versus.Computer)
         {
             GameManager.connectionList[0].pScore = GameManager.score[0];
             GameManager.connectionList[1].pScore = GameManager.score[1];
@@ -300,7 +300,7 @@ public partial class Level : Photon.MonoBehaviour
             if (finalLadder[i].pScore == topScore && finalLadder[i].pLives > 0)
                 finalLadder[i].pWinState = WinState.Win;
             else
-                finalLadder[i].pWinState = WinState.Loss;
+                finalLadder[i].pWinState = WinState.Lose;
         }
 
         D.Log("ladder scores calculated");
@@ -311,7 +311,7 @@ public partial class Level : Photon.MonoBehaviour
         ScoreManager.ClearInternetSaveFlags();
 
         //Campaign Mode
-        if (GameManager.settings.opt_playMode == PlayModes.Campaign)
+        if (GameManager.settings.opt_playMode == PlayModes.Defense)
         {
             //Player Wins
             if (lives[0] > 0 && !forcedEnd)
@@ -320,7 +320,7 @@ public partial class Level : Photon.MonoBehaviour
             }
             else //Player Loses
             {
-                GameManager.connectionDetails.pWinState = WinState.Loss;
+                GameManager.connectionDetails.pWinState = WinState.Lose;
             }
         }
         //Skirmish
@@ -338,7 +338,7 @@ public partial class Level : Photon.MonoBehaviour
                 }
                 else
                 {
-                    GameManager.connectionDetails.pWinState = WinState.Loss;
+                    GameManager.connectionDetails.pWinState = WinState.Lose;
                 }
             }
         }
@@ -374,7 +374,7 @@ public partial class Level : Photon.MonoBehaviour
                     foreach (ConnectionDetails c in finalLadder)
                     {
                         if (c.pTeam == 0)
-                            c.pWinState = WinState.Loss;
+                            c.pWinState = WinState.Lose;
                         else
                             c.pWinState = WinState.Win;
                     }
@@ -386,7 +386,7 @@ public partial class Level : Photon.MonoBehaviour
                     foreach (ConnectionDetails c in finalLadder)
                     {
                         if (c.pTeam == 1)
-                            c.pWinState = WinState.Loss;
+                            c.pWinState = WinState.Lose;
                         else
                             c.pWinState = WinState.Win;
                     }
@@ -398,7 +398,7 @@ public partial class Level : Photon.MonoBehaviour
                     foreach (ConnectionDetails c in finalLadder)
                     {
                         if (c.pTeam == 1)
-                            c.pWinState = WinState.Loss;
+                            c.pWinState = WinState.Lose;
                         else
                             c.pWinState = WinState.Win;
                     }
@@ -410,7 +410,7 @@ public partial class Level : Photon.MonoBehaviour
                     foreach (ConnectionDetails c in finalLadder)
                     {
                         if (c.pTeam == 0)
-                            c.pWinState = WinState.Loss;
+                            c.pWinState = WinState.Lose;
                         else
                             c.pWinState = WinState.Win;
                     }
@@ -424,7 +424,7 @@ public partial class Level : Photon.MonoBehaviour
                         foreach (ConnectionDetails c in finalLadder)
                         {
                             if (c.pTeam == 1)
-                                c.pWinState = WinState.Loss;
+                                c.pWinState = WinState.Lose;
                             else
                                 c.pWinState = WinState.Win;
                         }
@@ -436,7 +436,7 @@ public partial class Level : Photon.MonoBehaviour
                         foreach (ConnectionDetails c in finalLadder)
                         {
                             if (c.pTeam == 0)
-                                c.pWinState = WinState.Loss;
+                                c.pWinState = WinState.Lose;
                             else
                                 c.pWinState = WinState.Win;
                         }
@@ -484,7 +484,7 @@ public partial class Level : Photon.MonoBehaviour
                 agentUpdates[i2].SetEndAnimationMayhem();
         }
 
-        if (GameManager.settings.opt_playMode == PlayModes.Campaign)
+        if (GameManager.settings.opt_playMode == PlayModes.Defense)
         {
             StartCoroutine(EndGameDefenseScoreCalc());
         }
@@ -542,7 +542,7 @@ public partial class Level : Photon.MonoBehaviour
         yield return new WaitForSeconds(4f);
 
         // Switch gamestates so that we can activate that GUI system!
-        GameManager.GameState = State.StartofGame;
+        GameManager.GameState = State.GameOver;
 
         string lname = inst.LevelName.ToUpper();
         if (UserLevels.selectedUserLevel != null)
@@ -761,10 +761,10 @@ public partial class Level : Photon.MonoBehaviour
     {
         switch (GameManager.settings.opt_mouseSpeed)
         {
-            case Speed.Slow:
+            case Speed.Normal:
                 rotSpeed = 2.5f;
                 break;
-            case Speed.Medium:
+            case Speed.Fast:
                 rotSpeed = 5f;
                 break;
             default:
@@ -803,7 +803,7 @@ public partial class Level : Photon.MonoBehaviour
         }
 
         CheckPlacement();
-        while (m_canPlace == PlacementState.Checking)
+        while (m_canPlace == PlacementState.Waiting)
         {
             yield return null;
         }
@@ -857,7 +857,7 @@ public partial class Level : Photon.MonoBehaviour
                     go.name = string.Format("Player {0} {1}", go.m_side, go.m_type);
 
                     int cost = units_Players[playerSpawnID].m_cost;
-                    if (GameManager.settings.opt_playMode == PlayModes.Campaign)
+                    if (GameManager.settings.opt_playMode == PlayModes.Defense)
                     {
                         cost = units_Players[playerSpawnID].m_cost + unitCostIncrementer[playerSpawnID];
                         unitCostIncrementer[playerSpawnID]++;
@@ -879,12 +879,12 @@ public partial class Level : Photon.MonoBehaviour
             if (aiBrain != null && aiBrain.enabled)
                 aiBrain.ReduceNextMove();
 
-            if (GameManager.settings.opt_firstPlayerSpawn && GameManager.settings.opt_playMode == PlayModes.Campaign)
+            if (GameManager.settings.opt_firstPlayerSpawn && GameManager.settings.opt_playMode == PlayModes.Defense)
             {
                 firstKillPos = brush.position;
                 GameManager.show_firstPlayerSpawn = true;
                 GameManager.settings.opt_firstPlayerSpawn = false;
-                StartCoroutine(ChangeState(State.GUI_Popups));
+                StartCoroutine(ChangeState(State.FirstPlay));
             }
         }
         else

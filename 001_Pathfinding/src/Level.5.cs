@@ -6,9 +6,27 @@ using System.Linq;
 
 public partial class Level : Photon.MonoBehaviour {
 	// ACTIONS
+	public void SpendResources (int id, int amount){
+		try{
+			resources[id] -= amount;
+			flashResources[id] = 1f;
+		}
+		catch{
+			D.LogError("** ERROR: NO RESOURCE HOLDER FOR " + id);
+		}
+		
+		if(id == GameManager.connectionDetails.pIndex){
+			GameManager.settings.stat_bought++;
+		}
+		
+		if(GameManager.connectionList.ContainsKey(id)){
+			GameManager.connectionList[id].pPlayersBought++;
+		}
+	}
+	
 	[RPC] public void EarnResources (int id, int amount){
-		if(GameManager.settings.opt_playMode != PlayModes.Single || GameManager.settings.opt_gameMode != GameModes.Unlimited){
-			if(GameManager.settings.opt_gameMode == GameModes.Deathmatch && GameManager.settings.opt_playMode == PlayModes.Single){ amount *= 2; }//Cubes given double in deathmatch
+		if(GameManager.settings.opt_playMode != PlayModes.Defense || GameManager.settings.opt_gameMode != GameModes.LimitedCubes){
+			if(GameManager.settings.opt_gameMode == GameModes.SuddenDeath && GameManager.settings.opt_playMode == PlayModes.Defense){ amount *= 2; }//Cubes given double in deathmatch
 
 			try{
 				resources[id] += amount;
@@ -31,8 +49,8 @@ public partial class Level : Photon.MonoBehaviour {
 	}
 	
 	[RPC] public void EarnResources (int id, int amount, Vector3 pos){
-		if(GameManager.settings.opt_playMode != PlayModes.Single || GameManager.settings.opt_playMode == PlayModes.Single && GameManager.settings.opt_gameMode != GameModes.Unlimited){
-			if(GameManager.settings.opt_gameMode == GameModes.Deathmatch && GameManager.settings.opt_playMode == PlayModes.Single){ amount *= 2; }//Cubes given double in deathmatch
+		if(GameManager.settings.opt_playMode != PlayModes.Defense || GameManager.settings.opt_playMode == PlayModes.Defense && GameManager.settings.opt_gameMode != GameModes.LimitedCubes){
+			if(GameManager.settings.opt_gameMode == GameModes.SuddenDeath && GameManager.settings.opt_playMode == PlayModes.Defense){ amount *= 2; }//Cubes given double in deathmatch
 
 			try{
 				resources[id] += amount;
@@ -52,19 +70,19 @@ public partial class Level : Photon.MonoBehaviour {
 			
 			CheckEarnAchievement();
 			
-			if(GameManager.settings.opt_firstKill && GameManager.settings.opt_playMode == PlayModes.Single){
+			if(GameManager.settings.opt_firstKill && GameManager.settings.opt_playMode == PlayModes.Defense){
 				firstKillPos = pos;
 				
 				GameManager.show_firstKill = true;
 				GameManager.settings.opt_firstKill = false;
-				StartCoroutine(ChangeState(State.Paused));
+				StartCoroutine(ChangeState(State.FirstPlay));
 			}
 		
 			if(!GameManager.settings.opt_dropFX_Active){
 				GameObject point = (GameObject)Instantiate(enemyCubesText, pos, Quaternion.identity);
 				
 				if(point != null){
-					if(throwCamera == CamType.Perspective){
+					if(throwCamera == CamType.Normal){
 						if(cameraT != null){
 							point.transform.LookAt(cameraT);
 						}
@@ -349,10 +367,10 @@ public partial class Level : Photon.MonoBehaviour {
     		flashLives[id] = 1f;
     		CalculateScore(id);
     		
-    		if(GameManager.settings.opt_firstLifeLost && GameManager.settings.opt_playMode == PlayModes.Single){
+    		if(GameManager.settings.opt_firstLifeLost && GameManager.settings.opt_playMode == PlayModes.Defense){
     			GameManager.show_firstLifeLost = true;
     			GameManager.settings.opt_firstLifeLost = false;
-    			StartCoroutine(ChangeState(State.Paused));
+    			StartCoroutine(ChangeState(State.FirstPlay));
     		}
     		
     		if(lives[id] == 0)//Dead!
@@ -372,7 +390,7 @@ public partial class Level : Photon.MonoBehaviour {
     					}
     				}
     				
-                    if(throwCamera == CamType.Perspective){
+                    if(throwCamera == CamType.Normal){
 						cameraT.shake(0.6f, new Vector3(0.2f, 0.2f, 0f), ShakeType.Position, 1, true);
 					}
 					else if(throwCamera == CamType.Ortho){
@@ -380,7 +398,7 @@ public partial class Level : Photon.MonoBehaviour {
 					}
 					
 					
-					if(GameManager.settings.opt_playMode == PlayModes.Multiplayer)
+					if(GameManager.settings.opt_playMode == PlayModes.Mayhem)
 					{
 		    			if(GameManager.settings.opt_teams)
 		    			{
@@ -460,7 +478,7 @@ public partial class Level : Photon.MonoBehaviour {
 	IEnumerator WaveStuffDefense() {
 		endlessEscalate = 0;
 
-		while(GameManager.GameState != State.Playing) {
+		while(GameManager.GameState != State.Game) {
 			yield return null;
 		}
 		
@@ -495,15 +513,15 @@ public partial class Level : Photon.MonoBehaviour {
 								spawnIndex = Mathf.Clamp(spawnIndex, 0, (units_Agents.Length-1));
 								int escalate = Mathf.Clamp(wave.agents[spawnIndex]+endlessEscalate, 0, (units_Agents.Length-1)); 
 								
-								if(GameManager.settings.opt_gameMode != GameModes.Deathmatch){
+								if(GameManager.settings.opt_gameMode != GameModes.SuddenDeath){
 									a = (AgentMovement)Instantiate(units_Agents[escalate], destination.position, destination.rotation);
 									
-									if(wave.agents[spawnIndex] > GameManager.firstEnemyIndex && GameManager.settings.opt_playMode == PlayModes.Single){
+									if(wave.agents[spawnIndex] > GameManager.firstEnemyIndex && GameManager.settings.opt_playMode == PlayModes.Defense){
 										GameManager.firstEnemyIndex = wave.agents[spawnIndex];
 										StartCoroutine(ShowNewEnemy());
 									}
 								}
-								else if(GameManager.settings.opt_gameMode == GameModes.Deathmatch && GameManager.settings.opt_playMode == PlayModes.Single){
+								else if(GameManager.settings.opt_gameMode == GameModes.SuddenDeath && GameManager.settings.opt_playMode == PlayModes.Defense){
 									a = (AgentMovement)Instantiate(units_Agents[0], destination.position, destination.rotation);
 								}
 								
@@ -564,7 +582,7 @@ public partial class Level : Photon.MonoBehaviour {
 	
 	// ACTIONS
 	IEnumerator WaveStuffSkirmish() {
-		while(GameManager.GameState != State.Playing) {
+		while(GameManager.GameState != State.Game) {
 			yield return null;
 		}
 		
@@ -680,7 +698,7 @@ public partial class Level : Photon.MonoBehaviour {
 				else {
 					
 					if(waveNumber < waves.Count - 1 && GameManager.GameState != State.GameOver) {
-						if((networkGame && PhotonNetwork.connectionState == ConnectionState.Connected) || GameManager.settings.opt_versus == Versus.Player){
+						if((networkGame && PhotonNetwork.connectionState == ConnectionState.Connected) || GameManager.settings.opt_versus == Versus.Human){
 							// WAIT FOR ALL AGENTS TO DIE FIRST!
 							float cleantime = 5.0f;
 							while(agentUpdates.Count > 0) {
@@ -726,11 +744,11 @@ public partial class Level : Photon.MonoBehaviour {
 						int startAmount = 10;
 						switch(lDiff)
 						{
-							case Difficulty.Normal:
+							case Difficulty.Midcore:
 								startAmount = 20;
 								break;
 								
-							case Difficulty.Survival:
+							case Difficulty.Hardcore:
 								startAmount = 30;
 								break;
 						}

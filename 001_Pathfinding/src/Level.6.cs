@@ -6,7 +6,7 @@ public partial class Level : Photon.MonoBehaviour
 {
     IEnumerator WaveStuffMayhem()
     {
-        while (GameManager.GameState != State.PREPARING)
+        while (GameManager.GameState != State.Game)
         {
             yield return null;
         }
@@ -50,7 +50,7 @@ public partial class Level : Photon.MonoBehaviour
             GameManager.connectionDetails.pCurrentTarget = 99;
         }
 
-        while (waveNumberEndless < selectedNumberOfWaves && !forcedEnd && GameManager.GameState != State.GG && GameManager.GameState != State.FINISH)
+        while (waveNumberEndless < selectedNumberOfWaves && !forcedEnd && GameManager.GameState != State.GameOver && GameManager.GameState != State.PreGameOver)
         {
             if (waves[waveNumber].waveCountdown > 0)
             {
@@ -128,7 +128,7 @@ public partial class Level : Photon.MonoBehaviour
                         spawnIndex++;
                     }
                 }
-                else if (waveNumber < waves.Count - 1 && GameManager.GameState == State.PREPARING && waveNumberEndless < selectedNumberOfWaves)
+                else if (waveNumber < waves.Count - 1 && GameManager.GameState == State.Game && waveNumberEndless < selectedNumberOfWaves)
                 {
                     float cleantime = 5.0f;
                     while (agentUpdates.Count > 0)
@@ -173,8 +173,8 @@ public partial class Level : Photon.MonoBehaviour
                     int startAmount = 10;
                     switch (lDiff)
                     {
-                        case (Difficulty.NORMAL): startAmount += 10; break;
-                        case (Difficulty.HARD): startAmount += 20; break;
+                        case (Difficulty.Midcore): startAmount += 10; break;
+                        case (Difficulty.Hardcore): startAmount += 20; break;
                     }
 
                     if (GameManager.connectionDetails.pLives > 0)
@@ -200,7 +200,7 @@ public partial class Level : Photon.MonoBehaviour
                         }
                     }
                 }
-                else if (GameManager.GameState == State.PREPARING)
+                else if (GameManager.GameState == State.Game)
                 {
                     if (waveNumberEndless < selectedNumberOfWaves)
                     {
@@ -249,7 +249,7 @@ public partial class Level : Photon.MonoBehaviour
                 {
                     selectedPlayer = playerUpdates[i];
                     selectedPlayer.SetSelected(true, true, selectedPlayer.m_side) ;
-                    if (throwCamera == CamType.Plain)
+                    if (throwCamera == CamType.Normal)
                     {
                         selectedPlayerPos = normalCamera.WorldToScreenPoint(selectedPlayer.m_Transform.position);
                     }
@@ -327,7 +327,7 @@ public partial class Level : Photon.MonoBehaviour
                 selectedPlayer.SetSelected(false, false, selectedPlayer.m_side);
                 selectedPlayer = playerUpdates[index];
                 selectedPlayer.SetSelected(true, true, selectedPlayer.m_side);
-            if (throwCamera == CamType.Plain)
+            if (throwCamera == CamType.Normal)
             {
                 selectedPlayerPos = normalCamera.WorldToScreenPoint(selectedPlayer.m_Transform.position);
             }
@@ -434,7 +434,7 @@ public partial class Level : Photon.MonoBehaviour
 
                         if (si != null)
                         {
-                            if (throwCamera == CamType.Plain)
+                            if (throwCamera == CamType.Normal)
                             {
                                 si.transform.LookAt(cameraT);
                             }
@@ -464,12 +464,12 @@ public partial class Level : Photon.MonoBehaviour
                             achievementsThisSession.Add(name);
                         }
 
-                        if (GameManager.settings.opt_firstMultiplier && GameManager.settings.opt_playMode == PlayModes.Normal)
+                        if (GameManager.settings.opt_firstMultiplier && GameManager.settings.opt_playMode == PlayModes.Defense)
                         {
                             firstKillPos = pos;
                             GameManager.show_firstMultiplier = true;
                             GameManager.settings.opt_firstMultiplier = false;
-                            StartCoroutine(ChangeState(State.FIRST));
+                            StartCoroutine(ChangeState(State.FirstPlay));
                         }
                     }
                 }
@@ -536,7 +536,7 @@ public partial class Level : Photon.MonoBehaviour
 
         if (Input.touchCount == 1)
         {
-            if (throwCamera == CamType.Plain)
+            if (throwCamera == CamType.Normal)
             {
                 ray = normalCamera.ScreenPointToRay(
                     new Vector3(Input.mousePosition.x, Input.mousePosition.y, 0));
@@ -583,9 +583,9 @@ public partial class Level : Photon.MonoBehaviour
             }
             colorFader.a = 0;
 
-            if (GameManager.settings.opt_playMode == PlayModes.Normal)
+            if (GameManager.settings.opt_playMode == PlayModes.Defense)
             {
-                if (GameManager.GameState == State.FIRST ||
+                if (GameManager.GameState == State.FirstPlay ||
                     GameManager.show_firstPurchase ||
                     GameManager.show_firstWaveDiff)
                 {
@@ -629,7 +629,7 @@ public partial class Level : Photon.MonoBehaviour
                 }
             }
 
-            if (state == State.PREPARING)
+            if (state == State.Game)
             {
                 ActivateAIBrain();
             }
@@ -645,10 +645,10 @@ public partial class Level : Photon.MonoBehaviour
 
             changingState = false;
 
-            if (GameManager.settings.opt_playMode == PlayModes.Normal || PhotonNetwork.offlineMode)
+            if (GameManager.settings.opt_playMode == PlayModes.Defense || PhotonNetwork.offlineMode)
             {
-                if (state == State.ACHIEVEMENTS ||
-                    state == State.FIRST ||
+                if (state == State.Achievements ||
+                    state == State.FirstPlay ||
                     GameManager.show_firstPurchase ||
                     GameManager.show_firstWaveDiff)
                 {
@@ -673,7 +673,7 @@ public partial class Level : Photon.MonoBehaviour
     {
         Vector3 p;
 
-        if (throwCamera == CamType.Plain)
+        if (throwCamera == CamType.Normal)
         {
             p = normalCamera.WorldToScreenPoint(pos);
         }
@@ -734,7 +734,7 @@ public partial class Level : Photon.MonoBehaviour
             if (GUI.Button(new Rect(10, h - (130 - 80), 60, 40), "OK", "FirstPlayWindow"))
             {
                 Time.timeScale = 1;
-                StartCoroutine(ChangeState(State.PREPARING));
+                StartCoroutine(ChangeState(State.Game));
             }
         }
         else
@@ -807,7 +807,7 @@ public partial class Level : Photon.MonoBehaviour
             if (GUI.Button(new Rect(10, h - (130 - 80), 60, 40), "OK", "FirstPlayWindow"))
             {
                 Time.timeScale = 1;
-                StartCoroutine(ChangeState(State.PREPARING));
+                StartCoroutine(ChangeState(State.Game));
             }
         }
         else

@@ -23,9 +23,9 @@ public partial class Level : Photon.MonoBehaviour {
 			if (Event.current.type==EventType.Repaint) {
 				
 				if (!(
-					GameManager.GameState==State.GAMEOVER ||
-					GameManager.GameState==State.NETWORKDISCONNECTED ||
-					GameManager.GameState==State.PAUSE )) {
+					GameManager.GameState==State.GameOver ||
+					GameManager.GameState==State.NetworkGameDead ||
+					GameManager.GameState==State.Paused )) {
 					
 					GUI.color=cameraSwapColor;
 					GUI.DrawTexture(new Rect(0,0,sWidth,sHeight), cameraBackground);
@@ -34,8 +34,8 @@ public partial class Level : Photon.MonoBehaviour {
 					// achievements
 					if (nextHint.Length>0) {
 					if (achievementGO.position.y<sHeight &&
-						GameManager.GameState!=State.INCOMING &&
-						GameManager.GameState!=State.FIRSTPLAYTUTORIAL &&
+						GameManager.GameState!=State.Loading &&
+						GameManager.GameState!=State.FirstPlay &&
 						achievementText.Count==0
 					) {
 						GUI.Label(new Rect(sWidth/2-250, achievementGO.position.y, 500, 115), nextHint, "HINT");
@@ -72,7 +72,7 @@ public partial class Level : Photon.MonoBehaviour {
 				if (GUI.Button(new Rect(sWidth/2-75, sHeight/2+35, 150, 40), "EXIT")) {
 					if (networkGame) { LogDisconnect(2); }
 					_SoundManager.inst.PlaySFX(8, 1.5f);
-					StartCoroutine(ExitGame("__Menu", State.MENU));
+					StartCoroutine(ExitGame("__Menu", State.Menu));
 				}
 				return;
 			}
@@ -81,7 +81,7 @@ public partial class Level : Photon.MonoBehaviour {
 		
 			// game state processing
 			switch (GameManager.GameState) {
-				case State.FIRSTPLAY:
+				case State.Intro:
 					
 					if (GameManager.settings.opt_playMode!=PlayModes.Defense) {
 						if ((networkGame || wasNetworkGame || !PhotonNetwork.offlineMode)
@@ -94,7 +94,7 @@ public partial class Level : Photon.MonoBehaviour {
 							}
 							
 							GUI.color=new Color(1f,1f,1f, 0.7f);
-							GUI.Label(new Rect(10, 19, 490, 38), (GameManager.settings.opt_playMode==PlayModes.Versus) ? "SKIRMISH VERSUS HUMAN" : string.Format("{0} MAYHEM", (GameManager.settings.opt_teams) ? "TEAM" : "INDIVIDUAL"), "UI_Left_10");	// versus/defense
+							GUI.Label(new Rect(10, 19, 490, 38), (GameManager.settings.opt_playMode==PlayModes.Skirmish) ? "SKIRMISH VERSUS HUMAN" : string.Format("{0} MAYHEM", (GameManager.settings.opt_teams) ? "TEAM" : "INDIVIDUAL"), "UI_Left_10");	// versus/defense
 							GUI.Label(new Rect(10, 10, 480, 20), string.Format("{0} WAVES", (selectedNumberOfWaves<999) ? selectedNumberOfWaves.ToString() : "UNLIMITED"), "UI_Right_8");
 							GUI.Label(new Rect(10, 23, 480, 20), string.Format("DIFFICULTY: {0}", _NetworkManager.inst.diffs[(int)GameManager.settings.opt_difficulty]), "UI_Right_8");
 							GUI.color=Color.white;
@@ -157,7 +157,7 @@ public partial class Level : Photon.MonoBehaviour {
 							}
 
 							if (allReady) {
-								StartCoroutine(ChangeState(State.LIVE));
+								StartCoroutine(ChangeState(State.Game));
 								if (achievementGO.position.y<sHeight) {
 									Go.to(achievementGO, 1f, new TweenConfig().position(new Vector3(0f, sHeight+10f, 0f), false).setEaseType(EaseType.SineOut));
 								}
@@ -166,7 +166,7 @@ public partial class Level : Photon.MonoBehaviour {
 							yy+=10;
 							if (GUI.Button(new Rect(170, yy, 160, 45), "EXIT GAME")) {
 								_SoundManager.inst.PlaySFX(8, 1.5f);
-								StartCoroutine(ExitGame("__Menu", State.MENU));
+								StartCoroutine(ExitGame("__Menu", State.Menu));
 							}
 							
 							GUI.EndGroup();
@@ -203,7 +203,7 @@ public partial class Level : Photon.MonoBehaviour {
 						
 						GUI.EndGroup();
 						
-					} else if (GameManager.settings.opt_playMode==PlayModes.Versus) {
+					} else if (GameManager.settings.opt_playMode==PlayModes.Skirmish) {
 						
 						GUI.color=Color.white;
 						GUI.BeginGroup(new Rect(sWidth/2-200, sHeight/2-95, 400, 120), "", "blackBonus");					// menu
@@ -220,15 +220,15 @@ public partial class Level : Photon.MonoBehaviour {
 						GUI.Label(new Rect(10, 10, 380, 20), string.Format("{0} WAVES", (selectedNumberOfWaves<999) ? selectedNumberOfWaves.ToString() : "UNLIMITED"), "UI_Right_8");
 						GUI.Label(new Rect(10, 23, 380, 20), string.Format("DIFFICULTY: {0}", _NetworkManager.inst.diffs[(int)GameManager.settings.opt_difficulty]), "UI_Right_8");
 						switch (GameManager.settings.opt_difficulty) {
-							case Difficulty.EASY:
+							case Difficulty.Chicken:
 								GUI.Label(new Rect(0, 60, 400, 20), "SLOW AI PLACEMENT SPEED", "UI_Center_10");
 								GUI.Label(new Rect(0, 80, 400, 20), "10 CUBE BONUS EACH WAVE", "UI_Center_10");
 								break;
-							case Difficulty.NORMAL:
+							case Difficulty.Midcore:
 								GUI.Label(new Rect(0, 60, 400, 20), "MEDIUM AI PLACEMENT SPEED", "UI_Center_10");
 								GUI.Label(new Rect(0, 80, 400, 20), "20 CUBE BONUS EACH WAVE", "UI_Center_10");
 								break;
-							case Difficulty.HARD:
+							case Difficulty.Hardcore:
 								GUI.Label(new Rect(0, 60, 400, 20), "FAST AI PLACEMENT SPEED", "UI_Center_10");
 								GUI.Label(new Rect(0, 80, 400, 20), "30 CUBE BONUS EACH WAVE", "UI_Center_10");
 								break;
@@ -243,20 +243,20 @@ public partial class Level : Photon.MonoBehaviour {
 						_SoundManager.inst.PlaySFX(9, 0.7f);
 						if (GameManager.settings.opt_firstLevel && GameManager.settings.opt_playMode==PlayModes.Defense) {
 							GameManager.show_firstLevel=true;
-							StartCoroutine(ChangeState(State.FIRSTPLAYTUTORIAL));
+							StartCoroutine(ChangeState(State.FirstPlay));
 						} else {
-							StartCoroutine(ChangeState(State.LIVE));
+							StartCoroutine(ChangeState(State.Game));
 						}
 						CloseHint();
 					}
 					if (	GUI.Button(new Rect(sWidth/2-200, sHeight/2+35, 150, 40), "EXIT")) {
 						if (networkGame) { LogDisconnect(2); }
 						_SoundManager.inst.PlaySFX(8, 1.5f);
-						StartCoroutine(ExitGame("__Menu", State.MENU));
+						StartCoroutine(ExitGame("__Menu", State.Menu));
 					}
 					break;
 					
-				case State.FIRSTPLAYTUTORIAL:
+				case State.FirstPlay:
 					GUI.color=colorFader;
 					GUI.enabled=true;
 					if (GameManager.show_firstLifeLost) {
@@ -286,7 +286,7 @@ public partial class Level : Photon.MonoBehaviour {
 					}
 					break;
 				
-				case State.PAUSE:
+				case State.Paused:
 					
 					GUI.color=colorFader;
 					if (!PhotonNetwork.offlineMode) {
@@ -306,7 +306,7 @@ public partial class Level : Photon.MonoBehaviour {
 								Time.timeScale=1f;
 								break;
 						}
-						StartCoroutine(ChangeState(State.LIVE));
+						StartCoroutine(ChangeState(State.Game));
 					}
 							
 					GUI.BeginGroup(new Rect(sWidth/2-100, sHeight/2-105, 200, 210));			// menu
@@ -326,38 +326,38 @@ public partial class Level : Photon.MonoBehaviour {
 								Time.timeScale=1f;
 								break;
 						}
-						StartCoroutine(ChangeState(State.LIVE));
+						StartCoroutine(ChangeState(State.Game));
 					}
 					menuY+=50;
 					if (!networkGame) {
 						if (GUI.Button(new Rect(10,menuY, 180, 40), "RESTART LEVEL")) {
 							_SoundManager.inst.PlaySFX(8, 1.5f);
-							StartCoroutine(ExitGame(Application.loadedLevelName , State.MENU));
+							StartCoroutine(ExitGame(Application.loadedLevelName , State.Menu));
 						}
 						menuY+=50;
 					}
 					if (GUI.Button(new Rect(10,menuY, 180,40), "EXIT GAME")) {
 						_SoundManager.inst.PlaySFX(8, 1.5f);
-						StartCoroutine(ExitGame("__Menu" , State.MENU));
+						StartCoroutine(ExitGame("__Menu" , State.Menu));
 					}
 					GUI.EndGroup();
 					break;
 			
-				case State.NETWORKDISCONNECTED:	
+				case State.NetworkGameDead:	
 					GUI.Label(new Rect(sWidth/2-200, sHeight/2-50, 400, 20), "NETWORK GAME DISCONNECTED", "message_c");
 					if (GUI.Button(new Rect(sWidth/2-90, sHeight/2, 180, 40), "EXIT TO MENU")) {
 						_SoundManager.inst.PlaySFX(8, 1.5f);
-						StartCoroutine(ExitGame("__Menu" , State.MENU));
+						StartCoroutine(ExitGame("__Menu" , State.Menu));
 					}
 					break;
 			
-				case State.GAMEOVER:
+				case State.GameOver:
 					GUI.color=colorFader;
 					switch (GameManager.settings.opt_playMode) {
 						case PlayModes.Defense:
 							GameOverUI_Defense();
 							break;
-						case PlayModes.Versus:
+						case PlayModes.Skirmish:
 							GameOverUI_Skirmish();
 							break;
 						case PlayModes.Mayhem:
@@ -366,7 +366,7 @@ public partial class Level : Photon.MonoBehaviour {
 					}
 					break;
 				
-				case State.LIVE:
+				case State.Game:
 				
 					// call wave
 					if (waves[waveNumber].waveCountdown>0f &&
@@ -446,7 +446,7 @@ public partial class Level : Photon.MonoBehaviour {
 						GUI.color=new Color(1f,1f,1f, 0.7f);
 						if (GUI.Button(uiButtonRect, "", "PauseButton") || Input.GetKeyUp(KeyCode.Escape)) {
 							_SoundManager.inst.PlaySFX(8, 1.5f);
-							StartCoroutine(ChangeState(State.PAUSE));
+							StartCoroutine(ChangeState(State.Paused));
 						}
 						uiButtonRect.y-=58f;
 					
@@ -558,7 +558,7 @@ public partial class Level : Photon.MonoBehaviour {
 										_MusicManager.inst.PlayTheme(GameManager.settings.opt_defaultMusicDefense);
 									}
 									break;
-								case PlayModes.Versus:
+								case PlayModes.Skirmish:
 									GUI.Label(new Rect(10,60,170,40), "SKIRMISH MUSIC", "UI_Right_10");
 									if (GUI.Button(new Rect(450,60,40,40), "", "PlayButton")) {
 										_SoundManager.inst.PlaySFX(8, 1.5f);
@@ -662,7 +662,7 @@ public partial class Level : Photon.MonoBehaviour {
 			}
 			
 			// cancel clicks if over UI
-			if (GameManager.GameState!=State.GAMEOVER) {
+			if (GameManager.GameState!=State.GameOver) {
 				if (GUI.tooltip.Length>0) {
 					nextClick=Time.time+0.1f;
 					canClick=false;
@@ -671,7 +671,7 @@ public partial class Level : Photon.MonoBehaviour {
 		}
 		
 		// cover the base at the end game
-		if (GameManager.GameState==State.GAMEOVER && Event.current.type==EventType.Repaint) {
+		if (GameManager.GameState==State.GameOver && Event.current.type==EventType.Repaint) {
 			GUI.DrawTexture(new Rect(0f, 0f, sWidth, GOtop.transform.position.y), mainTopSwatch);
 			GUI.DrawTexture(new Rect(sWidth/2-1250, GOtop.transform.position.y, 2500, mainTopHeight), mainTop);
 			GUI.DrawTexture(new Rect(sWidth/2-380, GOtop.transform.position.y-180f, 760, 180), mainMen);

@@ -175,21 +175,21 @@ public partial class Level : Photon.MonoBehaviour
 			int LotPosX = sWidth/2-280;
 			if(GUI.Button(new Rect(LotPosX,sHeight/2 + 220, 180, 40),"EXIT TO MENU")){
 				_SoundManager.inst.PlaySFX(8, 1.5f);
-                StartCoroutine(ExitGame("__Menu",State.MainMenu));
+                StartCoroutine(ExitGame("__Menu",State.Menu));
 			}
 			
 			LotPosX += 190;
 			if(GUI.Button(new Rect(LotPosX,sHeight/2 + 220, 180, 40),"REPLAY LEVEL")){
 				_SoundManager.inst.PlaySFX(8, 1.5f);
-                StartCoroutine(ExitGame(Application.loadedLevelName, State.MainMenu));
+                StartCoroutine(ExitGame(Application.loadedLevelName, State.Menu));
 			}
 			
 			LotPosX += 190;
 			if(GUI.Button(new Rect(LotPosX,sHeight/2 + 220, 180, 40),"PICK NEW LEVEL")){
 				_SoundManager.inst.PlaySFX(8, 1.5f);
                 if(UserLevels.selectedUserLevel != null)
-                    StartCoroutine(ExitGame("__Menu", State.UserLevelSelect));
-                else StartCoroutine(ExitGame("__Menu", State.LevelSelect));
+                    StartCoroutine(ExitGame("__Menu", State.LevelFavourites));
+                else StartCoroutine(ExitGame("__Menu", State.GameSelection));
 			}
 		}
     }
@@ -204,7 +204,7 @@ public partial class Level : Photon.MonoBehaviour
 		AchievementsUI(sHeight / 2 - 260);
 
         GUI.color = flashColor;
-        if(GameManager.connectionDetails.pWinState == WinState.Victory__) {
+        if(GameManager.connectionDetails.pWinState == WinState.Win) {
             GUI.Label(new Rect(sWidth / 2 - 250, sHeight / 2 - 80, 500, 30), "C O N G R A T U L A T I O N S !", "message_c");
 		} else if(GameManager.connectionDetails.pWinState == WinState.Draw) {
             GUI.Label(new Rect(sWidth / 2 - 250, sHeight / 2 - 80, 500, 30), "I T ' S   A   D R A W  ! !", "message_c");
@@ -219,7 +219,7 @@ public partial class Level : Photon.MonoBehaviour
             if(!networkDisconnected) {
                 if(GUI.Button(new Rect(sWidth/2-280, sHeight/2 + 220, 180, 40),"EXIT TO MENU")){
                     _SoundManager.inst.PlaySFX(8, 1.5f);
-                    StartCoroutine(ExitGame("__Menu",State.MainMenu));
+                    StartCoroutine(ExitGame("__Menu",State.Menu));
                 }
                 
                 if(GUI.Button(new Rect(sWidth/2-90, sHeight/2 + 220, 180, 40),"RE-MATCH")){
@@ -232,22 +232,22 @@ public partial class Level : Photon.MonoBehaviour
                 if(GUI.Button(new Rect(sWidth/2+100, sHeight/2 + 220, 180, 40),"PICK NEW LEVEL")){
                     _SoundManager.inst.PlaySFX(8, 1.5f);
                     if(UserLevels.selectedUserLevel != null)
-                        StartCoroutine(ExitGame("__Menu", State.UserLevelSelect));
-                    else StartCoroutine( ExitGame("__Menu", State.LevelSelect) );
+                        StartCoroutine(ExitGame("__Menu", State.LevelFavourites));
+                    else StartCoroutine( ExitGame("__Menu", State.GameSelection) );
                 }
             }
             else {
                 GUI.Label(new Rect(sWidth/2 - 200, sHeight/2 + 190,400,20),"NETWORK GAME DISCONNECTED", "message_c");
                 if(GUI.Button(new Rect(sWidth/2-185, sHeight/2 + 220, 180, 40),"EXIT TO MENU")){
                     _SoundManager.inst.PlaySFX(8, 1.5f);
-                    StartCoroutine(ExitGame("__Menu",State.MainMenu));
+                    StartCoroutine(ExitGame("__Menu",State.Menu));
                 }
                 
                 if(GUI.Button(new Rect(sWidth/2+5, sHeight/2 + 220, 180, 40),"PICK NEW LEVEL")){
                     _SoundManager.inst.PlaySFX(8, 1.5f);
                     if(UserLevels.selectedUserLevel != null)
-                        StartCoroutine(ExitGame("__Menu", State.UserLevelSelect));
-                    else StartCoroutine( ExitGame("__Menu", State.LevelSelect) );
+                        StartCoroutine(ExitGame("__Menu", State.LevelFavourites));
+                    else StartCoroutine( ExitGame("__Menu", State.GameSelection) );
                 }
             }
         }
@@ -255,19 +255,19 @@ public partial class Level : Photon.MonoBehaviour
             EndGameLadderUI_Network( sHeight/2 -40 );
 		    if(GUI.Button(new Rect(sWidth/2-280, sHeight/2 + 220, 180, 40),"EXIT TO MENU")){
 			    _SoundManager.inst.PlaySFX(8, 1.5f);
-                StartCoroutine(ExitGame("__Menu",State.MainMenu));
+                StartCoroutine(ExitGame("__Menu",State.Menu));
 		    }
     		
 		    if(GUI.Button(new Rect(sWidth/2-90, sHeight/2 + 220, 180, 40),"REPLAY LEVEL")){
 			    _SoundManager.inst.PlaySFX(8, 1.5f);
-			    StartCoroutine(ExitGame(Application.loadedLevelName, State.MainMenu));
+			    StartCoroutine(ExitGame(Application.loadedLevelName, State.Menu));
 		    }
     		
 		    if(GUI.Button(new Rect(sWidth/2+100, sHeight/2 + 220, 180, 40),"PICK NEW LEVEL")){
 			    _SoundManager.inst.PlaySFX(8, 1.5f);
                 if(UserLevels.selectedUserLevel != null)
-                    StartCoroutine(ExitGame("__Menu", State.UserLevelSelect));
-                else StartCoroutine(ExitGame("__Menu", State.LevelSelect));
+                    StartCoroutine(ExitGame("__Menu", State.LevelFavourites));
+                else StartCoroutine(ExitGame("__Menu", State.GameSelection));
 		    }
         }
     }
@@ -290,7 +290,7 @@ public partial class Level : Photon.MonoBehaviour
 		if(!networkDisconnected){
 			if(GUI.Button(new Rect(sWidth/2-280, sHeight/2 + 220, 180, 40),"EXIT TO MENU")){
 				_SoundManager.inst.PlaySFX(8, 1.5f);
-                StartCoroutine(ExitGame("__Menu",State.MainMenu));
+                StartCoroutine(ExitGame("__Menu",State.Menu));
 			}
 			
 			if(GUI.Button(new Rect(sWidth/2-90, sHeight/2 + 220, 180, 40),"RE-MATCH")){
@@ -302,19 +302,19 @@ public partial class Level : Photon.MonoBehaviour
 			
 			if(GUI.Button(new Rect(sWidth/2+100, sHeight/2 + 220, 180, 40),"PICK NEW LEVEL")){
 				_SoundManager.inst.PlaySFX(8, 1.5f);
-				StartCoroutine(ExitGame("__Menu", State.LevelSelect));
+				StartCoroutine(ExitGame("__Menu", State.GameSelection));
 			}
 		}
 		else {
 			GUI.Label(new Rect(sWidth/2 - 200, sHeight/2 + 190,400,20),"NETWORK GAME DISCONNECTED", "message_c");
  			if(GUI.Button(new Rect(sWidth/2-185, sHeight/2 + 220, 180, 40),"EXIT TO MENU")){
 				_SoundManager.inst.PlaySFX(8, 1.5f);
-				StartCoroutine(ExitGame("__Menu",State.MainMenu));
+				StartCoroutine(ExitGame("__Menu",State.Menu));
 			}
 			
 			if(GUI.Button(new Rect(sWidth/2+5, sHeight/2 + 220, 180, 40),"PICK NEW LEVEL")){
 				_SoundManager.inst.PlaySFX(8, 1.5f);
-				StartCoroutine(ExitGame("__Menu", State.LevelSelect));
+				StartCoroutine(ExitGame("__Menu", State.GameSelection));
 			}
 		}
     }

@@ -185,7 +185,7 @@ public partial class Level : Photon.MonoBehaviour
 				GUI.enabled = (bool)(units_Players[i].m_cost + unitCostIncrementer[i] <= resources[GameManager.m_playerid]);
 
 				// offline pvp limits how many units can be on the field
-				if(GameManager.settings.opt_playMode == PlayModes.OFFLINE && GameManager.settings.opt_gameMode == GameModes.PVP
+				if(GameManager.settings.opt_playMode == PlayModes.Defense && GameManager.settings.opt_gameMode == GameModes.LimitedPlayers
 				   && playerUpdates.Count > 7)
 				{
 					GUI.enabled = false;
@@ -215,8 +215,8 @@ public partial class Level : Photon.MonoBehaviour
 						GUI.color = GameManager.connectionDetails.pMenUIColour;
 						
 						// rocket soccer hack!!
-						if(GameManager.settings.opt_playMode == PlayModes.OFFLINE &&
-						   GameManager.settings.opt_gameMode == GameModes.ROCKET)
+						if(GameManager.settings.opt_playMode == PlayModes.Defense &&
+						   GameManager.settings.opt_gameMode == GameModes.JustRockets)
 						{
 							GUI.DrawTexture (playerPositionRect64, this.imagesRocket[this.characterIndex[i]]);
 						}
@@ -276,8 +276,8 @@ public partial class Level : Photon.MonoBehaviour
 						}
 						
 						// rocket soccer hack!!
-						if(GameManager.settings.opt_playMode == PlayModes.OFFLINE &&
-						   GameManager.settings.opt_gameMode == GameModes.ROCKET)
+						if(GameManager.settings.opt_playMode == PlayModes.Defense &&
+						   GameManager.settings.opt_gameMode == GameModes.JustRockets)
 						{
 							GUI.DrawTexture (playerPositionRect58, this.imagesRocket[this.characterIndex[i]]);
 						}

@@ -9,7 +9,7 @@ public partial class Level : Photon.MonoBehaviour {
 	//CAMERAS//
 	public bool noRotate = false;
 	private bool forcedEnd = false;
-	private CamType throwCamera = CamType.Level;
+	private CamType throwCamera = CamType.Normal;
 	private bool throwingCamera = false;
 	private float orthographicStartSize = 0.0f;
 	private float cameraMoveDistance;
@@ -25,7 +25,7 @@ public partial class Level : Photon.MonoBehaviour {
 	public Transform povCamera = null;
 	private float currentPinch;
 	private float oldPinch;
-	private ZoomState zState = ZoomState.Smallest;
+	private ZoomState zState = ZoomState.None;
 	private float zoomAmount = 0;
 	private Color cameraSwapColor = Color.white;
 	private float pinchAmount = 0.1f;

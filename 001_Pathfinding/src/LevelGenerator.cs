@@ -434,7 +434,7 @@ public class LevelGenerator : MonoBehaviour
                 cameraMoveDistance = orthographicStartSize - orthCamera.orthographicSize;
             }
         }
-        else if (throwCamera == CamType.Perspective)
+        else if (throwCamera == CamType.Normal)
         {
             if (zState == ZoomState.ZoomOut || zState == ZoomState.ZoomIn)
                 cameraZoomFOV = Mathf.Clamp(cameraZoomFOV + zoomAmount, -18, 5f);
@@ -462,7 +462,7 @@ public class LevelGenerator : MonoBehaviour
                 float pinchdif = Mathf.Abs(currentPinch - oldPinch);
                 if (pinchdif > 0.4f)
                 {
-                    if (throwCamera == CamType.Perspective)
+                    if (throwCamera == CamType.Normal)
                     {
                         pinchAmount = 2;
 
@@ -503,7 +503,7 @@ public class LevelGenerator : MonoBehaviour
     {
         if (Input.touchCount == 1)
         {
-            if (throwCamera == CamType.Perspective)
+            if (throwCamera == CamType.Normal)
             {
                 if (Input.GetTouch(0).phase == TouchPhase.Moved)
                 {

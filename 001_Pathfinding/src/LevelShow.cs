@@ -15,7 +15,7 @@ public GameObject child;
 	{
 		// The child is revealed after this short delay unless the game is in the level-load state.
 		yield return new WaitForSeconds(0.05f);
-		if ( GameManager.GameState != State.levelLoad )
+		if ( GameManager.GameState != State.GameSelection )
 			child.SetActive(true);
 	}
 

@@ -62,7 +62,7 @@ void OnGUI()
 			GUI.color = Color.white;
 			GUI.EndGroup();
 		} 
-		if ( GameManager.settings.opt_playMode == PlayModes.local ) 
+		if ( GameManager.settings.opt_playMode == PlayModes.Defense ) 
 		{
 			// The order matters: scoresReady false means an upload is in flight, and only after
 			// that are success, failure with retry, or the first save offered.

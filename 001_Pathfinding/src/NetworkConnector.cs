@@ -63,7 +63,7 @@ void OnPhotonInstantiate(PhotonMessageInfo info)
 
 void Update()
 {
-	if ( amReady && GameManager.GameState != State.settings ) {
+	if ( amReady && GameManager.GameState != State.Options ) {
 		if ( pv.isMine ) {
 			if ( GameManager.connectionList.ContainsKey( playerID ))
 			{

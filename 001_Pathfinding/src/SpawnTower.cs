@@ -92,7 +92,7 @@ public class SpawnTower : MonoBehaviour
                 myPath.material = GameManager.connectionList[teamID].pPlayerProjectiles;
             }
 
-            if (t == GameManager.connectionDetails.pIndex && GameManager.settings.opt_playMode == PlayModes.EliminationBackdoor)
+            if (t == GameManager.connectionDetails.pIndex && GameManager.settings.opt_playMode == PlayModes.Mayhem)
             {
                 myTargets[0].SetActive(false);
             }
@@ -100,7 +100,7 @@ public class SpawnTower : MonoBehaviour
             //adding for player name visbility update
             Level.inst.playerNameBadges.Add(playerName.transform.parent);
 
-            if (!GameManager.settings.opt_showUIInfo || GameManager.settings.opt_playMode == PlayModes.Normal)
+            if (!GameManager.settings.opt_showUIInfo || GameManager.settings.opt_playMode == PlayModes.Defense)
             {
                 playerName.transform.parent.gameObject.SetActive(false);
             }
@@ -114,7 +114,7 @@ public class SpawnTower : MonoBehaviour
 
     public void SetTargetIndicator(bool state)
     {
-        if (GameManager.settings.opt_playMode == PlayModes.EliminationBackdoor)
+        if (GameManager.settings.opt_playMode == PlayModes.Mayhem)
         {
             if (myTargets[1] != null)
             {
@@ -284,11 +284,11 @@ public class SpawnTower : MonoBehaviour
     /// </summary>
     public int GetCurrentTarget()
     {
-        if (GameManager.settings.opt_playMode == PlayModes.Normal)
+        if (GameManager.settings.opt_playMode == PlayModes.Defense)
         {
             currentTarget = 0;
         }
-        else if (GameManager.settings.opt_playMode == PlayModes.Elimination)
+        else if (GameManager.settings.opt_playMode == PlayModes.Skirmish)
         {
             currentTarget = 0;
         }
@@ -334,7 +334,7 @@ public class SpawnTower : MonoBehaviour
                     }
 
 
-                    if (GameManager.GameState == State.Playing_BattleRound)
+                    if (GameManager.GameState == State.Game)
                     {
                         _SoundManager.inst.PlaySFX(12);
                     }
@@ -386,7 +386,7 @@ public class SpawnTower : MonoBehaviour
     {
         if (amDead) return;
 
-        if (GameManager.GameState == State.Wait_For_Post_Game || GameManager.GameState == State.Transition_To_Post_Game) return;
+        if (GameManager.GameState == State.GameOver || GameManager.GameState == State.PreGameOver) return;
 
         if (currentTargetIndex < 99)
         {
@@ -411,7 +411,7 @@ public class SpawnTower : MonoBehaviour
         // if the currentTarget is null pick one for them
         int nextTarget = Random.Range(0, GameManager.connectionList.Count);
         bool canGo = false;
-        while (!canGo && !amDead && GameManager.GameState != State.Wait_For_Post_Game && GameManager.GameState != State.Transition_To_Post_Game)
+        while (!canGo && !amDead && GameManager.GameState != State.GameOver && GameManager.GameState != State.PreGameOver)
         {
             if (GameManager.connectionList.ContainsKey(nextTarget) && GameManager.connectionList[nextTarget].pTeam != (int)side && GameManager.connectionList[nextTarget].pTeam != GameManager.connectionList[teamID].pTeam && GameManager.connectionList[nextTarget].pLives > 0)
             {
@@ -423,7 +423,7 @@ public class SpawnTower : MonoBehaviour
             }
         }
 
-        if (canGo && !amDead && GameManager.GameState != State.Wait_For_Post_Game && GameManager.GameState != State.Transition_To_Post_Game)
+        if (canGo && !amDead && GameManager.GameState != State.GameOver && GameManager.GameState != State.PreGameOver)
         {
             if (GameManager.connectionList.ContainsKey(nextTarget))
             {
@@ -585,7 +585,7 @@ public class SpawnTower : MonoBehaviour
             }
         }
         //no end game
-        else if (GameManager.settings.opt_playMode == PlayModes.Elimination)
+        else if (GameManager.settings.opt_playMode == PlayModes.Skirmish)
         {
             foreach (Transform dest in Level.inst.spawnLocations)
             {
@@ -636,7 +636,7 @@ public class SpawnTower : MonoBehaviour
             }
         }
         //target everyone
-        else if (GameManager.settings.opt_playMode == PlayModes.EliminationBackdoor)
+        else if (GameManager.settings.opt_playMode == PlayModes.Mayhem)
         {
 
 

@@ -23,17 +23,17 @@ public class _AIBrain : MonoBehaviour {
 		{
 			default:
 				break;
-			case Difficulty.Easy:
+			case Difficulty.Chicken:
 				m_nextMoveStep 	= 8.0f;
 				m_randomrangemax = 2;
 				m_freezercounter = 4;
 				break;
-			case Difficulty.Med:
+			case Difficulty.Midcore:
 				m_nextMoveStep 	= 5.0f;
 				m_randomrangemax = 4;
 				m_freezercounter = 8;
 				break;
-			case Difficulty.Hard:
+			case Difficulty.Hardcore:
 				m_nextMoveStep 	= 3.0f;
 				m_randomrangemax = 7;
 				m_freezercounter = 16;
@@ -48,7 +48,7 @@ public class _AIBrain : MonoBehaviour {
 	{
 	    if (!m_ready) return;
 
-		if (m_nextMove < Time.time && GameManager.GameState == State.Started)
+		if (m_nextMove < Time.time && GameManager.GameState == State.Game)
 		{
 			m_nextMove = Time.time + m_nextMoveStep;
 			StartCoroutine(doSpawnUnits());
@@ -103,7 +103,7 @@ public class _AIBrain : MonoBehaviour {
 
 							m_nextMove = Time.time + m_nextMoveStep;
 					    }
-					    else if (GameManager.settings.opt_difficulty == Difficulty.Hard)
+					    else if (GameManager.settings.opt_difficulty == Difficulty.Hardcore)
 					    {
 					    	GetNewInjuredLocation(Level.inst.playerUpdates[i]);
 							yield return null;
@@ -130,11 +130,11 @@ public class _AIBrain : MonoBehaviour {
 			{
 			    if (Level.inst.resources[id] >= Level.inst.units_Players[i].m_cost)
 			    {
-			    	if(i == 3 && GameManager.settings.opt_difficulty > Difficulty.Med)
+			    	if(i == 3 && GameManager.settings.opt_difficulty > Difficulty.Midcore)
 				    {
 				    	pid = 4;
 				    }
-				    else if(i == 3 && GameManager.settings.opt_difficulty < Difficulty.Hard)
+				    else if(i == 3 && GameManager.settings.opt_difficulty < Difficulty.Hardcore)
 				    {
 				    	pid = 2;
 				    }
@@ -154,13 +154,13 @@ public class _AIBrain : MonoBehaviour {
 		{
 			default:
 				break;
-			case Difficulty.Easy:
+			case Difficulty.Chicken:
 				m_nextMove += 2;
 				break;
-			case Difficulty.Med:
+			case Difficulty.Midcore:
 				m_nextMove += 1;
 				break;
-			case Difficulty.Hard:
+			case Difficulty.Hardcore:
 				m_nextMove = m_nextMove;
 				break;
 		}

@@ -81,18 +81,18 @@ public partial class _Menu : Photon.MonoBehaviour
 		levelShow.SpinLevel ();
 		switch(GameManager.GameState)
 		{
-			case State.ServerCreated:
-			case State.ServerJoined:
+			case State.LobbySkirmish:
+			case State.PreLobby:
 				{
 					flashColor.a = Mathf.PingPong (Time.time * 2f, 0.5f) + 0.5f;
 					iconFlashColor.a = Mathf.PingPong (Time.time, 0.5f) + 0.5f;
 					break;
 				}
-			case State.RaceCountdown:
+			case State.None:
 				{
 					break;
 				}
-			case State.RaceStarted:
+			case State.LobbyMayhem:
 				{
 					if ((PhotonNetwork.isMasterClient) && (null != PhotonNetwork.room)) {
 						teamsHalf = Mathf.RoundToInt (GameManager.preConnectionList.Count / 2);
@@ -129,15 +129,15 @@ public partial class _Menu : Photon.MonoBehaviour
 					iconFlashColor.a = Mathf.PingPong (Time.time, 0.5f) + 0.5f;
 					break;
 				}
-			case State.NetworkBrowser:
+			case State.FindGame:
 				if(roomList != roomListOld)
 				{
 					roomListOld = roomList;
 					SwitchRooms();
 				}
 				break;
-			case State.ServerSetup:
-				if(GameManager.settings.opt_playMode == PlayModes.NETWORK)
+			case State.GameSetup:
+				if(GameManager.settings.opt_playMode == PlayModes.Mayhem)
 				{
 					if(GameManager.settings.opt_teams)
 						numNetworkPlayers = 0;

@@ -279,7 +279,7 @@ public partial class _Menu : Photon.MonoBehaviour
 	
 	IEnumerator JoiningNetwork()
 	{
-		StartCoroutine(ChangePage(State.Connecting));
+		StartCoroutine(ChangePage(State.FindGame));
 		
 		GameManager.connectionList.Clear();
 		GameManager.preConnectionList.Clear();
@@ -334,17 +334,17 @@ public partial class _Menu : Photon.MonoBehaviour
 		levelShow.TurnOff();
 		networkDisconnectMessage = "HOST DISCONNECTED FROM THE GAME";
 		networkDisconnectTimer = 3;
-		StartCoroutine(ChangePage(State.SimpleMessage));
+		StartCoroutine(ChangePage(State.NetworkGameDead));
 	}
 	
 	void OnPhotonPlayerDisconnected(PhotonPlayer player)
 	{
-		if (GameManager.settings.opt_playMode == PlayModes.SingleVersus)
+		if (GameManager.settings.opt_playMode == PlayModes.Skirmish)
 		{
 			networkDisconnectMessage = "OPPONENT DISCONNECTED FROM THE GAME";
 			networkDisconnectTimer = 3;
 			levelShow.TurnOff();
-			StartCoroutine(ChangePage(State.SimpleMessage));
+			StartCoroutine(ChangePage(State.NetworkGameDead));
 		}
 	}
 	
@@ -519,7 +519,7 @@ public partial class _Menu : Photon.MonoBehaviour
 					}
 					CoroutineHandler.DataConnectionLevelFeature(UserLevels.selectedUserLevel, string.Format("http://levels.example/scores/levels/thumbs/high_{0}.jpg", UserLevels.selectedUserLevel.id), UserLevels.LevelFeatureComplete);
 				}
-				StartCoroutine(ChangePage(State.UserLevelInfo));
+				StartCoroutine(ChangePage(State.GameSelection));
 			}
 			else
 			{

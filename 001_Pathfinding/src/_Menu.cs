@@ -471,7 +471,7 @@ public partial class _Menu : Photon.MonoBehaviour {
 		// Show levels after returning from a game
 		// Not available for other modes yet in the switch statement.
 		//
-		if (GameManager.GameState == State.LevelShow) {
+		if (GameManager.GameState == State.GameSelection) {
 			
 			levelShow.ChildOff();
 			//
@@ -976,25 +976,25 @@ public partial class _Menu : Photon.MonoBehaviour {
 		//
 		// Clear all the Latest News lists from memory.
 		//
-		if (GameManager.GameState == State.LatestNews) {
+		if (GameManager.GameState == State.News) {
 			
 			latestNews.Clear();
 			
 			PlayerPrefs.SetInt("LastNews", GameManager.lastNews);
 		}
 		
-		if (state == State.LevelsThemes) 
+		if (state == State.Themes) 
 			LevelThemes.LoadLevelThemes(0);
 		else if (state == State.LevelGallery) {
 			UserLevels.galleryPage = 0;
 			UserLevels.LoadGallery(UserLevels.galleryPage);
 		}
-		else if (state == State.UserLevels) {
+		else if (state == State.LevelFavourites) {
 			UserLevels.playlistPage = 0;
 			UserLevels.LoadPlaylist(UserLevels.playlistPage);
 		}
 		// Null Pointer to Selected Level
-		else if (state == State.MainMenu) {
+		else if (state == State.Menu) {
 			
 			if (UserLevels.selectedUserLevel != null)
 				UserLevels.selectedUserLevel = null;
@@ -1009,7 +1009,7 @@ public partial class _Menu : Photon.MonoBehaviour {
 		
 		switch (state) {
 			
-		case State.LevelShow:
+		case State.GameSelection:
 		
 			if (UserLevels.selectedUserLevel != null) {
 				
@@ -1039,7 +1039,7 @@ public partial class _Menu : Photon.MonoBehaviour {
 			
 			break;
 			
-		case State.DefenseScoresAgainst:
+		case State.Scores:
 			
 			if (GameManager.settings.opt_levelname.Length == 0)
 				GameManager.settings.opt_levelname = levelNamesDefense[0];
@@ -1048,7 +1048,7 @@ public partial class _Menu : Photon.MonoBehaviour {
 			
 			break;
 		
-		case State.SkirmishScoresAgainst:
+		case State.SkirmishFame:
 			
 			if (GameManager.settings.opt_levelnameMP.Length == 0)
 				GameManager.settings.opt_levelnameMP = levelNamesSkirmish[0];
@@ -1057,7 +1057,7 @@ public partial class _Menu : Photon.MonoBehaviour {
 				
 			break;
 			
-		case State.MayhemScoresAgainst:
+		case State.MayhemFame:
 			
 			if (GameManager.settings.opt_levelnameMH.Length == 0)
 				GameManager.settings.opt_levelnameMH = levelNamesMayhem[0];
@@ -1072,14 +1072,14 @@ public partial class _Menu : Photon.MonoBehaviour {
 			
 			break;
 			
-		case State.Extras:
+		case State.Customise:
 			
 			SetCubemen(true);
 			UpdateMen();
 			
 			break;
 		
-		case State.ProfileOnline:
+		case State.Ranks:
 			
 			forceEnterName = GameManager.settings.opt_playername.Length == 0;
 			
@@ -1087,7 +1087,7 @@ public partial class _Menu : Photon.MonoBehaviour {
 			
 		case State.LevelEditor:
 			
-			GameManager.GameState = State.UserLevels;
+			GameManager.GameState = State.LevelFavourites;
 			yield return new WaitForSeconds(0.5f);
 			Application.LoadLevel("__LevelEditorNew");
 			
@@ -1129,14 +1129,14 @@ public partial class _Menu : Photon.MonoBehaviour {
 		//
 		// If an immediate MP host / join connect
 		//
-		if (GameManager.settings.opt_playMode == PlayModes.Skirmish && GameManager.settings.opt_versus == Versus.PVP) {
+		if (GameManager.settings.opt_playMode == PlayModes.Skirmish && GameManager.settings.opt_versus == Versus.Human) {
 			
 			switch (GameManager.settings.opt_playMode) {
 			case PlayModes.Skirmish:
-				GameManager.GameState = State.SkirmishOnlineHost;
+				GameManager.GameState = State.GameSetup;
 				break;
 			case PlayModes.Mayhem:
-				GameManager.GameState = State.MayhemOnlineHost;
+				GameManager.GameState = State.GameSetup;
 				break;
 			}
 			

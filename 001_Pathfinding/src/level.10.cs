@@ -13,7 +13,7 @@ public partial class Level : Photon.MonoBehaviour
 			{
 				GUI.enabled = units_Players[i].m_cost + unitCostIncrementer[i] <= resources[GameManager.m_playerid];
 				
-				if (GameManager.settings.opt_playMode == PlayModes.SinglePlayer && GameManager.settings.opt_gameMode == GameModes.Limited && playerUpdates.Count > 7)
+				if (GameManager.settings.opt_playMode == PlayModes.Defense && GameManager.settings.opt_gameMode == GameModes.LimitedPlayers && playerUpdates.Count > 7)
 				{
 					GUI.enabled = false;
 				}
@@ -41,7 +41,7 @@ public partial class Level : Photon.MonoBehaviour
 					{
 						GUI.color = GameManager.connectionDetails.pMenUIColour;
 						
-						if (GameManager.settings.opt_playMode == PlayModes.SinglePlayer && GameManager.settings.opt_gameMode == GameModes.RocketsOnly)
+						if (GameManager.settings.opt_playMode == PlayModes.Defense && GameManager.settings.opt_gameMode == GameModes.JustRockets)
 						{
 							GUI.DrawTexture(playerPositionRect64, imagesRocket[characterIndex[i]]);
 						}
@@ -115,7 +115,7 @@ public partial class Level : Photon.MonoBehaviour
 								GUI.Label(playerButtonRectClosed, string.Empty, "playerButton");
 							}
 							
-							if (GameManager.settings.opt_playMode == PlayModes.SinglePlayer && GameManager.settings.opt_gameMode == GameModes.RocketsOnly)
+							if (GameManager.settings.opt_playMode == PlayModes.Defense && GameManager.settings.opt_gameMode == GameModes.JustRockets)
 							{
 								GUI.DrawTexture(playerPositionRect58, imagesRocket[characterIndex[i]]);
 							}
@@ -207,7 +207,7 @@ public partial class Level : Photon.MonoBehaviour
 				playerInfoRect = new Rect(100,9,200,20);
 				
 				
-				if (GameManager.settings.opt_playMode == PlayModes.SinglePlayer)
+				if (GameManager.settings.opt_playMode == PlayModes.Defense)
 				{
 					GUI.color = GameManager.connectionDetails.pUIColour;
 					GUI.DrawTexture(new Rect(80,9,14,65),UI_Icons);
@@ -346,7 +346,7 @@ public partial class Level : Photon.MonoBehaviour
 						GUI.Label(new Rect(sWidth/2 - 10,9,100,20), string.Format("{0:0}/{1}", waveNumberEndless + 1, "UNLIMITED"), "UI_Left_14");
 					}
 					
-					if (GameManager.settings.opt_playMode == PlayModes.TDMatch && GameManager.settings.opt_teams)
+					if (GameManager.settings.opt_playMode == PlayModes.Mayhem && GameManager.settings.opt_teams)
 					{
 						GUI.color = Color.white;
 						GUI.DrawTexture(new Rect(sWidth/2 - 82,27,200,20), teamBalanceBack);
@@ -360,11 +360,11 @@ public partial class Level : Photon.MonoBehaviour
 					}
 				}
 				
-				if (GameManager.settings.opt_playMode == PlayModes.SinglePlayer)
+				if (GameManager.settings.opt_playMode == PlayModes.Defense)
 				{
 					GUI.color = new Color(0.6f,0.6f,0.6f,0.2f);
 					
-					if (GameManager.settings.opt_gameMode == GameModes.Limited)
+					if (GameManager.settings.opt_gameMode == GameModes.LimitedPlayers)
 					{
 						GUI.Label(new Rect(sWidth - 208,8,200,20), "LIMITED PLAYERS :: " + playerUpdates.Count + "/8", "UI_Right_14");
 					}
@@ -372,7 +372,7 @@ public partial class Level : Photon.MonoBehaviour
 					{
 						GUI.Label(new Rect(sWidth - 208,8,200,20), "LIMITED CUBES", "UI_Right_14");
 					}
-					else if (GameManager.settings.opt_gameMode == GameModes.RocketsOnly)
+					else if (GameManager.settings.opt_gameMode == GameModes.JustRockets)
 					{
 						GUI.Label(new Rect(sWidth - 208,8,200,20), "JUST ROCKETS", "UI_Right_14");
 					}
@@ -479,7 +479,7 @@ public partial class Level : Photon.MonoBehaviour
 					GUI.EndGroup();
 				}
 				
-				if (showingNewEnemy && GameManager.firstEnemyIndex > -1 && GameManager.settings.opt_playMode == PlayModes.SinglePlayer)
+				if (showingNewEnemy && GameManager.firstEnemyIndex > -1 && GameManager.settings.opt_playMode == PlayModes.Defense)
 				{
 					GUI.BeginGroup(new Rect(sWidth  - 310,newEnemyGO.position.y,300,115));
 					GUI.DrawTexture(new Rect(0,0,300,115),newEnemyBack);
@@ -540,7 +540,7 @@ public partial class Level : Photon.MonoBehaviour
 		
 		dontMultiply = true;
 		
-		if (throwCamera == CamType.POV)
+		if (throwCamera == CamType.Normal)
 		{
 			cameraT.shake(0.3f, new Vector3(0.2f,0.2f,0), ShakeType.RandomlyTiltAround, 1, true);
 		}

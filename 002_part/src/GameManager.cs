@@ -40,6 +40,13 @@ public class Settings
     public int opt_sortThemeID;
     public int opt_sortLevelID;
     public int opt_modeLevelID;
+    /// <summary>
+    /// Screen class for GUI scaling: below 0 or 0 a small phone screen (GUI drawn at 1.66x), 1 a
+    /// larger phone (1.2x), 2 or more a large screen drawn unscaled and taken as an iPad retina
+    /// (GameManager.isIpadRetina, the level editor at 2x on 1024x768). The default 1 suits the
+    /// 800x600 window.
+    /// </summary>
+    public int opt_retina = 1;
 
     #endregion Fields
 
@@ -125,6 +132,15 @@ public class Settings
     }
 
     #endregion Constructors
+
+    /// <summary>
+    /// Persists the options; the same save as GameManager.SaveSettings, which writes the one
+    /// Settings instance the game holds in GameManager.settings.
+    /// </summary>
+    public void Save()
+    {
+        GameManager.SaveSettings();
+    }
 
     #region Properties
 
@@ -698,6 +714,47 @@ public class UserLevels : MonoBehaviour
     }
 
     /// <summary>
+    /// Empties the gallery before a search page opens, so no earlier results or flags show.
+    /// </summary>
+    public static void ClearGalleryForSearch()
+    {
+        userLevelGallery = new List<UserLevel>();
+        galleryReady = false;
+        galleryErrorInternet = false;
+    }
+
+    /// <summary>
+    /// Same steps as LoadGallery, but asks for the levels whose name (or, with byAuthor, whose
+    /// author) matches term; the reply fills the gallery through LoadGalleryComplete.
+    /// </summary>
+    public static void SearchOnline( string term, bool byAuthor, int page )
+    {
+        if (GameManager.settings.opt_sortLevelID < 0) GameManager.settings.opt_sortLevelID = 0;
+
+        if (loadingImage == null)
+        { 
+            loadingImage = (Texture2D)Resources.Load("UI/Thumbnail_Loading", typeof(Texture2D));
+        }
+        if (errorImage == null)
+        {
+            errorImage = (Texture2D)Resources.Load("UI/Thumbnail_Error", typeof(Texture2D));
+        }
+        galleryReady = false;
+        galleryErrorInternet = false;
+        userLevelGallery = new List<UserLevel>();
+        WWWForm form = new WWWForm();
+        form.AddField( "userid", GameManager.personalIdentifier );
+        form.AddField("order", themeSortCodes[GameManager.settings.opt_sortLevelID]);
+        form.AddField("type", GameManager.settings.opt_modeLevelID.ToString());
+        form.AddField("page", (page * numItems));
+        form.AddField("term", term);
+        form.AddField("author", byAuthor ? 1 : 0);
+        CoroutineHandler.DataConnection( form,
+                                        "http://levels.example/scores/search_user_levels.php",
+                                         LoadGalleryComplete);
+    }
+
+    /// <summary>
     /// Same steps as LoadGallery, but it fetches the player's favourites into userLevelPlaylist and
     /// sets the same galleryReady and galleryErrorInternet flags. Unlike LoadGallery it does not
     /// reset a negative opt_sortLevelID.
@@ -957,4 +1014,317 @@ public class UserLevel
     public string date;
 
     #endregion Fields
+}
+
+/// <summary>
+/// Global session state shared by every scene: the options, the players of the match and the
+/// local one, the game phase, the per-match flags and the shutter layout. All static, so it lives
+/// for the whole run; the options are kept in PlayerPrefs between runs.
+/// </summary>
+public static class GameManager
+{
+    #region Fields
+
+    /// <summary>
+    /// Sent with every score, rating and level to the servers; a level saved here records it.
+    /// </summary>
+    public static float version = 2.0f;
+    /// <summary>
+    /// Photon game version: only players with the same one see each other's rooms.
+    /// </summary>
+    public static string networkVersion = "2.0";
+    /// <summary>
+    /// Beta builds read the news from the test address.
+    /// </summary>
+    public static bool isBeta = false;
+    public static bool isAndroid = false;
+    /// <summary>
+    /// platformID indexes both these names (sent with saved levels) and the icons in
+    /// _NetworkManager.platforms, in the same order. Set by SetupPlatforms.
+    /// </summary>
+    public static string[] platformNames = new string[] { "PC", "MAC", "LINUX", "IOS", "ANDROID" };
+    public static int platformID = 0;
+
+    public static Settings settings = new Settings();
+    public static State GameState;
+    public static GameObject menuObject;
+    /// <summary>
+    /// Set once the menu has loaded scores, medals and achievements, so it does so only once.
+    /// </summary>
+    public static bool allLoaded = false;
+    public static int newsItemCount = 0;
+
+    /// <summary>
+    /// The players of the match by player index, the lobby's by Photon slot, and the local
+    /// player, which is also an entry of connectionList.
+    /// </summary>
+    public static Dictionary<int, ConnectionDetails> connectionList = new Dictionary<int, ConnectionDetails>();
+    public static Dictionary<int, ConnectionDetails> preConnectionList = new Dictionary<int, ConnectionDetails>();
+    public static ConnectionDetails connectionDetails;
+    public static int m_playerid = 0;
+    /// <summary>
+    /// Live score of each player by index; the level makes it one per player for Mayhem.
+    /// </summary>
+    public static int[] score = new int[2];
+
+    // Per-match values, cleared by ResetGameSettings
+    /// <summary>
+    /// The newest enemy type met in this match (-1 none), for the new-enemy card.
+    /// </summary>
+    public static int firstEnemyIndex = -1;
+    /// <summary>
+    /// Best kill multiplier so far; a higher one earns its MULTIPLIER_n achievement.
+    /// </summary>
+    public static int highestMultiplier = 1;
+    // "This tutorial pop-up is showing now" flags; the settings' opt_first* say whether it is due
+    public static bool show_firstLevel = false;
+    public static bool show_firstKill = false;
+    public static bool show_firstMultiplier = false;
+    public static bool show_firstLifeLost = false;
+    public static bool show_firstWaveDiff = false;
+    public static bool show_firstPlayerSpawn = false;
+    public static bool show_firstPurchase = false;
+    public static bool show_firstMayhem = false;
+    public static bool show_firstTeams = false;
+    public static bool show_firstTeamBalance = false;
+    public static bool show_firstInfo = false;
+
+    /// <summary>
+    /// Cubes a player starts a Defense or Skirmish match with when the level gives fewer than 25.
+    /// </summary>
+    public static int testStartResources = 100;
+
+    // Screen layout: the middle of the screen and the closed y positions of the two shutters
+    public static bool isIpadRetina = false;
+    public static float midPosition = 0f;
+    public static float boxAmount = 0f;
+    public static float topClosed = 0f;
+    public static float bottomClosed = 0f;
+
+    /// <summary>
+    /// The downloaded level theme texture (null for the built-in one) and the player's photo,
+    /// loaded from settings.opt_imagePath.
+    /// </summary>
+    public static Texture2D customTheme = null;
+    public static Texture2D opt_photo = null;
+
+    // Online play
+    public static bool networkCancel = false;
+    /// <summary>
+    /// Password of a private room ("" for a public one), part of the room name.
+    /// </summary>
+    public static string networkPassword = string.Empty;
+    public static bool internetIssues = false;
+    public static bool joiningPrivateRoom = false;
+    public static bool joiningPrivateRoomFailed = false;
+    /// <summary>
+    /// Seconds the failed-to-join message stays up.
+    /// </summary>
+    public static float joiningPrivateRoomFailedTimer = 0f;
+    /// <summary>
+    /// The player's rank, disconnect count and disconnect score as the rating server reports them.
+    /// </summary>
+    public static int skirmishRank = 0;
+    public static int disconnectTimes = 0;
+    public static int disconnectScore = 0;
+
+    private const string personalIdentifierKey = "PersonalIdentifier";
+    private static string m_personalIdentifier = null;
+    private const string settingsKey = "Settings.";
+
+    // Frame rate and run time of the current level
+    private static float levelStartTime = 0f;
+    private static int fpsFrames = 0;
+    private static float fpsTime = 0f;
+    private static float fps = 0f;
+
+    #endregion Fields
+
+    #region Properties
+
+    /// <summary>
+    /// This device's id on the servers ("userid") and in rooms: made once, then kept in
+    /// PlayerPrefs, so scores, levels and favourites stay the player's across runs.
+    /// </summary>
+    public static string personalIdentifier
+    {
+        get
+        {
+            if (string.IsNullOrEmpty(m_personalIdentifier))
+            {
+                m_personalIdentifier = PlayerPrefs.GetString(personalIdentifierKey, string.Empty);
+                if (m_personalIdentifier.Length == 0)
+                {
+                    m_personalIdentifier = Guid.NewGuid().ToString("N");
+                    PlayerPrefs.SetString(personalIdentifierKey, m_personalIdentifier);
+                    PlayerPrefs.Save();
+                }
+            }
+            return m_personalIdentifier;
+        }
+    }
+
+    /// <summary>
+    /// The last news item the player has seen, kept with the settings.
+    /// </summary>
+    public static int lastNews
+    {
+        get { return settings.lastNews; }
+        set { settings.lastNews = value; }
+    }
+
+    #endregion Properties
+
+    /// <summary>
+    /// Picks this machine's platform.
+    /// </summary>
+    public static void SetupPlatforms()
+    {
+        switch (Application.platform)
+        {
+            case RuntimePlatform.OSXPlayer: platformID = 1; break;
+            case RuntimePlatform.LinuxPlayer: platformID = 2; break;
+            case RuntimePlatform.IPhonePlayer: platformID = 3; break;
+            case RuntimePlatform.Android: platformID = 4; break;
+            default: platformID = 0; break;
+        }
+        isAndroid = platformID == 4;
+    }
+
+    /// <summary>
+    /// Fills settings from PlayerPrefs: every public field and property of Settings that was
+    /// saved; the rest keep their defaults. Also loads the player's photo.
+    /// </summary>
+    public static void LoadSettings()
+    {
+        settings = new Settings();
+        foreach (System.Reflection.FieldInfo field in typeof(Settings).GetFields())
+        {
+            if (PlayerPrefs.HasKey(settingsKey + field.Name))
+            {
+                field.SetValue(settings, ReadSetting(field.Name, field.FieldType));
+            }
+        }
+        foreach (System.Reflection.PropertyInfo property in typeof(Settings).GetProperties())
+        {
+            if (property.CanWrite && PlayerPrefs.HasKey(settingsKey + property.Name))
+            {
+                property.SetValue(settings, ReadSetting(property.Name, property.PropertyType), null);
+            }
+        }
+
+        opt_photo = null;
+        if (settings.opt_imagePath.Length > 0 && File.Exists(settings.opt_imagePath))
+        {
+            opt_photo = new Texture2D(2, 2);
+            opt_photo.LoadImage(File.ReadAllBytes(settings.opt_imagePath));
+        }
+    }
+
+    /// <summary>
+    /// Writes every public field and property of settings to PlayerPrefs.
+    /// </summary>
+    public static void SaveSettings()
+    {
+        foreach (System.Reflection.FieldInfo field in typeof(Settings).GetFields())
+        {
+            WriteSetting(field.Name, field.FieldType, field.GetValue(settings));
+        }
+        foreach (System.Reflection.PropertyInfo property in typeof(Settings).GetProperties())
+        {
+            if (property.CanWrite)
+            {
+                WriteSetting(property.Name, property.PropertyType, property.GetValue(settings, null));
+            }
+        }
+        PlayerPrefs.Save();
+    }
+
+    /// <summary>
+    /// Strings and floats are stored as such; bools, enums and ints as ints.
+    /// </summary>
+    private static object ReadSetting(string name, Type type)
+    {
+        string key = settingsKey + name;
+        if (type == typeof(string)) return PlayerPrefs.GetString(key);
+        if (type == typeof(float)) return PlayerPrefs.GetFloat(key);
+        if (type == typeof(bool)) return PlayerPrefs.GetInt(key) != 0;
+        if (type.IsEnum) return Enum.ToObject(type, PlayerPrefs.GetInt(key));
+        return PlayerPrefs.GetInt(key);
+    }
+
+    private static void WriteSetting(string name, Type type, object value)
+    {
+        string key = settingsKey + name;
+        if (type == typeof(string)) PlayerPrefs.SetString(key, (string)value ?? string.Empty);
+        else if (type == typeof(float)) PlayerPrefs.SetFloat(key, (float)value);
+        else if (type == typeof(bool)) PlayerPrefs.SetInt(key, (bool)value ? 1 : 0);
+        else PlayerPrefs.SetInt(key, Convert.ToInt32(value));
+    }
+
+    /// <summary>
+    /// Clears what the last match left in the statics before a new one: scores, the newest enemy,
+    /// the best multiplier and the tutorial pop-ups.
+    /// </summary>
+    public static void ResetGameSettings()
+    {
+        score = new int[Mathf.Max(2, connectionList.Count)];
+        firstEnemyIndex = -1;
+        highestMultiplier = 1;
+        show_firstLevel = false;
+        show_firstKill = false;
+        show_firstMultiplier = false;
+        show_firstLifeLost = false;
+        show_firstWaveDiff = false;
+        show_firstPlayerSpawn = false;
+        show_firstPurchase = false;
+        show_firstMayhem = false;
+        show_firstTeams = false;
+        show_firstTeamBalance = false;
+        show_firstInfo = false;
+    }
+
+    /// <summary>
+    /// Whether the player name can go on the leaderboards: not empty, no spaces at either end,
+    /// and none of the characters that separate fields in player, room and score records.
+    /// </summary>
+    public static bool CheckName()
+    {
+        string name = settings.opt_playername;
+        if (string.IsNullOrEmpty(name) || name.Trim() != name)
+        {
+            return false;
+        }
+        return name.IndexOfAny(new char[] { '|', ',', ':', '@', '\'' }) < 0;
+    }
+
+    public static bool canSFX()
+    {
+        return settings.opt_soundfx && settings.opt_volumeSFX > 0f;
+    }
+
+    /// <summary>
+    /// Starts the level's run timer and frame counter.
+    /// </summary>
+    public static void fpsStart()
+    {
+        levelStartTime = Time.time;
+        fpsFrames = 0;
+        fpsTime = 0f;
+    }
+
+    /// <summary>
+    /// Called every frame of the level: the frame rate over the last second.
+    /// </summary>
+    public static void fpsCounter()
+    {
+        fpsFrames++;
+        fpsTime += Time.deltaTime;
+        if (fpsTime >= 1f)
+        {
+            fps = fpsFrames / fpsTime;
+            fpsFrames = 0;
+            fpsTime = 0f;
+        }
+    }
 }

@@ -34,5 +34,6 @@ public enum State
 	Themes,
 	LevelFavourites,
 	LevelGallery,
-	LevelEditor
+	LevelEditor,
+	UserLevelsSearch
 }

@@ -1,0 +1,33 @@
+using System;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>
+/// One world for all tests: a fresh data folder (GAME_DATA) and the level server stand-in on a
+/// free loopback port (GAME_SERVER), both set before the game first reads them.
+/// </summary>
+public static class TestWorld
+{
+	public static readonly LevelServer Server;
+	public static readonly string DataDir;
+
+	static TestWorld()
+	{
+		DataDir = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
+		Directory.CreateDirectory(DataDir);
+		Environment.SetEnvironmentVariable("GAME_DATA", Path.Combine(DataDir, "player"));
+		Server = LevelServer.Start(0, Path.Combine(DataDir, "server"));
+		Environment.SetEnvironmentVariable("GAME_SERVER", "http://127.0.0.1:" + Server.Port);
+	}
+
+	/// <summary>Runs frames until the condition holds; fails after the given game seconds.</summary>
+	public static void RunUntil(Func<bool> done, float seconds = 30f)
+	{
+		for (int i = 0; i < seconds * 30 && !done(); i++)
+			Engine.Frame();
+		Assert.True(done(), "condition not reached in " + seconds + " s");
+	}
+}
