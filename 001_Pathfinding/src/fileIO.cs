@@ -10,7 +10,7 @@ using System.Text;
 // Encrypt/Decrypt are a matching pair for text kept on the device (placement lists, local scores).
 public static class fileIO
 {
-	const string key = "CubeKey";
+	const string key = "FieldKey";
 
 	public static string LoadLevel(string levelName)
 	{
