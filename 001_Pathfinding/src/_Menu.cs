@@ -1129,7 +1129,7 @@ public partial class _Menu : Photon.MonoBehaviour {
 		//
 		// If an immediate MP host / join connect
 		//
-		if (GameManager.settings.opt_playMode == PlayModes.Skirmish && GameManager.settings.opt_versus == Versus.Human) {
+		if (GameManager.settings.opt_playMode == PlayModes.Mayhem || (GameManager.settings.opt_playMode == PlayModes.Skirmish && GameManager.settings.opt_versus == Versus.Human)) {
 			
 			switch (GameManager.settings.opt_playMode) {
 			case PlayModes.Skirmish:
