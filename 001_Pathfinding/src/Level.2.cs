@@ -250,8 +250,8 @@ IEnumerator Setup()
 		StartCoroutine(OpenDoors());													// Close the start and open the real for the first time
 		
 	SetPlayerSpawnID(99);																// Clean the spawn id to set dafault 99
+	_NavLinks = GameObject.Find("_NavLinks");
 	if (UserLevels.selectedUserLevel != null) {
-		_NavLinks = GameObject.Find("_NavLinks");
 		StartCoroutine(LoadLevelLocal());												// Start load Level Local
 		LevelName = UserLevels.selectedUserLevel.name;
 	} else {

@@ -81,7 +81,7 @@ public class RatingManager
 		foreach(string rs in splitRatingData){
 			string[] tempStat = rs.Split (':');
 			
-			if (tempStat.Length > 0){
+			if (tempStat.Length > 2){
 				Rating find_r = ratings.Find(delegate(Rating p){return p.level == tempStat[0].ToUpper();});
 				if (find_r != null){
 					find_r.averageRating = (int)System.Convert.ToDouble( tempStat[1]  );

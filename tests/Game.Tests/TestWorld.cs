@@ -23,6 +23,26 @@ public static class TestWorld
 		Environment.SetEnvironmentVariable("GAME_SERVER", "http://127.0.0.1:" + Server.Port);
 	}
 
+	/// <summary>Starts the game as the Player does, from the first scene to the main menu.</summary>
+	public static void StartGame()
+	{
+		Scenes.RegisterAll();
+		Engine.Reset();
+		GameManager.GameState = State.Loading;
+		Engine.LoadScene(Scenes.Boot);
+		RunUntil(() => Engine.SceneName == "__Menu" && Program.Find("PLAY") != null, 15);
+	}
+
+	/// <summary>Carries out Player commands; a click needs its control on the screen.</summary>
+	public static void Do(params string[] commands)
+	{
+		foreach (string command in commands) {
+			if (command.StartsWith("click "))
+				Assert.True(Program.Find(command.Substring(6)) != null, "no control " + command.Substring(6));
+			Program.Run(command);
+		}
+	}
+
 	/// <summary>Runs frames until the condition holds; fails after the given game seconds.</summary>
 	public static void RunUntil(Func<bool> done, float seconds = 30f)
 	{

@@ -1,0 +1,57 @@
+using UnityEngine;
+using Xunit;
+
+public class StartAndMenuTests
+{
+	[Fact]
+	public void The_start_shows_the_splash_then_the_main_menu()
+	{
+		Scenes.RegisterAll();
+		Engine.Reset();
+		Engine.LoadScene(Scenes.Boot);
+		Engine.Frames(2);
+		Assert.Equal(Scenes.Boot, Engine.SceneName);
+
+		TestWorld.StartGame();
+		Assert.Equal(State.Menu, GameManager.GameState);
+		foreach (string button in new[] { "DEFENSE", "SKIRMISH", "MAYHEM", "LEVEL EDITOR", "OPTIONS" })
+			Assert.NotNull(Program.Find(button));
+	}
+
+	[Fact]
+	public void Each_menu_page_opens_from_the_main_page_and_goes_back()
+	{
+		TestWorld.StartGame();
+		string[] buttons = { "USER LEVELS", "THEMES", "SCORES", "NEWS", "ACHIEVEMENTS", "EXTRAS", "OPTIONS" };
+		State[] pages = { State.LevelGallery, State.Themes, State.Scores, State.News, State.Achievements, State.Customise, State.Options };
+		for (int i = 0; i < buttons.Length; i++) {
+			TestWorld.Do("click " + buttons[i], "wait 1.5");
+			Assert.Equal(pages[i], GameManager.GameState);
+			TestWorld.Do("click BACK", "wait 1.5");
+			Assert.Equal(State.Menu, GameManager.GameState);
+		}
+	}
+
+	[Fact]
+	public void The_profile_page_keeps_a_player_without_a_name_until_one_is_typed()
+	{
+		GameManager.settings.opt_playername = string.Empty;
+		TestWorld.StartGame();
+		TestWorld.Do("click PROFILE", "wait 1.5", "click BACK", "wait 1.5");
+		Assert.Equal(State.Ranks, GameManager.GameState);
+		TestWorld.Do("type 0 ANNA", "click BACK", "wait 1.5");
+		Assert.Equal(State.Menu, GameManager.GameState);
+		Assert.Equal("ANNA", GameManager.settings.opt_playername);
+	}
+
+	[Fact]
+	public void Play_starts_the_chosen_level()
+	{
+		TestWorld.StartGame();
+		TestWorld.Do("click DEFENSE", "click HELLO", "click PLAY", "wait 1.5");
+		Assert.Equal(State.GameSelection, GameManager.GameState);
+		TestWorld.Do("click PLAY");
+		TestWorld.RunUntil(() => Engine.SceneName == "_Level_HELLO", 10);
+		Assert.Equal("HELLO", GameManager.settings.opt_levelname);
+	}
+}
