@@ -35,7 +35,6 @@ public class StartAndMenuTests
 	[Fact]
 	public void The_profile_page_keeps_a_player_without_a_name_until_one_is_typed()
 	{
-		GameManager.settings.opt_playername = string.Empty;
 		TestWorld.StartGame();
 		TestWorld.Do("click PROFILE", "wait 1.5", "click BACK", "wait 1.5");
 		Assert.Equal(State.Ranks, GameManager.GameState);

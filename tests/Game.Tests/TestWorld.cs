@@ -23,11 +23,12 @@ public static class TestWorld
 		Environment.SetEnvironmentVariable("GAME_SERVER", "http://127.0.0.1:" + Server.Port);
 	}
 
-	/// <summary>Starts the game as the Player does, from the first scene to the main menu.</summary>
+	/// <summary>Starts the game as the Player does, on a fresh install, from the first scene to the main menu.</summary>
 	public static void StartGame()
 	{
 		Scenes.RegisterAll();
 		Engine.Reset();
+		PlayerPrefs.DeleteAll();
 		GameManager.GameState = State.Loading;
 		Engine.LoadScene(Scenes.Boot);
 		RunUntil(() => Engine.SceneName == "__Menu" && Program.Find("PLAY") != null, 15);
