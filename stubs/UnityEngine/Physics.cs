@@ -113,7 +113,7 @@ namespace UnityEngine
 				float r = WorldRadius;
 				Vector3 oc = origin - c;
 				float b = PhysicsMath.Dot(oc, dir), cc = PhysicsMath.Dot(oc, oc) - r * r;
-				if (cc <= 0) { t = 0; normal = PhysicsMath.Normalize(oc) * 1f; return true; }
+				if (cc <= 0) return false;  // origin inside: as in Unity, a ray does not hit a collider it starts in
 				float disc = b * b - cc;
 				if (disc < 0) return false;
 				t = -b - (float)Math.Sqrt(disc);
@@ -141,7 +141,7 @@ namespace UnityEngine
 				if (tMin > tMax) return false;
 			}
 			if (tMax < 0) return false;
-			if (tMin < 0) { t = 0; normal = -dir; return true; }  // origin inside the box
+			if (tMin < 0) return false;  // origin inside the box: not hit, as in Unity
 			if (tMin > maxDist) return false;
 			t = tMin;
 			Vector3 n = new Vector3(axis == 0 ? sign : 0, axis == 1 ? sign : 0, axis == 2 ? sign : 0);

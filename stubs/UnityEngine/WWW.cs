@@ -25,12 +25,13 @@ namespace UnityEngine
 		{
 			if (files.Count == 0) return new FormUrlEncodedContent(fields);
 			MultipartFormDataContent m = new MultipartFormDataContent();
-			foreach (KeyValuePair<string, string> f in fields) m.Add(new StringContent(f.Value), f.Key);
+			// Names quoted, as Unity sends them
+			foreach (KeyValuePair<string, string> f in fields) m.Add(new StringContent(f.Value), "\"" + f.Key + "\"");
 			foreach (var f in files)
 			{
 				ByteArrayContent b = new ByteArrayContent(f.data);
 				b.Headers.ContentType = new System.Net.Http.Headers.MediaTypeHeaderValue(f.mimeType);
-				m.Add(b, f.field, f.fileName);
+				m.Add(b, "\"" + f.field + "\"", "\"" + f.fileName + "\"");
 			}
 			return m;
 		}
