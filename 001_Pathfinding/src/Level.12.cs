@@ -141,7 +141,7 @@ public partial class Level : Photon.MonoBehaviour
                 groundTile.parent = transform;                
                 if (yLevel == 1)
                 {
-                    groundTile.name = index + "_" + ((yLevel + depth) - 2).ToString();
+                    groundTile.name = index + "_" + ((yLevel + depth) - 1).ToString();
                 }
                 else
                 {

@@ -975,7 +975,7 @@ public class LevelGenerator : MonoBehaviour
         {
 
             if ((currentLevel.type == 0 && bases.Count == 1 && spawners.Count > 0) || 
-                (currentLevel.type == 1 && bases.Count == 1 && spawners.Count == 1 && locations.Count > 12) ||
+                (currentLevel.type == 1 && bases.Count == 1 && spawners.Count == 1 && locations.Count > 11) ||
                 (currentLevel.type == 2 && bases.Count == 6 && locations.Count > 15))
             {
                 publishError = false;
@@ -1728,6 +1728,8 @@ public class LevelGenerator : MonoBehaviour
             {
                 needsRefresh = true;
                 currentLevel.id = System.Convert.ToInt32(data);
+                StartCoroutine(TakeScreenshot()); // the pictures went up under id -1: again under the new id, then saved again
+                return;
             }
 
             currentLevel.own = 1;
@@ -2433,6 +2435,7 @@ public class LevelGenerator : MonoBehaviour
         {
             ClearCurrentLevel();
             showDeletePanel = false;
+            needsRefresh = true;
         }
         else
         {
