@@ -83,7 +83,7 @@ public static class Scenes
 		splashTexture.texture = Tex("Splash");
 
 		GameObject nmGO = Obj("_NetworkManager", null);
-		Add<PhotonView>(nmGO);
+		Add<PhotonView>(nmGO).viewID = 1;
 		Add<AudioSource>(nmGO);
 		_NetworkManager nm = Add<_NetworkManager>(nmGO);
 		nm.splash = splashTexture;
@@ -130,7 +130,7 @@ public static class Scenes
 		AddLight();
 
 		GameObject menuGO = Obj("_Menu", null);
-		Add<PhotonView>(menuGO);
+		Add<PhotonView>(menuGO).viewID = 2;
 		_Menu menu = Add<_Menu>(menuGO);
 		menu.gameSkin = Skin();
 		menu.mainLogo = Obj("MainLogo", null);
@@ -209,7 +209,7 @@ public static class Scenes
 		levelGO.tag = "Level";
 		Shape(levelGO, "LevelMesh");
 		Box(levelGO, new Vector3(40f, 1f, 40f));
-		Add<PhotonView>(levelGO);
+		Add<PhotonView>(levelGO).viewID = 3;
 		Add<Seeker>(levelGO);
 		Level level = Add<Level>(levelGO);
 		level.LevelName = levelName ?? (UserLevels.selectedUserLevel != null ? UserLevels.selectedUserLevel.name : string.Empty);
