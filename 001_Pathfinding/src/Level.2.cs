@@ -146,6 +146,8 @@ IEnumerator Setup()
 		if (GameManager.settings.opt_playMode == PlayModes.Skirmish) {					// If we are doing a light skirmish game
 			object[] myCustomInitData = { GameManager.m_playerid };						// Send in the unique connection ID so we know who's doing what
 			PhotonNetwork.Instantiate("_NetworkConnector", Vector3.zero, Quaternion.identity, 0, myCustomInitData);	// We don't create game connection objects so we get more in the rooms screen
+			if (PhotonNetwork.isMasterClient && GameManager.connectionList[1].pAI)		// A bot in the second seat (the host started alone) gets its connector from the host, as in Mayhem
+				PhotonNetwork.InstantiateSceneObject("_NetworkConnector", Vector3.zero, Quaternion.identity, 0, new object[] { 1 });
 		} else if (GameManager.settings.opt_playMode == PlayModes.Mayhem) {						// For full Mayhem play
 			object[] myCustomInitData = { GameManager.m_playerid };							// same thing, connection object for networking
 			PhotonNetwork.Instantiate("_NetworkConnector", Vector3.zero, Quaternion.identity, 0, myCustomInitData);	// Load the networking connection for this guy

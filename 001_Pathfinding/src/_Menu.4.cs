@@ -161,7 +161,7 @@ public partial class _Menu : Photon.MonoBehaviour
 					if (fill != s.opt_networkFillAI)
 						_NetworkManager.inst.photonView.RPC("ChangeAI", PhotonTargets.AllBuffered, fill);
 				}
-				GUI.enabled = room != null && (mayhem ? !unevenTeams : room.playerCount == 2);
+				GUI.enabled = room != null && !(mayhem && unevenTeams);
 				if (GUI.Button(new Rect(x + 210, sHeight - 40, 150, 30), "START"))
 					_NetworkManager.inst.LoadNetworkLevel(roomLevel, false);
 				GUI.enabled = true;

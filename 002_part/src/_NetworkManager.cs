@@ -518,6 +518,7 @@ public class _NetworkManager : Photon.MonoBehaviour
 				
 				// SET TO AI VS AI
 				PhotonNetwork.offlineMode = true;
+				GameManager.settings.opt_networkFillAI = true;
 			}
 			////////////////////////////////
 			else if(PhotonNetwork.isMasterClient)
@@ -588,7 +589,7 @@ public class _NetworkManager : Photon.MonoBehaviour
 			yield return null;
 
 			// FILL GAMES WITH AI 
-			if(GameManager.settings.opt_playMode == PlayModes.Mayhem && GameManager.settings.opt_networkFillAI)
+			if(GameManager.settings.opt_networkFillAI)
 			{
 				int loop = GameManager.connectionList.Count;
 				int ai_loop = loop;
