@@ -209,12 +209,16 @@ namespace UnityEngine
 			At(f + DragFrames + 1, new Step { kind = StepKind.MouseUp });
 		}
 
-		/// <summary>One finger: Began in the next frame, Ended in the one after.</summary>
+		/// <summary>One finger: Began in the next frame, Ended in the one after. As on a touch device,
+		/// the first finger also drives the mouse (moved there, button 0 down, then up).</summary>
 		public static void Tap(float x, float y)
 		{
 			int f = Next;
 			At(f, new Step { kind = StepKind.TouchBegin, x = x, y = y });
+			At(f, new Step { kind = StepKind.Move, x = x, y = y });
+			At(f, new Step { kind = StepKind.MouseDown });
 			At(f + 1, new Step { kind = StepKind.TouchEnd, x = x, y = y });
+			At(f + 1, new Step { kind = StepKind.MouseUp });
 		}
 
 		/// <summary>Key down in the next frame, up in the one after.</summary>
