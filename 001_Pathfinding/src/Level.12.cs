@@ -501,7 +501,7 @@ public partial class Level : Photon.MonoBehaviour
             case PlayModes.Defense:
                 if (LoadWaveDetails("NOTHING"))
                 {                    
-                    StartCoroutine(WaveStuffDefense());
+                    StartCoroutine("WaveStuffDefense");
                 }
                 else
                 {
@@ -511,7 +511,7 @@ public partial class Level : Photon.MonoBehaviour
             case PlayModes.Skirmish:
                 if (LoadWaveDetails("NOTHING"))
                 {                    
-                    StartCoroutine(WaveStuffSkirmish());
+                    StartCoroutine("WaveStuffSkirmish");
                 }
                 else
                 {
@@ -521,7 +521,7 @@ public partial class Level : Photon.MonoBehaviour
             case PlayModes.Mayhem:
                 if (LoadWaveDetails("NOTHING"))
                 {                    
-                    StartCoroutine(WaveStuffMayhem());
+                    StartCoroutine("WaveStuffMayhem");
                 }
                 else
                 {

@@ -329,15 +329,15 @@ public partial class Level : Photon.MonoBehaviour {
 		D.Log("Starting Wave Stuff for : " + GameManager.settings.opt_playMode );
 		switch(GameManager.settings.opt_playMode) {
 			case PlayModes.Defense:			
-				if(LoadWaveDetails(LevelName)) StartCoroutine(WaveStuffDefense());
+				if(LoadWaveDetails(LevelName)) StartCoroutine("WaveStuffDefense");
 				else D.Log("*** Problem with Wave data!");
 				break;
 			case PlayModes.Skirmish:			
-				if(LoadWaveDetails(LevelName)) StartCoroutine(WaveStuffSkirmish());
+				if(LoadWaveDetails(LevelName)) StartCoroutine("WaveStuffSkirmish");
 				else D.Log("*** Problem with Wave data!");
 				break;
 			case PlayModes.Mayhem:			
-				if(LoadWaveDetails(LevelName)) StartCoroutine(WaveStuffMayhem());
+				if(LoadWaveDetails(LevelName)) StartCoroutine("WaveStuffMayhem");
 				else D.Log("*** Problem with Wave data!");
 				break;
 		}

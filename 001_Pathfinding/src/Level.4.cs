@@ -636,6 +636,8 @@ public partial class Level : Photon.MonoBehaviour
         tempFinalScore = Mathf.Clamp((((tempAgentsKilledScore) + (tempLivesLeft * 200) + (tempResourcesLeft * 10)) - (tempPlayersKilled * 10)), 0, 10000000);
 
         GameManager.connectionDetails.pScore = tempFinalScore;
+        beatScore = ScoreManager.DidBeatScore(LevelName, GameManager.settings.opt_gameMode, GameManager.connectionDetails.pScore);
+        prevBestScore = ScoreManager.GetBestScore(LevelName, GameManager.settings.opt_gameMode);
         if (UserLevels.selectedUserLevel != null)
         {
             ScoreManager.SaveScore(UserLevels.selectedUserLevel.name.ToUpper(), tempFinalScore, GameManager.settings.opt_gameMode, false, waveNumberEndless, awardedMedal);
@@ -646,8 +648,6 @@ public partial class Level : Photon.MonoBehaviour
         }
 
         previousMedal = ScoreManager.GetMedalName(LevelName, GameManager.settings.opt_gameMode);
-        beatScore = ScoreManager.DidBeatScore(LevelName, GameManager.settings.opt_gameMode, GameManager.connectionDetails.pScore);
-        prevBestScore = ScoreManager.GetBestScore(LevelName, GameManager.settings.opt_gameMode);
 
         if (GameManager.connectionDetails.pWinState == WinState.Win && !forcedEnd)
         {
@@ -951,6 +951,7 @@ public partial class Level : Photon.MonoBehaviour
 
     public void ReduceIncrementer(int index)
     {
+        index = System.Array.FindIndex(units_Players, u => (int)u.m_type == index);	// callers pass the unit type; the price was raised at its HUD slot
         if (index < unitCostIncrementer.Length)
         {
             unitCostIncrementer[index] = Mathf.Clamp(unitCostIncrementer[index] - 1, 0, 1000);

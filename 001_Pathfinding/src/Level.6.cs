@@ -647,7 +647,7 @@ public partial class Level : Photon.MonoBehaviour
 
             if (GameManager.settings.opt_playMode == PlayModes.Defense || PhotonNetwork.offlineMode)
             {
-                if (state == State.Achievements ||
+                if (state == State.Paused ||
                     state == State.FirstPlay ||
                     GameManager.show_firstPurchase ||
                     GameManager.show_firstWaveDiff)

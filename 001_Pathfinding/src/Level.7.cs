@@ -8,7 +8,7 @@ public partial class Level : Photon.MonoBehaviour {
 	void OnGUI()  {
 		
 		// normal calls
-		if (Event.current.type==EventType.Repaint || Event.current.type==EventType.mouseDown || Event.current.type==EventType.mouseUp) {
+		if (Event.current.type==EventType.Repaint || Event.current.type==EventType.mouseDown || Event.current.type==EventType.mouseUp || Event.current.type==EventType.keyDown) {
 			
 			GUI.skin=guiSkin;
 			

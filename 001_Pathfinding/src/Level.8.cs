@@ -148,7 +148,7 @@ public partial class Level : Photon.MonoBehaviour
 		}
 		if(tempLivesLeft > -1){
 			GUI.Label(new Rect(200,78,70,20), tempLivesLeft.ToString(), "UI_RIGHT_10");
-			GUI.Label(new Rect(250,78,120,20), (tempLivesLeft*100).ToString(), "UI_RIGHT_10");
+			GUI.Label(new Rect(250,78,120,20), (tempLivesLeft*200).ToString(), "UI_RIGHT_10");
 		}
 		if(tempResourcesLeft > -1){
 			GUI.Label(new Rect(200,96,70,20), tempResourcesLeft.ToString(), "UI_RIGHT_10");
