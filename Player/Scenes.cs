@@ -456,6 +456,7 @@ public static class Scenes
 		GameObject go = Marker(name);
 		go.tag = "Base";
 		BoxCollider collider = Box(go, Vector3.one);
+		collider.isTrigger = true;	// picked by clicks (Mayhem targets); units walk out of it
 		Seeker seeker = Add<Seeker>(go);
 		GameObject sparks = Obj("Sparks", go.transform);
 		GameObject fire = Obj("Fire", go.transform);

@@ -311,7 +311,6 @@ public class _NetworkManager : Photon.MonoBehaviour
 			while(positionAllocations[r] != 99)
 			{
 				r = UnityEngine.Random.Range(0,positionAllocations.Length);
-				yield return null;
 			}
 			positionAllocations[r] = p;
 		}
