@@ -333,11 +333,11 @@ public partial class Level : Photon.MonoBehaviour {
 				else D.Log("*** Problem with Wave data!");
 				break;
 			case PlayModes.Skirmish:			
-				if(LoadWaveDetails(LevelName)) StartCoroutine(WaveStuffSkirmish());
+				if(LoadWaveDetails(LevelName)) StartCoroutine("WaveStuffSkirmish");
 				else D.Log("*** Problem with Wave data!");
 				break;
 			case PlayModes.Mayhem:			
-				if(LoadWaveDetails(LevelName)) StartCoroutine(WaveStuffMayhem());
+				if(LoadWaveDetails(LevelName)) StartCoroutine("WaveStuffMayhem");
 				else D.Log("*** Problem with Wave data!");
 				break;
 		}

@@ -88,7 +88,7 @@ public class _AIBrain : MonoBehaviour {
 				//Reset defenders ++
 				for (int i=0;i<Level.inst.playerUpdates.Count;i++)
 				{
-					if(Level.inst.playerUpdates[i] != null && (int)Level.inst.playerUpdates[i].m_side == cd.Value.pIndex 
+					if(Level.inst.playerUpdates[i] != null && Level.inst.playerUpdates[i].m_myPlayerID == cd.Value.pIndex 
 					   && Level.inst.playerUpdates[i].m_state == AgentState.Defending 
 					   && Level.inst.playerUpdates[i].Enemy_Target == null)
 					{
@@ -184,7 +184,7 @@ public class _AIBrain : MonoBehaviour {
 			if(st != null)
 			{
 			    bool targetEndBase = Random.Range(1, 11) >= m_randomrangemax;
-			    enemyBase = targetEndBase ? GameManager.connectionList[id].pBaseTransform.position : Level.inst.baseLocations[st.GetCurrentTarget()].position;
+			    enemyBase = targetEndBase ? GameManager.connectionList[id].pBaseTransform.position : st.towerPathList[st.GetCurrentTarget()].target.position;
 			}
 			else
 			{
