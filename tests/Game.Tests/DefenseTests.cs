@@ -82,6 +82,7 @@ public class DefenseTests
 		Assert.True(score > 0);
 		Assert.Equal(score, ScoreManager.GetBestScore("ARROW", GameModes.Classic));
 
+		TestWorld.RunUntil(() => Program.Find("SAVE GLOBAL SCORE") != null, 10);
 		TestWorld.Do("type 0 DEFENDER", "click SAVE GLOBAL SCORE");
 		TestWorld.RunUntil(() => ScoreManager.InternetSaveOK(), 10);
 

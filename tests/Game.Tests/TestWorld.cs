@@ -27,6 +27,7 @@ public static class TestWorld
 	public static void StartGame()
 	{
 		Scenes.RegisterAll();
+		Engine.Frames(3);	// requests of the last test reach their callbacks, as they would in a running game
 		Engine.Reset();
 		PlayerPrefs.DeleteAll();
 		GameManager.GameState = State.Loading;
