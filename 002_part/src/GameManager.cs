@@ -739,9 +739,7 @@ public class UserLevels : MonoBehaviour
         {
             errorImage = (Texture2D)Resources.Load("UI/Thumbnail_Error", typeof(Texture2D));
         }
-        galleryReady = false;
-        galleryErrorInternet = false;
-        userLevelGallery = new List<UserLevel>();
+        ClearGalleryForSearch();
         WWWForm form = new WWWForm();
         form.AddField( "userid", GameManager.personalIdentifier );
         form.AddField("order", themeSortCodes[GameManager.settings.opt_sortLevelID]);
