@@ -653,7 +653,7 @@ public class ScoreManager
 		WWWForm form = new WWWForm();
 		// In a human-versus Skirmish the master client's device id is connectionList[0], so the
 		// two ids are swapped on the other client to keep userid as the local player.
-		if(GameManager.settings.opt_playMode == PlayModes.Skirmish && GameManager.settings.opt_versus == Versus.Human)
+		if(GameManager.settings.opt_playMode == PlayModes.Skirmish && GameManager.settings.opt_versus == Versus.Human && !PhotonNetwork.offlineMode)
 		{
 			if(PhotonNetwork.isMasterClient)
 			{

@@ -1,4 +1,6 @@
-// Stand-in for Photon PUN (classic): PhotonNetwork, in-process with no server; every room operation, RPC and instantiation goes through Dispatch.
+// Stand-in for Photon PUN (classic): PhotonNetwork. Every room operation, RPC and instantiation goes through Dispatch;
+// online, the relay (PhotonLink) carries them to the other clients and what they send comes through Dispatch too.
+// Offline mode stays in this process.
 using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
@@ -28,7 +30,13 @@ public enum PhotonEventCode
 	SetRoomVisible,
 	Rpc,
 	Instantiate,
-	Destroy
+	Destroy,
+	// with the relay only
+	Hello,
+	Welcome,
+	CreateRoomFailed,
+	JoinRoomFailed,
+	RemoveRPCs
 }
 
 // One room operation, RPC or instantiation. Client names the client it comes from, Actor its actor number.
@@ -82,9 +90,18 @@ public static class PhotonNetwork
 	public static int sendRateOnSerialize = 10;
 	public static bool isMessageQueueRunning = true;
 
-	// Hidden persistent object that runs the delayed connect.
+	// Hidden persistent object that runs the delayed connect and, once a frame, hands what the relay sent to Dispatch.
 	class Handler : UnityEngine.MonoBehaviour
 	{
+		void Update()
+		{
+			if (!PhotonLink.Open)
+				return;
+			PhotonEvent e;
+			while (isMessageQueueRunning && PhotonLink.Open && (e = PhotonLink.Receive()) != null)
+				Dispatch(e);
+			PhotonLink.Pace();
+		}
 	}
 
 	public static bool offlineMode
@@ -97,6 +114,7 @@ public static class PhotonNetwork
 			if (currentRoom != null)
 				LeaveRoom();
 			state = ConnectionState.Disconnected;
+			PhotonLink.Close();
 			offline = value;
 			player.ID = value ? 1 : -1;
 		}
@@ -119,7 +137,7 @@ public static class PhotonNetwork
 
 	public static bool connected { get { return connectionState == ConnectionState.Connected; } }
 
-	public static double time { get { return Time.realtimeSinceStartup; } }
+	public static double time { get { return PhotonLink.Open ? PhotonLink.Time : Time.realtimeSinceStartup; } }
 
 	public static string playerName
 	{
@@ -156,8 +174,13 @@ public static class PhotonNetwork
 		yield return null;
 		if (state != ConnectionState.Connecting)
 			yield break;
-		state = ConnectionState.Connected;   // and in the lobby
-		SendToAll("OnReceivedRoomListUpdate");
+		if (!PhotonLink.Connect())
+		{
+			state = ConnectionState.Disconnected;
+			SendToAll("OnFailedToConnectToPhoton");
+			yield break;
+		}
+		PhotonLink.Send(new PhotonEvent { Code = PhotonEventCode.Hello });   // Welcome puts this client in the lobby
 	}
 
 	public static void Disconnect()
@@ -167,6 +190,8 @@ public static class PhotonNetwork
 		state = ConnectionState.Disconnected;
 		offline = false;
 		player.ID = -1;
+		PhotonLink.Close();
+		rooms.Clear();
 	}
 
 	public static RoomInfo[] GetRoomList()
@@ -181,7 +206,7 @@ public static class PhotonNetwork
 			SendToAll("OnPhotonCreateRoomFailed");
 			return;
 		}
-		Dispatch(new PhotonEvent
+		PhotonEvent e = new PhotonEvent
 		{
 			Code = PhotonEventCode.CreateRoom,
 			Room = roomName ?? System.Guid.NewGuid().ToString(),
@@ -190,7 +215,12 @@ public static class PhotonNetwork
 			MaxPlayers = maxPlayers,
 			Properties = customRoomProperties,
 			Actor = 1
-		});
+		};
+		// Online the relay hands out the actor number and sends the room back to every client.
+		if (offline)
+			Dispatch(e);
+		else
+			PhotonLink.Send(e);
 	}
 
 	public static void JoinRoom(string roomName)
@@ -201,7 +231,11 @@ public static class PhotonNetwork
 			SendToAll("OnPhotonJoinRoomFailed");
 			return;
 		}
-		Dispatch(new PhotonEvent { Code = PhotonEventCode.JoinRoom, Room = roomName, Actor = r.nextActor });
+		PhotonEvent e = new PhotonEvent { Code = PhotonEventCode.JoinRoom, Room = roomName, Actor = r.nextActor };
+		if (offline)
+			Dispatch(e);
+		else
+			PhotonLink.Send(e);
 	}
 
 	public static void LeaveRoom()
@@ -247,16 +281,19 @@ public static class PhotonNetwork
 				Dispatch(new PhotonEvent { Code = PhotonEventCode.Destroy, ViewID = view.viewID });
 	}
 
-	// No buffer is kept: every buffered RPC was delivered to this client when it was sent.
+	// The relay keeps the room's buffered RPCs for joiners; these drop the ones the player sent.
 	public static void RemoveAllBufferedMessages(PhotonPlayer owner)
 	{
+		RemoveRPCs(owner);
 	}
 
 	public static void RemoveRPCs(PhotonPlayer owner)
 	{
+		if (!offline && currentRoom != null)
+			PhotonLink.Send(new PhotonEvent { Code = PhotonEventCode.RemoveRPCs, Room = currentRoom.name, Actor = owner.ID });
 	}
 
-	// Outgoing traffic per group; nothing leaves this process.
+	// Outgoing traffic per group; the events sent meanwhile are this client's own, so they go out as they come.
 	public static void SetSendingEnabled(int group, bool enabled)
 	{
 	}
@@ -307,12 +344,14 @@ public static class PhotonNetwork
 		return r;
 	}
 
-	// The one way in for room operations, RPCs and instantiations. It applies the event here;
-	// a relay between clients would forward the same events from here, and the receiving side
-	// passes them to Dispatch too (events from another client have another Client).
+	// The one way in for room operations, RPCs and instantiations. It applies the event here and
+	// online sends this client's own to the relay, which forwards them; the receiving side passes
+	// them to Dispatch too (events from another client have another Client).
 	public static void Dispatch(PhotonEvent e)
 	{
 		bool mine = e.Client == LocalClient;
+		if (mine && !offline && e.Code >= PhotonEventCode.LeaveRoom && e.Code <= PhotonEventCode.Destroy)
+			PhotonLink.Send(e);
 		Room r = FindRoom(e.Room);
 		PhotonPlayer p;
 		PhotonView view;
@@ -417,6 +456,20 @@ public static class PhotonNetwork
 			views.Remove(e.ViewID);
 			if (view != null)
 				UnityEngine.Object.Destroy(view.gameObject);
+			break;
+
+		case PhotonEventCode.Welcome:
+			state = ConnectionState.Connected;   // and in the lobby; the room list follows
+			rooms.Clear();
+			SendToAll("OnReceivedRoomListUpdate");
+			break;
+
+		case PhotonEventCode.CreateRoomFailed:
+			SendToAll("OnPhotonCreateRoomFailed");
+			break;
+
+		case PhotonEventCode.JoinRoomFailed:
+			SendToAll("OnPhotonJoinRoomFailed");
 			break;
 		}
 	}

@@ -1,19 +1,9 @@
-using System.Collections;
 using System.Linq;
 using UnityEngine;
 using Xunit;
 
 public class OnlineTests
 {
-	// What a relay would deliver from BOB, another client: the event passes through the one dispatch point.
-	static void FromBob(PhotonEvent e, int actor)
-	{
-		e.Client = "bob";
-		e.Actor = actor;
-		e.ActorName = "BOB|BOB-ID|GB|0|2|1";
-		PhotonNetwork.Dispatch(e);
-	}
-
 	[Fact]
 	public void A_host_alone_fills_a_Mayhem_room_with_bots_and_the_match_runs_through_the_network_calls()
 	{
@@ -46,56 +36,142 @@ public class OnlineTests
 
 		TestWorld.Do("clickat 621 373");
 		TestWorld.RunUntil(() => Level.inst.waveNumber >= 1, 60);
+
+		// the game against the bot goes on the versus-computer ladder
+		TestWorld.Do("key Equals");
+		TestWorld.RunUntil(() => GameManager.GameState == State.GameOver, 300);
+		TestWorld.RunUntil(() => ScoreManager.scoresSavedInternet, 10);
+		var saved = System.Text.Json.Nodes.JsonNode.Parse(System.IO.File.ReadAllText(System.IO.Path.Combine(TestWorld.Server.DataDir, "state.json")));
+		var posts = saved["posts"]["post_score_skirmish"].AsArray();
+		Assert.Equal("0", (string)posts[posts.Count - 1]["human"]);
+	}
+
+	static readonly string[] SkirmishOnline = { "click SKIRMISH", "click ANGLES", "click HUMAN - ONLINE", "click PLAY", "wait 1.5", "click PLAY", "wait 1.5" };
+	static readonly string[] MayhemOnline = { "click MAYHEM", "click BOXED", "click HUMANS/BOTS - ONLINE", "click 2 TEAMS", "click PLAY", "wait 1.5", "click PLAY", "wait 1.5" };
+
+	static void RunUntilShown(string text)
+	{
+		TestWorld.RunUntil(() => Program.Find(text) != null, 30);
+	}
+
+	[Fact]
+	public void Two_Players_play_an_online_Skirmish_to_the_same_result_and_a_rematch()
+	{
+		TestWorld.StartGame();
+		GameManager.settings.opt_playername = "ANNA";
+		TestWorld.Do(SkirmishOnline);
+		TestWorld.Do("click HOST GAME", "wait 3");
+		using (OtherPlayer ben = new OtherPlayer("BEN")) {
+			// BEN finds ANNA's room in JOIN GAME and joins it; both lobbies list both names and both chats
+			ben.Do(SkirmishOnline);
+			ben.Do("click JOIN GAME");
+			ben.WaitFor("ANNA");
+			ben.Do("click JOIN");
+			ben.WaitFor("WAITING FOR THE HOST TO START");
+			ben.WaitFor("ANGLES - SKIRMISH   2/2 PLAYERS");
+			RunUntilShown("BEN");
+			Assert.NotNull(Program.Find("ANGLES - SKIRMISH   2/2 PLAYERS"));
+			TestWorld.Do("type 0 hi ben", "click SEND");
+			ben.Do("type 0 hello anna", "click SEND");
+			ben.WaitFor("ANNA: HI BEN");
+			RunUntilShown("BEN: HELLO ANNA");
+
+			// both ready: the match runs on both, each side's waves walk on the other
+			TestWorld.Do("click START");
+			TestWorld.RunUntil(() => Engine.SceneName == "_Level_ANGLES" && GameManager.GameState == State.Intro, 20);
+			ben.WaitFor("READY");
+			ben.Do("clickat 621 325");
+			TestWorld.Do("clickat 621 373");
+			TestWorld.RunUntil(() => GameManager.GameState == State.Game, 10);
+			ConnectionDetails anna = GameManager.connectionList[0], opponent = GameManager.connectionList[1];
+			Assert.Equal("BEN", opponent.pName);
+			Assert.False(opponent.pAI);
+			Assert.Contains(Level.inst.networkConnectors, c => c.GetComponent<PhotonView>().owner == opponent.pNetworkPlayerID);
+			ben.WaitFor("01/20");
+
+			// neither defends: lives run out on both sides, and both result pages name the same winner
+			TestWorld.RunUntil(() => GameManager.GameState == State.GameOver, 240);
+			Assert.NotEqual(anna.pLives, opponent.pLives);
+			bool annaWon = anna.pLives > opponent.pLives;
+			Assert.NotNull(Program.Find(annaWon ? "C O N G R A T U L A T I O N S !" : "Y O U   L O S E   ! !"));
+			ben.WaitFor(annaWon ? "Y O U   L O S E   ! !" : "C O N G R A T U L A T I O N S !");
+
+			// BEN asks for a re-match: the master starts it on both; BEN quits in the middle of it
+			ben.Do("click RE-MATCH");
+			TestWorld.RunUntil(() => GameManager.GameState == State.Intro, 20);
+			ben.WaitFor("READY");
+			ben.Do("clickat 621 325");
+			TestWorld.Do("clickat 621 373");
+			TestWorld.RunUntil(() => GameManager.GameState == State.Game, 10);
+			ben.Quit();
+			RunUntilShown("BEN DISCONNECTED AND IS NOW AI CONTROLLED");
+			Assert.True(opponent.pAI);
+		}
+	}
+
+	[Fact]
+	public void When_the_host_leaves_a_team_Mayhem_the_joiner_takes_over_and_a_bot_takes_the_seat()
+	{
+		TestWorld.StartGame();
+		GameManager.settings.opt_playername = "ANNA";
+		using (OtherPlayer ben = new OtherPlayer("BEN")) {
+			ben.Do(MayhemOnline);
+			ben.Do("click 4", "click HOST GAME");
+			ben.WaitFor("BOXED - MAYHEM   1/4 PLAYERS");
+			TestWorld.Do(MayhemOnline);
+			TestWorld.Do("click JOIN GAME", "wait 2", "click MAYHEM");
+			RunUntilShown("JOIN");
+			TestWorld.Do("wait 1", "click JOIN");	// once the list has slid in
+			TestWorld.RunUntil(() => GameManager.preConnectionList.Count == 2, 10);
+			Assert.Equal(State.LobbyMayhem, GameManager.GameState);
+			Assert.False(PhotonNetwork.isMasterClient);
+
+			// the host's team switches are seen here
+			ConnectionDetails host = GameManager.preConnectionList[0];
+			int team = host.pTeam;
+			ben.Do("click SWITCH TEAM");
+			TestWorld.RunUntil(() => host.pTeam != team, 10);
+			ben.Do("click SWITCH TEAM");
+			TestWorld.RunUntil(() => host.pTeam == team, 10);
+			ben.Do("click START");
+			TestWorld.RunUntil(() => Engine.SceneName == "_Level_BOXED" && GameManager.GameState == State.Intro, 30);
+			Assert.Equal(4, GameManager.connectionList.Count);
+			Assert.Equal(2, GameManager.connectionList.Values.Count(c => c.pAI));
+			Assert.Same(host, GameManager.connectionList[0]);
+			Assert.Equal("BEN", host.pName);
+			ben.WaitFor("READY");
+			ben.Do("clickat 621 373");
+			TestWorld.Do("clickat 621 325", "wait 1");		// ANNA's ready box, second row
+			Assert.Equal(State.Game, GameManager.GameState);
+
+			ben.Quit();
+			RunUntilShown("BEN DISCONNECTED AND IS NOW AI CONTROLLED");
+			Assert.True(PhotonNetwork.isMasterClient);
+			Assert.True(host.pAI);
+			Assert.True(Level.inst.aiBrain.enabled);
+		}
 	}
 
 	[Fact]
 	public void Joining_a_room_that_has_gone_shows_the_failure_message()
 	{
 		TestWorld.StartGame();
-		TestWorld.Do("click SKIRMISH", "click ANGLES", "click HUMAN - ONLINE", "click PLAY", "wait 1.5", "click PLAY", "wait 1.5", "click JOIN GAME", "wait 2");
-		string room = "ANGLES,BOB,GB,0,0,BOB-ID,,-1,@@S";
-		FromBob(new PhotonEvent { Code = PhotonEventCode.CreateRoom, Room = room, Visible = true, Open = true, MaxPlayers = 2, Properties = new Hashtable() }, 1);
-		TestWorld.Do("wait 0.5");
-		Assert.NotNull(Program.Find("JOIN"));
-		FromBob(new PhotonEvent { Code = PhotonEventCode.LeaveRoom, Room = room }, 1);
-
-		_NetworkManager.inst.JoinGame(room, "BOB");		// what JOIN does, a moment late
+		using (OtherPlayer ben = new OtherPlayer("BEN")) {
+			ben.Do(SkirmishOnline);
+			ben.Do("click HOST GAME");
+			ben.WaitFor("ANGLES - SKIRMISH   1/2 PLAYERS");
+			TestWorld.Do(SkirmishOnline);
+			TestWorld.Do("click JOIN GAME");
+			RunUntilShown("JOIN");
+			string room = _NetworkManager.inst.roomListSkirmish[0].name;
+			ben.Quit();
+			System.Threading.Thread.Sleep(1000);		// the room is gone from the relay; this game has not heard yet
+			_NetworkManager.inst.JoinGame(room, "BEN");	// what JOIN does, a moment late
+		}
 		TestWorld.Do("wait 0.5");
 		Assert.Null(PhotonNetwork.room);
 		Assert.NotNull(Program.Find("COULD NOT JOIN THAT GAME"));
 		TestWorld.Do("wait 3.5");
 		Assert.Null(Program.Find("COULD NOT JOIN THAT GAME"));
-	}
-
-	[Fact]
-	public void When_the_host_leaves_a_match_the_joiner_takes_over_and_a_bot_takes_the_seat()
-	{
-		TestWorld.StartGame();
-		GameManager.settings.opt_playername = "ANNA";
-		TestWorld.Do("click SKIRMISH", "click ANGLES", "click HUMAN - ONLINE", "click PLAY", "wait 1.5", "click PLAY", "wait 1.5", "click JOIN GAME", "wait 2");
-		Hashtable props = new Hashtable { { "type", "skirmish" }, { "numPlayers", "2" }, { "fillAI", "0" }, { "teams", "0" }, { "placement", "0" }, { "waves", "20" }, { "levelid", "-1" } };
-		FromBob(new PhotonEvent { Code = PhotonEventCode.CreateRoom, Room = "ANGLES,BOB,GB,0,0,BOB-ID,,-1,@@S", Visible = true, Open = true, MaxPlayers = 2, Properties = props }, 1);
-		TestWorld.Do("wait 0.5", "click JOIN");
-		PhotonPlayer bob = PhotonNetwork.playerList.First(p => p.ID == 1);
-		FromBob(new PhotonEvent { Code = PhotonEventCode.Rpc, ViewID = 1, Method = "AddPlayer", Target = PhotonTargets.AllBuffered, Args = new object[] { bob } }, 1);
-		TestWorld.Do("wait 2");
-		Assert.Equal(State.LobbySkirmish, GameManager.GameState);
-		Assert.False(PhotonNetwork.isMasterClient);
-
-		FromBob(new PhotonEvent { Code = PhotonEventCode.Rpc, ViewID = 1, Method = "LoadLevelAll", Target = PhotonTargets.All, Args = new object[] { "ANGLES", false } }, 1);
-		TestWorld.Do("wait 5");
-		Assert.Equal("_Level_ANGLES", Engine.SceneName);
-		Assert.Equal("BOB", GameManager.connectionList[0].pName);
-		Assert.Equal(1, GameManager.m_playerid);
-		FromBob(new PhotonEvent { Code = PhotonEventCode.Rpc, ViewID = 3, Method = "UpdateReadyState", Target = PhotonTargets.All, Args = new object[] { bob, true } }, 1);
-		TestWorld.Do("clickat 621 325", "wait 1");		// ANNA's ready box, second row
-		Assert.Equal(State.Game, GameManager.GameState);
-
-		FromBob(new PhotonEvent { Code = PhotonEventCode.LeaveRoom, Room = PhotonNetwork.room.name }, 1);
-		TestWorld.Do("wait 1");
-		Assert.True(PhotonNetwork.isMasterClient);
-		Assert.True(GameManager.connectionList[0].pAI);
-		Assert.True(Level.inst.aiBrain.enabled);
-		Assert.NotNull(Program.Find("BOB DISCONNECTED AND IS NOW AI CONTROLLED"));
 	}
 }

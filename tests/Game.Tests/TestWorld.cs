@@ -6,12 +6,13 @@ using Xunit;
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 /// <summary>
-/// One world for all tests: a fresh data folder (GAME_DATA) and the level server stand-in on a
-/// free loopback port (GAME_SERVER), both set before the game first reads them.
+/// One world for all tests: a fresh data folder (GAME_DATA), the level server stand-in (GAME_SERVER)
+/// and the Photon relay (PHOTON_SERVER) on free loopback ports, all set before the game first reads them.
 /// </summary>
 public static class TestWorld
 {
 	public static readonly LevelServer Server;
+	public static readonly PhotonRelay Relay;
 	public static readonly string DataDir;
 
 	static TestWorld()
@@ -21,6 +22,8 @@ public static class TestWorld
 		Environment.SetEnvironmentVariable("GAME_DATA", Path.Combine(DataDir, "player"));
 		Server = LevelServer.Start(0, Path.Combine(DataDir, "server"));
 		Environment.SetEnvironmentVariable("GAME_SERVER", "http://127.0.0.1:" + Server.Port);
+		Relay = PhotonRelay.Start(0);
+		Environment.SetEnvironmentVariable("PHOTON_SERVER", "127.0.0.1:" + Relay.Port);
 	}
 
 	/// <summary>Starts the game as the Player does, on a fresh install, from the first scene to the main menu.</summary>
@@ -29,6 +32,7 @@ public static class TestWorld
 		Scenes.RegisterAll();
 		Engine.Frames(3);	// requests of the last test reach their callbacks, as they would in a running game
 		Engine.Reset();
+		PhotonNetwork.Disconnect();		// a new start has no connection
 		PlayerPrefs.DeleteAll();
 		GameManager.GameState = State.Loading;
 		Engine.LoadScene(Scenes.Boot);
