@@ -86,8 +86,14 @@ public class OnlineTests
 			ConnectionDetails anna = GameManager.connectionList[0], opponent = GameManager.connectionList[1];
 			Assert.Equal("BEN", opponent.pName);
 			Assert.False(opponent.pAI);
-			Assert.Contains(Level.inst.networkConnectors, c => c.GetComponent<PhotonView>().owner == opponent.pNetworkPlayerID);
 			ben.WaitFor("01/20");
+
+			// BEN buys a grunt for a spot on his side (his camera is turned round): it walks here as his
+			Level.inst.cameraNull.eulerAngles += new Vector3(0, 180, 0);
+			Vector3 spot = Camera.main.WorldToScreenPoint(Level.inst.placementLocations.First(p => p.name == "38_1").pos);
+			Level.inst.cameraNull.eulerAngles -= new Vector3(0, 180, 0);
+			ben.Do("key Alpha1", string.Format(System.Globalization.CultureInfo.InvariantCulture, "tap {0} {1}", spot.x, spot.y));
+			TestWorld.RunUntil(() => Level.inst.playerUpdates.Any(u => u != null && u.photonView.owner == opponent.pNetworkPlayerID), 10);
 
 			// neither defends: lives run out on both sides, and both result pages name the same winner
 			TestWorld.RunUntil(() => GameManager.GameState == State.GameOver, 240);
