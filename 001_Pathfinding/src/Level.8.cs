@@ -12,6 +12,7 @@ public partial class Level : Photon.MonoBehaviour
 		int rateX = 0;
 		Vector2 mPos = Input.mousePosition;
 		if(GameManager.isIpadRetina) mPos *= 0.5f;
+		else mPos = new Vector2(mPos.x / GUI.matrix.m00, sHeight - (Screen.height - mPos.y) / GUI.matrix.m11);	// into the units the level GUI is drawn in
 	
 	    if (new Rect(pX, (sHeight - (sHeight / 2 + posY + 57)), 148, 38).Contains(mPos)) {
 			if(mPos.x > pX+120)			rateX = 5;

@@ -50,7 +50,7 @@ public class DefenseTests
 	}
 
 	[Fact]
-	public void A_whole_game_ends_in_the_score_table_with_the_best_score_saved_and_on_the_server_leaderboard()
+	public void A_whole_game_ends_in_the_score_table_with_the_best_score_and_rating_saved_and_on_the_server_leaderboard()
 	{
 		StartLevel("ARROW", "CLASSIC");
 		Level level = Level.inst;
@@ -78,6 +78,7 @@ public class DefenseTests
 		PlayUntil(() => Program.Find("EXIT TO MENU") != null, 30);
 		Assert.Equal(State.GameOver, GameManager.GameState);
 		Assert.NotNull(Program.Find("Y O U   L O S E   ! !"));
+		TestWorld.Do("clickat 650 239");	// the fourth of the five stars in the rating box
 		int score = me.pScore;
 		Assert.True(score > 0);
 		Assert.Equal(score, ScoreManager.GetBestScore("ARROW", GameModes.Classic));
@@ -91,6 +92,7 @@ public class DefenseTests
 		TestWorld.RunUntil(() => Engine.SceneName == "__Menu" && Program.Find("DEFENSE") != null, 15);
 		TestWorld.Do("click DEFENSE", "click ARROW", "click CLASSIC", "click PLAY", "wait 1.5");
 		Assert.NotNull(Program.Find("BEST SCORE: " + score));
+		Assert.NotNull(Program.Find("YOUR RATING: 4"));
 		TestWorld.Do("click BACK", "wait 1.5", "click SCORES", "wait 1", "click ARROW", "wait 1", "click CLASSIC");
 		TestWorld.RunUntil(() => ScoreManager.scoresReady && ScoreManager.scores.Any(s => s.name == "DEFENDER" && s.score == score), 10);
 	}
