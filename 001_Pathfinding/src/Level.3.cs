@@ -41,7 +41,7 @@ public partial class Level : Photon.MonoBehaviour {
 			}
 		}
 		//End level if the player has insufficient credits to buy anymore units and has no units left.
-		if(GameManager.settings.opt_playMode == PlayModes.Defense && resources[GameManager.m_playerid] < 10 && playerUpdates.Count == 0) {
+		if(GameManager.GameState != State.PreGameOver && GameManager.settings.opt_playMode == PlayModes.Defense && resources[GameManager.m_playerid] < 10 && playerUpdates.Count == 0) {
 			forcedEnd = true;
 			EndGame();
 		}

@@ -166,6 +166,25 @@ public class DefenseTests
 	}
 
 	[Fact]
+	public void Lives_running_out_with_few_cubes_left_and_a_unit_standing_is_a_loss_not_out_of_cubes()
+	{
+		StartLevel("ARROW", "LIMITED CUBES");
+		Level level = Level.inst;
+		TestWorld.Do("key Alpha1");
+		TapTile("19_0_2");
+		PlayUntil(() => level.playerUpdates.Count == 1 && Playing(), 5);
+		// kills earn nothing in LIMITED CUBES: 5 cubes left, the grunt the only unit until the end takes it off the field
+		level.resources[0] = 5;
+		TestWorld.Do("wait 1");
+		for (int i = 0; i < 10; i++) {
+			level.RemoveLife(0, 1);
+			PlayUntil(() => Playing() || GameManager.GameState == State.PreGameOver, 5);
+		}
+		PlayUntil(() => Program.Find("EXIT TO MENU") != null, 30);
+		Assert.NotNull(Program.Find("Y O U   L O S E   ! !"));
+	}
+
+	[Fact]
 	public void A_bonus_package_lands_on_the_unit_at_its_spot_fills_a_slot_and_the_slot_button_uses_it()
 	{
 		StartLevel("HELLO", "LIMITED PLAYERS");
