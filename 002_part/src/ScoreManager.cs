@@ -433,7 +433,7 @@ public class ScoreManager
 	/// </summary>
 	public static void AssignScoresAgainst(string scores)
 	{
-		string []lscores = scores.Split(","[0]);
+		string []lscores = scores.Split(new char[] {','}, System.StringSplitOptions.RemoveEmptyEntries);
 		foreach(string item in lscores)
 		{
 			string []tempStat = item.Split(":"[0]);

@@ -50,4 +50,12 @@ public class CoreTests
 		Assert.Contains(results, r => r.ok);
 		Assert.Contains(results, r => !r.ok);
 	}
+
+	[Fact]
+	public void An_empty_scores_against_reply_as_from_a_server_with_no_scores_adds_nothing()
+	{
+		int before = ScoreManager.localScores.Count;
+		ScoreManager.AssignScoresAgainst(string.Empty);
+		Assert.Equal(before, ScoreManager.localScores.Count);
+	}
 }
