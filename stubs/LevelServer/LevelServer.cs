@@ -253,16 +253,17 @@ public class LevelServer
 					return Leaderboard(r, "post_score", d => I(d, "gamemode") == mode,
 						(d, own) => string.Format("{0}:{1}:{2}:{3}", S(d, "name"), S(d, "score"), d["userid"], S(d, "country")));
 				}
+			// mode is the tab: 0 all games, 1 against the computer / individual, 2 against humans / teams
 			case "/scores/v11_scores_skirmish.php":
 				{
 					int mode = r.Int("mode");
-					return Leaderboard(r, "post_score_skirmish", d => I(d, "human") == mode,
+					return Leaderboard(r, "post_score_skirmish", d => mode == 0 || I(d, "human") == mode - 1,
 						(d, own) => string.Format("{0}:{1}:{2}:{3}", S(d, "name"), S(d, "score"), own ? 1 : 0, S(d, "country")));
 				}
 			case "/scores/v11_scores_mayhem.php":
 				{
 					int mode = r.Int("mode");
-					return Leaderboard(r, "post_score_mayhem", d => I(d, "teams") == mode,
+					return Leaderboard(r, "post_score_mayhem", d => mode == 0 || I(d, "teams") == mode - 1,
 						(d, own) => string.Format("{0}:{1}:{2}:{3}:{4}", S(d, "name"), S(d, "score"), own ? 1 : 0, S(d, "country"),
 							int.TryParse(S(d, "platform"), out int plat) ? plat : 99));
 				}

@@ -167,6 +167,34 @@ public class SkirmishMayhemTests
 	}
 
 	[Fact]
+	public void A_Skirmish_lost_on_lives_with_the_higher_score_is_listed_under_VS_AI()
+	{
+		StartSkirmish();
+		// a grunt by the player's base earns cubes; the computer is down to its last life when the player's run out
+		ConnectionDetails me = GameManager.connectionList[0];
+		Transform tile = Level.inst.transform.Cast<Transform>().Where(t => Level.inst.CanPlace(t.name)).OrderBy(t => Vector3.Distance(t.position, me.pBaseTransform.position)).First();
+		Vector3 p = Camera.main.WorldToScreenPoint(tile.position + Vector3.up * tile.localScale.y);
+		TestWorld.Do("key Alpha1", string.Format(CultureInfo.InvariantCulture, "tap {0} {1}", p.x, p.y));
+		TestWorld.RunUntil(() => Level.inst.resources[0] > 110, 120);
+		while (Level.inst.lives[1] > 1)
+			Level.inst.RemoveLife(1, 0);
+		while (Level.inst.lives[0] > 0)
+			Level.inst.RemoveLife(0, 1);
+		TestWorld.RunUntil(() => GameManager.GameState == State.GameOver && ScoreManager.InternetSaveOK(), 20);
+		Assert.True(me.pScore > GameManager.connectionList[1].pScore);
+		Assert.NotNull(Program.Find("Y O U   L O S E   ! !"));
+
+		TestWorld.Do("click EXIT TO MENU");
+		TestWorld.RunUntil(() => Engine.SceneName == "__Menu" && Program.Find("SCORES") != null, 15);
+		TestWorld.Do("click SCORES", "wait 1.5", "click VS AI");
+		TestWorld.RunUntil(() => ScoreManager.skirmishScoresReady, 10);
+		Assert.Contains(ScoreManager.skirmishScores, r => r.own && r.score >= me.pScore);
+		TestWorld.Do("click VS HUMAN");
+		TestWorld.RunUntil(() => ScoreManager.skirmishScoresReady, 10);
+		Assert.DoesNotContain(ScoreManager.skirmishScores, r => r.own);
+	}
+
+	[Fact]
 	public void The_computer_places_its_units_by_its_own_base_or_by_the_base_it_attacks()
 	{
 		StartMayhem("INDIVIDUAL", "3", "OMG");
