@@ -245,7 +245,7 @@ public class LevelServer
 			case "/scores/test/latest_news.php": return ReadSeedText("news.json");
 
 			case "/scores/post_score.php": return Keep(r, "post_score", "userid", "level_name", "score", "gamemode", "medal");
-			case "/scores/post_score_skirmish.php": return Keep(r, "post_score_skirmish", "userid", "level_name", "score", "scoreagainst", "human", "lives_left");
+			case "/scores/post_score_skirmish.php": return Keep(r, "post_score_skirmish", "userid", "level_name", "score", "scoreagainst", "human", "lives_left", "lives_stolen");
 			case "/scores/post_score_mayhem.php": return Keep(r, "post_score_mayhem", "userid", "level_name", "score", "teams", "win", "lives_lost");
 			case "/scores/v11_scores_defense.php":
 				{
@@ -424,16 +424,20 @@ public class LevelServer
 		string List(int human) => JsonSerializer.Serialize(mine.Where(d => I(d, "human") == human).GroupBy(d => Key(d, "level_name")).Select(g =>
 		{
 			var t = Totals(g);
-			int wins = g.Count(d => I(d, "score") > I(d, "scoreagainst"));
+			int wins = g.Count(d => Outcome(d) > 0);
 			t["perc"] = wins * 100 / g.Count();
 			t["wins"] = wins;
-			t["losses"] = g.Count(d => I(d, "score") < I(d, "scoreagainst"));
-			t["draws"] = g.Count(d => I(d, "score") == I(d, "scoreagainst"));
+			t["losses"] = g.Count(d => Outcome(d) < 0);
+			t["draws"] = g.Count(d => Outcome(d) == 0);
 			t["lives"] = g.Sum(d => I(d, "lives_left"));
 			return t.ToDictionary(kv => kv.Key, kv => kv.Value.ToString());
 		}));
 		return List(1) + "|" + List(0);
 	}
+
+	/// <summary>A Skirmish game as the game's end page decides it: the side with no lives left loses to one with lives, else the higher score wins (lives_stolen is the opponent's lives left).</summary>
+	static int Outcome(Dictionary<string, string> d) => (I(d, "lives_left") > 0) != (I(d, "lives_stolen") > 0)
+		? (I(d, "lives_left") > 0 ? 1 : -1) : Math.Sign(I(d, "score") - I(d, "scoreagainst"));
 
 	/// <summary>Individual list '|' teams list.</summary>
 	string MayhemStats(string user)

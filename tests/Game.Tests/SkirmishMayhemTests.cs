@@ -167,9 +167,10 @@ public class SkirmishMayhemTests
 	}
 
 	[Fact]
-	public void A_Skirmish_lost_on_lives_with_the_higher_score_is_listed_under_VS_AI()
+	public void A_Skirmish_lost_on_lives_with_the_higher_score_is_listed_under_VS_AI_and_counted_a_loss()
 	{
 		StartSkirmish();
+		int[] before = AnglesWinsAndLosses();
 		// a grunt by the player's base earns cubes; the computer is down to its last life when the player's run out
 		ConnectionDetails me = GameManager.connectionList[0];
 		Transform tile = Level.inst.transform.Cast<Transform>().Where(t => Level.inst.CanPlace(t.name)).OrderBy(t => Vector3.Distance(t.position, me.pBaseTransform.position)).First();
@@ -192,6 +193,15 @@ public class SkirmishMayhemTests
 		TestWorld.Do("click VS HUMAN");
 		TestWorld.RunUntil(() => ScoreManager.skirmishScoresReady, 10);
 		Assert.DoesNotContain(ScoreManager.skirmishScores, r => r.own);
+		TestWorld.RunUntil(() => ScoreManager.skirmishStatsReady, 10);
+		Assert.Equal(new[] { before[0], before[1] + 1 }, AnglesWinsAndLosses());
+	}
+
+	// The player's STATS against the computer on ANGLES, as the menu loads them at its start.
+	static int[] AnglesWinsAndLosses()
+	{
+		SkirmishStat t = ScoreManager.skirmishAI.FirstOrDefault(x => x.level_name == "ANGLES");
+		return t == null ? new[] { 0, 0 } : new[] { int.Parse(t.wins), int.Parse(t.losses) };
 	}
 
 	[Fact]
