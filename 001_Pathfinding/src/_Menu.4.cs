@@ -79,8 +79,9 @@ public partial class _Menu : Photon.MonoBehaviour
 			GUI.Box(new Rect(x, 10, 620, 200), string.Empty);
 			GUI.Label(new Rect(x + 15, 20, 590, 30), string.Format("{0} - {1}", level.ToUpper(), playMode[(int)s.opt_playMode]), "UI_LEFT_10");
 			string[] lines = new string[] {"LAST SCORE: " + lastScore, "BEST SCORE: " + bestScore, "SCORE AGAINST: " + againstScore, "AVERAGE RATING: " + aRating, "YOUR RATING: " + uRating};
-			for (int i = 0; i < lines.Length; i++)
-				GUI.Label(new Rect(x + 15, 56 + i * 26, 400, 24), lines[i], "UI_Left_8");
+			int first = s.opt_playMode == PlayModes.Defense ? 0 : 2;	// only Defense keeps a local last and best score
+			for (int i = first; i < lines.Length; i++)
+				GUI.Label(new Rect(x + 15, 56 + (i - first) * 26, 400, 24), lines[i], "UI_Left_8");
 			Texture2D medal = ScoreManager.GetIcon(level, s.opt_gameMode);
 			if (medal != null)
 				GUI.DrawTexture(new Rect(x + 500, 60, 96, 96), medal);
@@ -224,7 +225,7 @@ public partial class _Menu : Photon.MonoBehaviour
 			string lv = LevelOf(sm).ToUpper();
 			GameModes localMode = sm == PlayModes.Defense ? (GameModes)gameMode : s.opt_gameMode;
 			int rank = sm == PlayModes.Defense ? ScoreManager.defenseRank : sm == PlayModes.Skirmish ? ScoreManager.skirmishRank : ScoreManager.mayhemRank;
-			GUI.Label(new Rect(x + 320, 232, 300, 24), string.Format("YOUR LAST {0}  BEST {1}  RANK {2}", ScoreManager.GetLastScore(lv, localMode), ScoreManager.GetBestScore(lv, localMode), rank > -1 ? rank.ToString() : "-"), "UI_Left_8");
+			GUI.Label(new Rect(x + 320, 232, 300, 24), string.Format(sm == PlayModes.Defense ? "YOUR LAST {0}  BEST {1}  RANK {2}" : "RANK {2}", ScoreManager.GetLastScore(lv, localMode), ScoreManager.GetBestScore(lv, localMode), rank > -1 ? rank.ToString() : "-"), "UI_Left_8");
 
 			if (show) {
 				if (!(sm == PlayModes.Defense ? ScoreManager.scoresReady : sm == PlayModes.Skirmish ? ScoreManager.skirmishScoresReady : ScoreManager.mayhemScoresReady))

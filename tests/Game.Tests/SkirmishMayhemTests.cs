@@ -195,6 +195,11 @@ public class SkirmishMayhemTests
 		Assert.DoesNotContain(ScoreManager.skirmishScores, r => r.own);
 		TestWorld.RunUntil(() => ScoreManager.skirmishStatsReady, 10);
 		Assert.Equal(new[] { before[0], before[1] + 1 }, AnglesWinsAndLosses());
+		// only Defense keeps a local last and best score, on the scores page and the level page
+		Assert.DoesNotContain(GUI.LastPass, c => c.Text.Contains("LAST"));
+		TestWorld.Do("click BACK", "wait 1.5", "click PLAY", "wait 1.5");
+		Assert.Equal(State.GameSelection, GameManager.GameState);
+		Assert.DoesNotContain(GUI.LastPass, c => c.Text.Contains("LAST"));
 	}
 
 	// The player's STATS against the computer on ANGLES, as the menu loads them at its start.
