@@ -232,13 +232,13 @@ public partial class _Menu : Photon.MonoBehaviour
 					GUI.Label(new Rect(x, 262, 620, 20), "LOADING SCORES...", "UI_Center_8_Mid");
 				else if (sm == PlayModes.Defense)
 					for (int i = 0; i < ScoreManager.scores.Count; i++)
-						ScoreRow(x, i, ScoreManager.scores[i].offset, ScoreManager.scores[i].name, ScoreManager.scores[i].score, ScoreManager.scores[i].own);
+						ScoreRow(x, i, ScoreManager.scores[i].offset, ScoreManager.scores[i].name, ScoreManager.scores[i].score, ScoreManager.scores[i].own, ScoreManager.scores[i].flag);
 				else if (sm == PlayModes.Skirmish)
 					for (int i = 0; i < ScoreManager.skirmishScores.Count; i++)
-						ScoreRow(x, i, ScoreManager.skirmishScores[i].offset, ScoreManager.skirmishScores[i].name, ScoreManager.skirmishScores[i].score, ScoreManager.skirmishScores[i].own);
+						ScoreRow(x, i, ScoreManager.skirmishScores[i].offset, ScoreManager.skirmishScores[i].name, ScoreManager.skirmishScores[i].score, ScoreManager.skirmishScores[i].own, ScoreManager.skirmishScores[i].flag);
 				else
 					for (int i = 0; i < ScoreManager.mayhemScores.Count; i++)
-						ScoreRow(x, i, ScoreManager.mayhemScores[i].offset, ScoreManager.mayhemScores[i].name, ScoreManager.mayhemScores[i].score, ScoreManager.mayhemScores[i].own);
+						ScoreRow(x, i, ScoreManager.mayhemScores[i].offset, ScoreManager.mayhemScores[i].name, ScoreManager.mayhemScores[i].score, ScoreManager.mayhemScores[i].own, ScoreManager.mayhemScores[i].flag);
 
 				int page = sm == PlayModes.Defense ? defenseScorePage : sm == PlayModes.Skirmish ? skirmishScorePage : mayhemScorePage;
 				int pageNew = Pager(page, ScoreManager.pageUp, ScoreManager.pageDown);
@@ -602,13 +602,14 @@ public partial class _Menu : Photon.MonoBehaviour
 	}
 
 	/// <summary>
-	/// One leaderboard row: three columns of ten, the player's own rows on red.
+	/// One leaderboard row: three columns of ten, the player's own rows on red, the country flag before the name.
 	/// </summary>
-	void ScoreRow(int x, int i, int offset, string name, int score, bool own) {
+	void ScoreRow(int x, int i, int offset, string name, int score, bool own, Texture2D flag) {
 		Rect r = new Rect(x + i / 10 * 208, 262 + i % 10 * 16, 204, 16);
 		if (own)
 			GUI.Label(r, string.Empty, "red");
-		GUI.Label(r, string.Format("{0}. {1}", offset + i + 1, name.ToUpper()), "UI_Left_8");
+		GUI.DrawTexture(new Rect(r.x, r.y, 16, 16), flag);
+		GUI.Label(new Rect(r.x + 20, r.y, r.width - 20, r.height), string.Format("{0}. {1}", offset + i + 1, name.ToUpper()), "UI_Left_8");
 		GUI.Label(r, score.ToString(), "UI_Right_8");
 	}
 }

@@ -190,6 +190,8 @@ public class SkirmishMayhemTests
 		TestWorld.Do("click SCORES", "wait 1.5", "click VS AI");
 		TestWorld.RunUntil(() => ScoreManager.skirmishScoresReady, 10);
 		Assert.Contains(ScoreManager.skirmishScores, r => r.own && r.score >= me.pScore);
+		Assert.NotEmpty(GameManager.settings.playerCountryCode);
+		TestWorld.RunUntil(() => GUI.LastPass.Any(c => c.Kind == "Texture" && c.Text == GameManager.settings.playerCountryCode), 5);	// the row's flag
 		TestWorld.Do("click VS HUMAN");
 		TestWorld.RunUntil(() => ScoreManager.skirmishScoresReady, 10);
 		Assert.DoesNotContain(ScoreManager.skirmishScores, r => r.own);
