@@ -60,15 +60,30 @@ namespace UnityEngine
 		public override string ToString() => width + " x " + height + " @ " + refreshRate + "Hz";
 	}
 
+	// As the engine's player: the window size and full screen are kept in PlayerPrefs under its own keys and taken back at start.
 	public static class Screen
 	{
-		static int w = 800, h = 600;
-		public static int width => w;
-		public static int height => h;
-		public static bool fullScreen { get; set; }
+		const string W = "Screenmanager Resolution Width", H = "Screenmanager Resolution Height", FS = "Screenmanager Is Fullscreen mode";
+		static int w, h;
+		static bool fs, started;
+		static void Start()
+		{
+			if (started) return;
+			started = true;
+			w = PlayerPrefs.GetInt(W, 800); h = PlayerPrefs.GetInt(H, 600); fs = PlayerPrefs.GetInt(FS, 0) == 1;
+		}
+		internal static void InternalReset() { started = false; }
+		public static int width { get { Start(); return w; } }
+		public static int height { get { Start(); return h; } }
+		public static bool fullScreen { get { Start(); return fs; } set { Start(); fs = value; PlayerPrefs.SetInt(FS, value ? 1 : 0); } }
 		public static bool lockCursor { get; set; }
-		public static void SetResolution(int width, int height, bool fullscreen) { w = width; h = height; fullScreen = fullscreen; }
-		public static Resolution currentResolution => new Resolution { width = w, height = h, refreshRate = 60 };
+		public static void SetResolution(int width, int height, bool fullscreen)
+		{
+			Start();
+			w = width; h = height; fullScreen = fullscreen;
+			PlayerPrefs.SetInt(W, width); PlayerPrefs.SetInt(H, height);
+		}
+		public static Resolution currentResolution => new Resolution { width = width, height = height, refreshRate = 60 };
 		public static Resolution[] resolutions => new[]
 		{
 			new Resolution { width = 640, height = 480, refreshRate = 60 },

@@ -144,6 +144,7 @@ namespace UnityEngine
 			sceneName = "";
 			QuitRequested = false;
 			Physics.InternalReset();
+			Screen.InternalReset();
 		}
 
 		/// <summary>What quitting the application does: OnApplicationQuit to every live script.</summary>

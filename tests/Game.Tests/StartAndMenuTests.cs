@@ -33,6 +33,17 @@ public class StartAndMenuTests
 	}
 
 	[Fact]
+	public void The_window_size_and_full_screen_chosen_in_the_options_are_kept_at_the_next_start()
+	{
+		TestWorld.StartGame();
+		TestWorld.Do("click OPTIONS", "wait 1.5", "click 1280x720", "wait 1", "click FULL SCREEN", "wait 1");
+		TestWorld.StartGame(false);
+		Assert.Equal(1280, Screen.width);
+		Assert.Equal(720, Screen.height);
+		Assert.True(Screen.fullScreen);
+	}
+
+	[Fact]
 	public void The_profile_page_keeps_a_player_without_a_name_until_one_is_typed()
 	{
 		TestWorld.StartGame();

@@ -23,13 +23,14 @@ public static class TestWorld
 		Environment.SetEnvironmentVariable("GAME_SERVER", "http://127.0.0.1:" + Server.Port);
 	}
 
-	/// <summary>Starts the game as the Player does, on a fresh install, from the first scene to the main menu.</summary>
-	public static void StartGame()
+	/// <summary>Starts the game as the Player does, on a fresh install (or again on the same one), from the first scene to the main menu.</summary>
+	public static void StartGame(bool freshInstall = true)
 	{
 		Scenes.RegisterAll();
 		Engine.Frames(3);	// requests of the last test reach their callbacks, as they would in a running game
 		Engine.Reset();
-		PlayerPrefs.DeleteAll();
+		if (freshInstall)
+			PlayerPrefs.DeleteAll();
 		GameManager.GameState = State.Loading;
 		Engine.LoadScene(Scenes.Boot);
 		RunUntil(() => Engine.SceneName == "__Menu" && Program.Find("PLAY") != null, 15);
