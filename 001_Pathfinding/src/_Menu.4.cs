@@ -23,8 +23,8 @@ public partial class _Menu : Photon.MonoBehaviour
 	void OnGUI() {
 
 		GUI.skin = gameSkin;
-		float m = (float)Screen.width / sWidth;
-		GUI.matrix = Matrix4x4.TRS(Vector3.zero, Quaternion.identity, new Vector3(m, m, m));
+		float m = Mathf.Min((float)Screen.width / sWidth, (float)Screen.height / sHeight);	// the whole page inside the window, centred across it
+		GUI.matrix = Matrix4x4.TRS(new Vector3((Screen.width - sWidth * m) / 2f, 0f, 0f), Quaternion.identity, new Vector3(m, m, m));
 
 		Settings s = GameManager.settings;
 		int x = sWidth / 2 - 310;		// left edge of the 620 wide page

@@ -33,6 +33,19 @@ public class StartAndMenuTests
 	}
 
 	[Fact]
+	public void The_options_page_and_the_main_page_stay_inside_the_window_at_every_offered_size()
+	{
+		TestWorld.StartGame();
+		void Inside() => Assert.All(GUI.LastPass, c => Assert.True(c.ScreenRect.xMax <= Screen.width && c.ScreenRect.yMax <= Screen.height, Screen.width + " " + c));
+		foreach (string size in new[] { "1920x1080", "1280x720", "1024x768" }) {
+			TestWorld.Do("click OPTIONS", "wait 1.5", "click " + size, "wait 1");
+			Inside();
+			TestWorld.Do("click BACK", "wait 1.5");
+			Inside();
+		}
+	}
+
+	[Fact]
 	public void The_window_size_and_full_screen_chosen_in_the_options_are_kept_at_the_next_start()
 	{
 		TestWorld.StartGame();
