@@ -85,6 +85,10 @@ public static class AchievementManager
 		awarded.Add(id);
 		PlayerPrefs.SetString(awardedKey, string.Join(",", awarded.ToArray()));
 		PlayerPrefs.Save();
+		if (_SoundManager.inst != null)
+		{
+			_SoundManager.inst.PlayAchievement();
+		}
 		return true;
 	}
 

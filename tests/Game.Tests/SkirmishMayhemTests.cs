@@ -155,11 +155,12 @@ public class SkirmishMayhemTests
 	}
 
 	[Fact]
-	public void Skirmish_is_won_when_the_computer_loses_its_last_life()
+	public void Skirmish_is_won_when_the_computer_loses_its_last_life_with_the_achievement_sound()
 	{
 		StartSkirmish();
 		for (int i = 0; i < 10; i++)
 			Level.inst.RemoveLife(1, 0);
+		TestWorld.RunUntil(() => _SoundManager.inst.achievement.isPlaying, 5);	// DUELLIST, the first Skirmish win, is earned
 		TestWorld.RunUntil(() => GameManager.GameState == State.GameOver, 15);
 		Assert.Equal(WinState.Win, GameManager.connectionList[0].pWinState);
 		Assert.Equal(WinState.Lose, GameManager.connectionList[1].pWinState);
