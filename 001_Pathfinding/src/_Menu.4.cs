@@ -23,8 +23,8 @@ public partial class _Menu : Photon.MonoBehaviour
 	void OnGUI() {
 
 		GUI.skin = gameSkin;
-		float m = (float)Screen.width / sWidth;
-		GUI.matrix = Matrix4x4.TRS(Vector3.zero, Quaternion.identity, new Vector3(m, m, m));
+		float m = Mathf.Min((float)Screen.width / sWidth, (float)Screen.height / sHeight);	// the whole page inside the window, centred across it
+		GUI.matrix = Matrix4x4.TRS(new Vector3((Screen.width - sWidth * m) / 2f, 0f, 0f), Quaternion.identity, new Vector3(m, m, m));
 
 		Settings s = GameManager.settings;
 		int x = sWidth / 2 - 310;		// left edge of the 620 wide page
@@ -79,8 +79,9 @@ public partial class _Menu : Photon.MonoBehaviour
 			GUI.Box(new Rect(x, 10, 620, 200), string.Empty);
 			GUI.Label(new Rect(x + 15, 20, 590, 30), string.Format("{0} - {1}", level.ToUpper(), playMode[(int)s.opt_playMode]), "UI_LEFT_10");
 			string[] lines = new string[] {"LAST SCORE: " + lastScore, "BEST SCORE: " + bestScore, "SCORE AGAINST: " + againstScore, "AVERAGE RATING: " + aRating, "YOUR RATING: " + uRating};
-			for (int i = 0; i < lines.Length; i++)
-				GUI.Label(new Rect(x + 15, 56 + i * 26, 400, 24), lines[i], "UI_Left_8");
+			int first = s.opt_playMode == PlayModes.Defense ? 0 : 2;	// only Defense keeps a local last and best score
+			for (int i = first; i < lines.Length; i++)
+				GUI.Label(new Rect(x + 15, 56 + (i - first) * 26, 400, 24), lines[i], "UI_Left_8");
 			Texture2D medal = ScoreManager.GetIcon(level, s.opt_gameMode);
 			if (medal != null)
 				GUI.DrawTexture(new Rect(x + 500, 60, 96, 96), medal);
@@ -224,20 +225,20 @@ public partial class _Menu : Photon.MonoBehaviour
 			string lv = LevelOf(sm).ToUpper();
 			GameModes localMode = sm == PlayModes.Defense ? (GameModes)gameMode : s.opt_gameMode;
 			int rank = sm == PlayModes.Defense ? ScoreManager.defenseRank : sm == PlayModes.Skirmish ? ScoreManager.skirmishRank : ScoreManager.mayhemRank;
-			GUI.Label(new Rect(x + 320, 232, 300, 24), string.Format("YOUR LAST {0}  BEST {1}  RANK {2}", ScoreManager.GetLastScore(lv, localMode), ScoreManager.GetBestScore(lv, localMode), rank > -1 ? rank.ToString() : "-"), "UI_Left_8");
+			GUI.Label(new Rect(x + 320, 232, 300, 24), string.Format(sm == PlayModes.Defense ? "YOUR LAST {0}  BEST {1}  RANK {2}" : "RANK {2}", ScoreManager.GetLastScore(lv, localMode), ScoreManager.GetBestScore(lv, localMode), rank > -1 ? rank.ToString() : "-"), "UI_Left_8");
 
 			if (show) {
 				if (!(sm == PlayModes.Defense ? ScoreManager.scoresReady : sm == PlayModes.Skirmish ? ScoreManager.skirmishScoresReady : ScoreManager.mayhemScoresReady))
 					GUI.Label(new Rect(x, 262, 620, 20), "LOADING SCORES...", "UI_Center_8_Mid");
 				else if (sm == PlayModes.Defense)
 					for (int i = 0; i < ScoreManager.scores.Count; i++)
-						ScoreRow(x, i, ScoreManager.scores[i].offset, ScoreManager.scores[i].name, ScoreManager.scores[i].score, ScoreManager.scores[i].own);
+						ScoreRow(x, i, ScoreManager.scores[i].offset, ScoreManager.scores[i].name, ScoreManager.scores[i].score, ScoreManager.scores[i].own, ScoreManager.scores[i].flag);
 				else if (sm == PlayModes.Skirmish)
 					for (int i = 0; i < ScoreManager.skirmishScores.Count; i++)
-						ScoreRow(x, i, ScoreManager.skirmishScores[i].offset, ScoreManager.skirmishScores[i].name, ScoreManager.skirmishScores[i].score, ScoreManager.skirmishScores[i].own);
+						ScoreRow(x, i, ScoreManager.skirmishScores[i].offset, ScoreManager.skirmishScores[i].name, ScoreManager.skirmishScores[i].score, ScoreManager.skirmishScores[i].own, ScoreManager.skirmishScores[i].flag);
 				else
 					for (int i = 0; i < ScoreManager.mayhemScores.Count; i++)
-						ScoreRow(x, i, ScoreManager.mayhemScores[i].offset, ScoreManager.mayhemScores[i].name, ScoreManager.mayhemScores[i].score, ScoreManager.mayhemScores[i].own);
+						ScoreRow(x, i, ScoreManager.mayhemScores[i].offset, ScoreManager.mayhemScores[i].name, ScoreManager.mayhemScores[i].score, ScoreManager.mayhemScores[i].own, ScoreManager.mayhemScores[i].flag);
 
 				int page = sm == PlayModes.Defense ? defenseScorePage : sm == PlayModes.Skirmish ? skirmishScorePage : mayhemScorePage;
 				int pageNew = Pager(page, ScoreManager.pageUp, ScoreManager.pageDown);
@@ -601,13 +602,14 @@ public partial class _Menu : Photon.MonoBehaviour
 	}
 
 	/// <summary>
-	/// One leaderboard row: three columns of ten, the player's own rows on red.
+	/// One leaderboard row: three columns of ten, the player's own rows on red, the country flag before the name.
 	/// </summary>
-	void ScoreRow(int x, int i, int offset, string name, int score, bool own) {
+	void ScoreRow(int x, int i, int offset, string name, int score, bool own, Texture2D flag) {
 		Rect r = new Rect(x + i / 10 * 208, 262 + i % 10 * 16, 204, 16);
 		if (own)
 			GUI.Label(r, string.Empty, "red");
-		GUI.Label(r, string.Format("{0}. {1}", offset + i + 1, name.ToUpper()), "UI_Left_8");
+		GUI.DrawTexture(new Rect(r.x, r.y, 16, 16), flag);
+		GUI.Label(new Rect(r.x + 20, r.y, r.width - 20, r.height), string.Format("{0}. {1}", offset + i + 1, name.ToUpper()), "UI_Left_8");
 		GUI.Label(r, score.ToString(), "UI_Right_8");
 	}
 }

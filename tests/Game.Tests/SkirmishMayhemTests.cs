@@ -155,15 +155,61 @@ public class SkirmishMayhemTests
 	}
 
 	[Fact]
-	public void Skirmish_is_won_when_the_computer_loses_its_last_life()
+	public void Skirmish_is_won_when_the_computer_loses_its_last_life_with_the_achievement_sound()
 	{
 		StartSkirmish();
 		for (int i = 0; i < 10; i++)
 			Level.inst.RemoveLife(1, 0);
+		TestWorld.RunUntil(() => _SoundManager.inst.achievement.isPlaying, 5);	// DUELLIST, the first Skirmish win, is earned
 		TestWorld.RunUntil(() => GameManager.GameState == State.GameOver, 15);
 		Assert.Equal(WinState.Win, GameManager.connectionList[0].pWinState);
 		Assert.Equal(WinState.Lose, GameManager.connectionList[1].pWinState);
 		Assert.NotNull(Program.Find("C O N G R A T U L A T I O N S !"));
+	}
+
+	[Fact]
+	public void A_Skirmish_lost_on_lives_with_the_higher_score_is_listed_under_VS_AI_and_counted_a_loss()
+	{
+		StartSkirmish();
+		int[] before = AnglesWinsAndLosses();
+		// a grunt by the player's base earns cubes; the computer is down to its last life when the player's run out
+		ConnectionDetails me = GameManager.connectionList[0];
+		Transform tile = Level.inst.transform.Cast<Transform>().Where(t => Level.inst.CanPlace(t.name)).OrderBy(t => Vector3.Distance(t.position, me.pBaseTransform.position)).First();
+		Vector3 p = Camera.main.WorldToScreenPoint(tile.position + Vector3.up * tile.localScale.y);
+		TestWorld.Do("key Alpha1", string.Format(CultureInfo.InvariantCulture, "tap {0} {1}", p.x, p.y));
+		TestWorld.RunUntil(() => Level.inst.resources[0] > 110, 120);
+		while (Level.inst.lives[1] > 1)
+			Level.inst.RemoveLife(1, 0);
+		while (Level.inst.lives[0] > 0)
+			Level.inst.RemoveLife(0, 1);
+		TestWorld.RunUntil(() => GameManager.GameState == State.GameOver && ScoreManager.InternetSaveOK(), 20);
+		Assert.True(me.pScore > GameManager.connectionList[1].pScore);
+		Assert.NotNull(Program.Find("Y O U   L O S E   ! !"));
+
+		TestWorld.Do("click EXIT TO MENU");
+		TestWorld.RunUntil(() => Engine.SceneName == "__Menu" && Program.Find("SCORES") != null, 15);
+		TestWorld.Do("click SCORES", "wait 1.5", "click VS AI");
+		TestWorld.RunUntil(() => ScoreManager.skirmishScoresReady, 10);
+		Assert.Contains(ScoreManager.skirmishScores, r => r.own && r.score >= me.pScore);
+		Assert.NotEmpty(GameManager.settings.playerCountryCode);
+		TestWorld.RunUntil(() => GUI.LastPass.Any(c => c.Kind == "Texture" && c.Text == GameManager.settings.playerCountryCode), 5);	// the row's flag
+		TestWorld.Do("click VS HUMAN");
+		TestWorld.RunUntil(() => ScoreManager.skirmishScoresReady, 10);
+		Assert.DoesNotContain(ScoreManager.skirmishScores, r => r.own);
+		TestWorld.RunUntil(() => ScoreManager.skirmishStatsReady, 10);
+		Assert.Equal(new[] { before[0], before[1] + 1 }, AnglesWinsAndLosses());
+		// only Defense keeps a local last and best score, on the scores page and the level page
+		Assert.DoesNotContain(GUI.LastPass, c => c.Text.Contains("LAST"));
+		TestWorld.Do("click BACK", "wait 1.5", "click PLAY", "wait 1.5");
+		Assert.Equal(State.GameSelection, GameManager.GameState);
+		Assert.DoesNotContain(GUI.LastPass, c => c.Text.Contains("LAST"));
+	}
+
+	// The player's STATS against the computer on ANGLES, as the menu loads them at its start.
+	static int[] AnglesWinsAndLosses()
+	{
+		SkirmishStat t = ScoreManager.skirmishAI.FirstOrDefault(x => x.level_name == "ANGLES");
+		return t == null ? new[] { 0, 0 } : new[] { int.Parse(t.wins), int.Parse(t.losses) };
 	}
 
 	[Fact]

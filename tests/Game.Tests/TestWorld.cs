@@ -26,14 +26,15 @@ public static class TestWorld
 		Environment.SetEnvironmentVariable("PHOTON_SERVER", "127.0.0.1:" + Relay.Port);
 	}
 
-	/// <summary>Starts the game as the Player does, on a fresh install, from the first scene to the main menu.</summary>
-	public static void StartGame()
+	/// <summary>Starts the game as the Player does, on a fresh install (or again on the same one), from the first scene to the main menu.</summary>
+	public static void StartGame(bool freshInstall = true)
 	{
 		Scenes.RegisterAll();
 		Engine.Frames(3);	// requests of the last test reach their callbacks, as they would in a running game
 		Engine.Reset();
 		PhotonNetwork.Disconnect();		// a new start has no connection
-		PlayerPrefs.DeleteAll();
+		if (freshInstall)
+			PlayerPrefs.DeleteAll();
 		GameManager.GameState = State.Loading;
 		Engine.LoadScene(Scenes.Boot);
 		RunUntil(() => Engine.SceneName == "__Menu" && Program.Find("PLAY") != null, 15);
