@@ -195,7 +195,7 @@ public class SkirmishMayhemTests
 		TestWorld.RunUntil(() => GUI.LastPass.Any(c => c.Kind == "Texture" && c.Text == GameManager.settings.playerCountryCode), 5);	// the row's flag
 		TestWorld.Do("click VS HUMAN");
 		TestWorld.RunUntil(() => ScoreManager.skirmishScoresReady, 10);
-		Assert.DoesNotContain(ScoreManager.skirmishScores, r => r.own);
+		Assert.DoesNotContain(ScoreManager.skirmishScores, r => r.own && r.score == me.pScore);	// (an online test may have put a human game of this player there)
 		TestWorld.RunUntil(() => ScoreManager.skirmishStatsReady, 10);
 		Assert.Equal(new[] { before[0], before[1] + 1 }, AnglesWinsAndLosses());
 		// only Defense keeps a local last and best score, on the scores page and the level page
