@@ -99,7 +99,7 @@ public class PhotonRelay
 			clients.Remove(c);
 			if (c.Room != null)
 			{
-				JsonObject leave = new JsonObject { ["Code"] = "LeaveRoom", ["Client"] = c.Id, ["Actor"] = c.Actor, ["Room"] = c.Room.Name, ["Timestamp"] = Now() };
+				JsonObject leave = Stamp(new JsonObject { ["Code"] = "LeaveRoom", ["Room"] = c.Room.Name, ["Timestamp"] = Now() }, c);
 				Leave(c);
 				SendAll(leave, null);
 			}

@@ -30,7 +30,8 @@ public class OnlineTests
 	public void A_Skirmish_host_who_starts_alone_plays_a_bot_and_the_waves_go_on()
 	{
 		TestWorld.StartGame();
-		TestWorld.Do("click SKIRMISH", "click ANGLES", "click HUMAN - ONLINE", "click PLAY", "wait 1.5", "click PLAY", "wait 1.5", "click HOST GAME", "wait 3", "click START", "wait 5");
+		TestWorld.Do(SkirmishOnline);
+		TestWorld.Do("click HOST GAME", "wait 3", "click START", "wait 5");
 		Assert.Equal("_Level_ANGLES", Engine.SceneName);
 		Assert.True(GameManager.connectionList[1].pAI);
 
