@@ -1,4 +1,8 @@
+using System.IO;
 using System.Linq;
+using System.Net.Sockets;
+using System.Text.Json.Nodes;
+using System.Threading;
 using UnityEngine;
 using Xunit;
 
@@ -9,7 +13,8 @@ public class OnlineTests
 	{
 		TestWorld.StartGame();
 		GameManager.settings.opt_playername = "ANNA";
-		TestWorld.Do("click MAYHEM", "click BOXED", "click HUMANS/BOTS - ONLINE", "click PLAY", "wait 1.5", "click PLAY", "wait 1.5", "click 4", "click HOST GAME", "wait 3");
+		TestWorld.Do("click MAYHEM", "click BOXED", "click HUMANS/BOTS - ONLINE", "click PLAY", "wait 1.5", "click PLAY", "wait 1.5", "click 4", "click HOST GAME");
+		RunUntilShown("START");
 		Assert.Equal(State.LobbyMayhem, GameManager.GameState);
 		Assert.StartsWith("BOXED,ANNA,", PhotonNetwork.room.name);
 		Assert.Equal("1", PhotonNetwork.room.customProperties["fillAI"]);
@@ -31,7 +36,9 @@ public class OnlineTests
 	{
 		TestWorld.StartGame();
 		TestWorld.Do(SkirmishOnline);
-		TestWorld.Do("click HOST GAME", "wait 3", "click START", "wait 5");
+		TestWorld.Do("click HOST GAME");
+		RunUntilShown("START");
+		TestWorld.Do("click START", "wait 5");
 		Assert.Equal("_Level_ANGLES", Engine.SceneName);
 		Assert.True(GameManager.connectionList[1].pAI);
 
@@ -61,7 +68,8 @@ public class OnlineTests
 		TestWorld.StartGame();
 		GameManager.settings.opt_playername = "ANNA";
 		TestWorld.Do(SkirmishOnline);
-		TestWorld.Do("click HOST GAME", "wait 3");
+		TestWorld.Do("click HOST GAME");
+		RunUntilShown("START");
 		using (OtherPlayer ben = new OtherPlayer("BEN")) {
 			// BEN finds ANNA's room in JOIN GAME and joins it; both lobbies list both names and both chats
 			ben.Do(SkirmishOnline);
@@ -126,7 +134,9 @@ public class OnlineTests
 			ben.Do("click 4", "click HOST GAME");
 			ben.WaitFor("BOXED - MAYHEM   1/4 PLAYERS");
 			TestWorld.Do(MayhemOnline);
-			TestWorld.Do("click JOIN GAME", "wait 2", "click MAYHEM");
+			TestWorld.Do("click JOIN GAME");
+			RunUntilShown("MAYHEM");		// the tabs, once connected
+			TestWorld.Do("click MAYHEM");
 			RunUntilShown("JOIN");
 			TestWorld.Do("wait 1", "click JOIN");	// once the list has slid in
 			TestWorld.RunUntil(() => GameManager.preConnectionList.Count == 2, 10);
@@ -148,8 +158,8 @@ public class OnlineTests
 			Assert.Equal("BEN", host.pName);
 			ben.WaitFor("READY");
 			ben.Do("clickat 621 373");
-			TestWorld.Do("clickat 621 325", "wait 1");		// ANNA's ready box, second row
-			Assert.Equal(State.Game, GameManager.GameState);
+			TestWorld.Do("clickat 621 325");		// ANNA's ready box, second row
+			TestWorld.RunUntil(() => GameManager.GameState == State.Game, 10);
 
 			ben.Quit();
 			RunUntilShown("BEN DISCONNECTED AND IS NOW AI CONTROLLED");
@@ -172,13 +182,29 @@ public class OnlineTests
 			RunUntilShown("JOIN");
 			string room = _NetworkManager.inst.roomListSkirmish[0].name;
 			ben.Quit();
-			System.Threading.Thread.Sleep(1000);		// the room is gone from the relay; this game has not heard yet
+			// the room goes from the relay; this game runs no frames meanwhile, so it has not heard
+			Assert.True(SpinWait.SpinUntil(() => !RelayLists(room), 30000), "the relay still lists " + room);
 			_NetworkManager.inst.JoinGame(room, "BEN");	// what JOIN does, a moment late
 		}
-		TestWorld.Do("wait 0.5");
+		RunUntilShown("COULD NOT JOIN THAT GAME");
 		Assert.Null(PhotonNetwork.room);
+		TestWorld.Do("wait 2.5");
 		Assert.NotNull(Program.Find("COULD NOT JOIN THAT GAME"));
-		TestWorld.Do("wait 3.5");
-		Assert.Null(Program.Find("COULD NOT JOIN THAT GAME"));
+		TestWorld.RunUntil(() => Program.Find("COULD NOT JOIN THAT GAME") == null, 1);	// gone after its three seconds
+	}
+
+	// Whether the relay's lobby has the room, as it tells a new client: each room's CreateRoom after the Welcome; a second Hello's Welcome ends the list.
+	static bool RelayLists(string room)
+	{
+		using (TcpClient probe = new TcpClient("127.0.0.1", TestWorld.Relay.Port)) {
+			StreamWriter writer = new StreamWriter(probe.GetStream()) { AutoFlush = true };
+			StreamReader reader = new StreamReader(probe.GetStream());
+			writer.WriteLine("{\"Code\":\"Hello\"}\n{\"Code\":\"Hello\"}");
+			reader.ReadLine();
+			bool listed = false;
+			for (JsonNode e; (string)(e = JsonNode.Parse(reader.ReadLine()))["Code"] != "Welcome"; )
+				listed |= (string)e["Code"] == "CreateRoom" && (string)e["Room"] == room;
+			return listed;
+		}
 	}
 }
