@@ -78,6 +78,7 @@ public class OnlineTests
 			ben.Do("click JOIN");
 			ben.WaitFor("WAITING FOR THE HOST TO START");
 			ben.WaitFor("ANGLES - SKIRMISH   2/2 PLAYERS");
+			ben.WaitFor("BEN");		// his own seat, which his game lists a second after joining
 			RunUntilShown("BEN");
 			Assert.NotNull(Program.Find("ANGLES - SKIRMISH   2/2 PLAYERS"));
 			TestWorld.Do("type 0 hi ben", "click SEND");
