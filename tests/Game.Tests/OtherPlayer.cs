@@ -53,7 +53,8 @@ public sealed class OtherPlayer : IDisposable
 				Do("screen");
 			Engine.Frame();
 		}
-		Assert.True(seen(), "the other Player does not show " + text);
+		lock (output)
+			Assert.True(seen(), "the other Player does not show " + text + "; its last log lines: " + string.Join(" | ", output.Where(l => !l.StartsWith("  ")).TakeLast(10)));
 	}
 
 	/// <summary>Quits the other Player and waits until its process has ended.</summary>

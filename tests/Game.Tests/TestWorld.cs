@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -55,6 +56,6 @@ public static class TestWorld
 	{
 		for (int i = 0; i < seconds * 30 && !done(); i++)
 			Engine.Frame();
-		Assert.True(done(), "condition not reached in " + seconds + " s");
+		Assert.True(done(), "condition not reached in " + seconds + " s; the screen shows: " + string.Join(" | ", GUI.LastPass.Select(c => c.Text)));
 	}
 }
