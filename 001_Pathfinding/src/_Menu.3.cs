@@ -62,7 +62,7 @@ public partial class _Menu : Photon.MonoBehaviour
 					skirmishPassword = GUI.TextField(new Rect(280, 0 + yPos, 150, 28), skirmishPassword.ToUpper(), 12);
 					if (GUI.Button(new Rect(440, 0 + yPos, 70, 28), "GO"))
 					{
-						if (skirmishPasswordRoom == skirmishPassword)
+						if (skirmishPasswordRoom == _NetworkManager.PasswordHash(skirmishPassword, details[5]))
 						{
 							_SoundManager.inst.PlaySFX(8, 1.5f);
 							var mID = Convert.ToInt32(details[7]);
@@ -201,7 +201,7 @@ public partial class _Menu : Photon.MonoBehaviour
 					mayhemPassword = GUI.TextField(new Rect(380, 0 + yPos, 150, 28), mayhemPassword.ToUpper(), 12);
 					if (GUI.Button(new Rect(540, 0 + yPos, 70, 28), "GO"))
 					{
-						if (mayhemPasswordRoom == mayhemPassword)
+						if (mayhemPasswordRoom == _NetworkManager.PasswordHash(mayhemPassword, details[6]))
 						{
 							_SoundManager.inst.PlaySFX(8, 1.5f);
 							var mID = Convert.ToInt32(details[8]);

@@ -156,6 +156,16 @@ public class _NetworkManager : Photon.MonoBehaviour
 		}
 		return false;
 	}
+
+	// Room names are listed to every client: a private room carries this hash of its password,
+	// salted with the host's identifier, never the password itself.
+	public static string PasswordHash(string password, string salt)
+	{
+		if(password.Length == 0)
+			return string.Empty;
+		using(System.Security.Cryptography.SHA256 sha = System.Security.Cryptography.SHA256.Create())
+			return BitConverter.ToString(sha.ComputeHash(System.Text.Encoding.UTF8.GetBytes(salt + password))).Replace("-", string.Empty);
+	}
 	
 	public void SetPlayerName()
 	{
@@ -239,11 +249,11 @@ public class _NetworkManager : Photon.MonoBehaviour
 				// We check this later when loading the level at the same time as versus AI
 				if(UserLevels.selectedUserLevel != null)
 				{
-					roomName = UserLevels.selectedUserLevel.name + "," + GameManager.settings.opt_playername + "," + GameManager.settings.playerCountryCode + "," + GameManager.platformID + "," + GameManager.settings.opt_numSkirmishWaves +"," + GameManager.personalIdentifier	+ "," + GameManager.networkPassword + "," + UserLevels.selectedUserLevel.id + "," + "@@S";
+					roomName = UserLevels.selectedUserLevel.name + "," + GameManager.settings.opt_playername + "," + GameManager.settings.playerCountryCode + "," + GameManager.platformID + "," + GameManager.settings.opt_numSkirmishWaves +"," + GameManager.personalIdentifier	+ "," + PasswordHash(GameManager.networkPassword, GameManager.personalIdentifier) + "," + UserLevels.selectedUserLevel.id + "," + "@@S";
 				}
 				else
 				{
-					roomName = GameManager.settings.opt_levelnameMP + "," + GameManager.settings.opt_playername + "," + GameManager.settings.playerCountryCode + "," + GameManager.platformID + "," +GameManager.settings.opt_numSkirmishWaves +"," + GameManager.personalIdentifier	+ "," + GameManager.networkPassword + "," + -1 + "," + "@@S";
+					roomName = GameManager.settings.opt_levelnameMP + "," + GameManager.settings.opt_playername + "," + GameManager.settings.playerCountryCode + "," + GameManager.platformID + "," +GameManager.settings.opt_numSkirmishWaves +"," + GameManager.personalIdentifier	+ "," + PasswordHash(GameManager.networkPassword, GameManager.personalIdentifier) + "," + -1 + "," + "@@S";
 				}
 				break;
 			case PlayModes.Mayhem:
@@ -256,11 +266,11 @@ public class _NetworkManager : Photon.MonoBehaviour
 				
 				if(UserLevels.selectedUserLevel != null)
 				{
-					roomName = UserLevels.selectedUserLevel.name + "," + GameManager.settings.opt_playername + "," + GameManager.settings.playerCountryCode + "," + GameManager.platformID + "," +GameManager.settings.opt_numMayhemWaves +"," + (GameManager.settings.opt_teams ? "YES" : "-") + "," + GameManager.personalIdentifier	+ "," + GameManager.networkPassword + "," +  UserLevels.selectedUserLevel.id + "," + "@@M";
+					roomName = UserLevels.selectedUserLevel.name + "," + GameManager.settings.opt_playername + "," + GameManager.settings.playerCountryCode + "," + GameManager.platformID + "," +GameManager.settings.opt_numMayhemWaves +"," + (GameManager.settings.opt_teams ? "YES" : "-") + "," + GameManager.personalIdentifier	+ "," + PasswordHash(GameManager.networkPassword, GameManager.personalIdentifier) + "," +  UserLevels.selectedUserLevel.id + "," + "@@M";
 				}
 				else
 				{
-					roomName =  GameManager.settings.opt_levelnameMH + "," + GameManager.settings.opt_playername + "," + GameManager.settings.playerCountryCode + "," + GameManager.platformID + "," +GameManager.settings.opt_numMayhemWaves +","  + (GameManager.settings.opt_teams ? "YES" : "-") + "," + GameManager.personalIdentifier	+ "," + GameManager.networkPassword + "," + -1 + "," + "@@M";
+					roomName =  GameManager.settings.opt_levelnameMH + "," + GameManager.settings.opt_playername + "," + GameManager.settings.playerCountryCode + "," + GameManager.platformID + "," +GameManager.settings.opt_numMayhemWaves +","  + (GameManager.settings.opt_teams ? "YES" : "-") + "," + GameManager.personalIdentifier	+ "," + PasswordHash(GameManager.networkPassword, GameManager.personalIdentifier) + "," + -1 + "," + "@@M";
 				}
 				break;
 			}
