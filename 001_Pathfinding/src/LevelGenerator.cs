@@ -2092,6 +2092,12 @@ public class LevelGenerator : MonoBehaviour
 
         pathfindingMessage += "\n\nCHECKING PATHS BETWEEN BASES";
 
+        if (p == null)  // no position was checked above (no raised block)
+        {
+            p = seeker.GetNewPath(bases[0].position, bases[0].position);
+            p.nnConstraint = NNConstraint.None;
+        }
+
         if (currentLevel.type == 0)
         {
             for (int pp = 0; pp < spawners.Count; pp++)

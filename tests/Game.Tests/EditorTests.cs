@@ -119,6 +119,13 @@ public class EditorTests
 		TestWorld.Do("click CONTINUE EDITING", "wait 0.2");
 		Assert.Equal(1, Editor.currentLevel.status);
 		Assert.NotNull(Program.Find("PUBLISH"));
+
+		// a flat level, no block raised: no position to check, and its bases are refused all the same
+		NewLevel("FLATLAND");
+		TestWorld.Do("click BASES", Top(0, -3, 1), "click ENEMY", Top(0, 3, 1), "click BASES", "click PUBLISH", "wait 8");
+		Assert.Single(Editor.spawners);
+		Assert.Contains(GUI.LastPass, c => c.Text != null && c.Text.Contains("ENEMY BASE #1 CANNOT REACH PLAYER BASE!"));
+		Assert.NotNull(Program.Find("CONTINUE EDITING"));
 	}
 
 	[Fact]
