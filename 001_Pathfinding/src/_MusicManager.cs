@@ -4,7 +4,7 @@
  * SwitchTitle, whose coroutine loads the title theme's clips, sets ready and fades in, and only
  * then enters the swap loop. PlayTheme and SwitchTheme swap the active clip array, fade out and
  * fade back in. The shared switchTingTheme flag pauses the swap loop and blocks new switches until
- * mainVolumeUp clears it after the fade-in.
+ * mainVolumeUp clears it after the fade-in (or a switch without a fade ends).
  */
 using UnityEngine;
 using System.Collections;
@@ -58,7 +58,8 @@ public class _MusicManager : MonoBehaviour {
 	
 	private bool							canLoop = true;
 	/// <summary>
-	/// Set at the start of every switch coroutine and cleared only by mainVolumeUp.
+	/// Set at the start of every switch coroutine and cleared by mainVolumeUp, or at once by a
+	/// switch that does not fade.
 	/// </summary>
 	public bool								switchTingTheme;
 	/// <summary>
@@ -84,9 +85,9 @@ public class _MusicManager : MonoBehaviour {
 			yield return null;
 		}
 				
-		// Both sources start silent; the fade started by SwitchTitleNow raises channel 0.
+		// Channel 0 starts silent; the fade started by SwitchTitleNow raises it, and has already set
+		// channel 1 to the music volume.
 		levelMusicTrack[0].volume = 0;
-		levelMusicTrack[1].volume = 0;
 				
 		if ( musicLoops.Length > 0 ) {
 			levelMusicTrack[0].Play();	// start the first track looping ASAP, then setup the next track
@@ -238,6 +239,9 @@ public class _MusicManager : MonoBehaviour {
 			waitTimer = -1;
 			
 			StartCoroutine ( mainVolumeUp () );
+		} else {
+			// Nothing fades, so the switch ends here.
+			switchTingTheme = false;
 		}
 	}
 	
@@ -323,7 +327,7 @@ public class _MusicManager : MonoBehaviour {
 				musicLoops = musicLoopsOld;
 				break;
 		}
-		levelMusicTrack[0].clip = musicLoops[GameManager.settings.opt_defaultMusicTitle];
+		levelMusicTrack[0].clip = musicLoops[0];
 		
 		currentLoopChannel = 0;
 		

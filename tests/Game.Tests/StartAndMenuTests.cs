@@ -16,6 +16,11 @@ public class StartAndMenuTests
 		Assert.Equal(State.Menu, GameManager.GameState);
 		foreach (string button in new[] { "DEFENSE", "SKIRMISH", "MAYHEM", "LEVEL EDITOR", "OPTIONS" })
 			Assert.NotNull(Program.Find(button));
+
+		// the title music fades in: both channels, the one queued next too, at the music volume
+		TestWorld.RunUntil(() => !_MusicManager.inst.switchTingTheme, 10);
+		foreach (AudioSource channel in _MusicManager.inst.levelMusicTrack)
+			Assert.Equal(GameManager.settings.opt_volumeMusic, channel.volume);
 	}
 
 	[Fact]
