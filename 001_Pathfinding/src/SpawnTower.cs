@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using Pathfinding;
 
 public class SpawnTower : MonoBehaviour
@@ -411,7 +412,8 @@ public class SpawnTower : MonoBehaviour
         // if the currentTarget is null pick one for them
         int nextTarget = Random.Range(0, GameManager.connectionList.Count);
         bool canGo = false;
-        while (!canGo && !amDead && GameManager.GameState != State.GameOver && GameManager.GameState != State.PreGameOver)
+        while (!canGo && !amDead && GameManager.GameState != State.GameOver && GameManager.GameState != State.PreGameOver
+            && GameManager.connectionList.Values.Any(c => c.pTeam != (int)side && c.pTeam != GameManager.connectionList[teamID].pTeam && c.pLives > 0))     // a living opponent is left to pick
         {
             if (GameManager.connectionList.ContainsKey(nextTarget) && GameManager.connectionList[nextTarget].pTeam != (int)side && GameManager.connectionList[nextTarget].pTeam != GameManager.connectionList[teamID].pTeam && GameManager.connectionList[nextTarget].pLives > 0)
             {

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using System.Threading.Tasks;
 using UnityEngine;
 using Xunit;
 
@@ -241,6 +242,12 @@ public class SkirmishMayhemTests
 			Level.inst.RemoveLife(1, 2);
 		TestWorld.Do("wait 2");
 		Assert.Equal(State.Game, GameManager.GameState);
+
+		// the other opponent's lives reach 0 before the end is called (as an update from another player can):
+		// a base looking for a new target finds none left, and the search ends
+		GameManager.connectionList[0].pLives = 0;
+		Task pick = Task.Run(() => GameManager.connectionList[2].pBaseTransform.SendMessage("SetRandomTarget"));
+		Assert.True(pick.Wait(10000), "the search for a target does not end");
 
 		for (int i = 0; i < 10; i++)
 			Level.inst.RemoveLife(0, 2);
