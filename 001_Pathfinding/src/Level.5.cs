@@ -719,8 +719,9 @@ public partial class Level : Photon.MonoBehaviour {
 							while(waiting){
 								yield return null;
 								
+								waiting = false;
 								for(int i=0;i < waitForWaveToStart.Length; i++){
-									waiting = waitForWaveToStart[i];
+									waiting = waiting || waitForWaveToStart[i];
 								}
 							}
 						}

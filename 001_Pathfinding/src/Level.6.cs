@@ -28,6 +28,7 @@ public partial class Level : Photon.MonoBehaviour
         else
         {
             brokenLevel = true;
+            yield break;
         }
 
         if (PhotonNetwork.isMasterClient && GameManager.settings.opt_networkFillAI)
@@ -155,9 +156,10 @@ public partial class Level : Photon.MonoBehaviour
                         while (waiting)
                         {
                             yield return null;
+                            waiting = false;
                             for (int w = 0; w < waitForWaveToStart.Length; w++)
                             {
-                                waiting = false || waitForWaveToStart[w];
+                                waiting = waiting || waitForWaveToStart[w];
                             }
                         }
                     }

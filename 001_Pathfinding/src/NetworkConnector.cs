@@ -94,10 +94,7 @@ void Update()
 					);
 				}
 			}
-			// we dont own this object! get values from the player!
-		} else {
-			// Copies not owned here clear the wait flag locally each frame.
-			Level.inst.waitForWaveToStart[playerID] = false;
+			// we dont own this object! get values from the player! (UpdateMe keeps its wave-wait flag)
 		}
 	}
 }

@@ -104,6 +104,8 @@ public class OnlineTests
 			Level.inst.cameraNull.eulerAngles -= new Vector3(0, 180, 0);
 			ben.Do("key Alpha1", string.Format(System.Globalization.CultureInfo.InvariantCulture, "tap {0} {1}", spot.x, spot.y));
 			TestWorld.RunUntil(() => Level.inst.playerUpdates.Any(u => u != null && u.photonView.owner == opponent.pNetworkPlayerID), 10);
+			// while his wave's units live BEN holds the next wave, and his flag is kept here
+			TestWorld.RunUntil(() => Level.inst.waitForWaveToStart[opponent.pIndex], 20);
 
 			// neither defends: lives run out on both sides, and both result pages name the same winner
 			TestWorld.RunUntil(() => GameManager.GameState == State.GameOver, 240);
@@ -167,6 +169,27 @@ public class OnlineTests
 			Assert.True(PhotonNetwork.isMasterClient);
 			Assert.True(host.pAI);
 			Assert.True(Level.inst.aiBrain.enabled);
+		}
+	}
+
+	[Fact]
+	public void A_private_room_lists_no_password_and_lets_in_only_who_types_it()
+	{
+		TestWorld.StartGame();
+		using (OtherPlayer ben = new OtherPlayer("BEN")) {
+			ben.Do(SkirmishOnline);
+			ben.Do("type 0 secret", "click HOST GAME");
+			ben.WaitFor("ANGLES - SKIRMISH   1/2 PLAYERS");
+			TestWorld.Do(SkirmishOnline);
+			TestWorld.Do("click JOIN GAME");
+			RunUntilShown("PRIVATE");
+			Assert.DoesNotContain("SECRET", _NetworkManager.inst.roomListSkirmish[0].name);
+
+			TestWorld.Do("click PRIVATE", "type 0 wrong", "click GO", "wait 1");
+			Assert.Null(PhotonNetwork.room);
+			TestWorld.Do("click PRIVATE", "type 0 secret", "click GO");
+			TestWorld.RunUntil(() => GameManager.GameState == State.LobbySkirmish, 30);
+			ben.WaitFor("ANGLES - SKIRMISH   2/2 PLAYERS");
 		}
 	}
 
