@@ -340,7 +340,7 @@ public partial class Level : Photon.MonoBehaviour
     {
 		foreach (var p in GameManager.connectionList) {
 			if (p.Value.pNetworkPlayerID == np) {
-				p.Value.pReady = true;
+				p.Value.pReady = state;
 				D.Log ("Got it");
 				break;
 			}

@@ -344,7 +344,7 @@ public partial class Level : Photon.MonoBehaviour {
 		
 		if (GameManager.settings.opt_playMode!=PlayModes.Defense) {
 			// add the distances to each placement
-			for (int i=0; i<placementLocations.Count-1; i++) {
+			for (int i=0; i<placementLocations.Count; i++) {
 				
 				placementLocations[i].distance = new float[placementLocations.Count];
 				placementLocations[i].height = new float[placementLocations.Count];

@@ -39,8 +39,8 @@ void OnGUI()
 	}
 	GUI.color = Color.white;
 
-	// The panel keys off score slot 0.
-	if ( GameManager.score[0] > 0 )	// only when players score > 0.
+	// The panel keys off the local player's score slot.
+	if ( GameManager.score[GameManager.connectionDetails.pIndex] > 0 )	// only when players score > 0.
 	{
 		if ( !ScoreManager.InternetSaveOK())
 		{
