@@ -1428,7 +1428,7 @@ public class AgentMovement : Photon.MonoBehaviour
 		if(hits < m_hits)
 			m_hits = hits;
 		
-		if(m_hits == 0)
+		if(m_hits <= 0)
 			Death(teamID);
 	}
 	
@@ -1660,7 +1660,7 @@ public class AgentMovement : Photon.MonoBehaviour
 				m_specialWeapon.transform.parent = null;
 				m_specialWeapon.SendMessage("TurnOff");
 			}
-			if(m_type == AgentType.Sapper)
+			if(m_type == AgentType.Sapper && teamID != m_myPlayerID)	// a sapper that fired has spawned its bomb already
 			{
 				Transform t = (Transform)Instantiate(m_bullet, m_Transform.position, Quaternion.identity);
 				if(t != null)

@@ -193,9 +193,8 @@ public class Missile : MonoBehaviour {
 			// Unparenting keeps the smoke trail alive after the missile object is destroyed.
 			m_Smoke.transform.parent = null;
 		}
-		// The test is >= 0, so a count of 8 fires nine bullets and 5 fires six, all within this
-		// one frame.
-		while(m_numSchrapnel >= 0 && m_Schrapnel != null) {
+		// A count of 8 fires eight bullets and 5 fires five, all within this one frame.
+		while(m_numSchrapnel > 0 && m_Schrapnel != null) {
 			Bullet b = _PoolManager.inst.SpawnBullet(m_Transform.position,UnityEngine.Random.rotation);
 			if(b != null) {
 				b.Fire(m_teamID,m_side,owner,heavy:true);

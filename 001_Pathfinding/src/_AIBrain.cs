@@ -173,7 +173,7 @@ public class _AIBrain : MonoBehaviour {
 		tile = "0_0";
 		
 		float picked = 999.9f;
-		int locationID = 99;
+		int locationID = -1;
 		
 		if(GameManager.connectionList.ContainsKey(id))
 		{
@@ -207,7 +207,7 @@ public class _AIBrain : MonoBehaviour {
 			}	
 		}
 		
-		if(locationID < 99)
+		if(locationID > -1)
 		{
 			tile = Level.inst.placementLocations[locationID].name;
 			return Level.inst.placementLocations[locationID].pos;
@@ -230,7 +230,7 @@ public class _AIBrain : MonoBehaviour {
 	        if (a != null)
 	        {
 	            float picked = 999.9f;
-	            int locationID = 99;
+	            int locationID = -1;
 
 	            if (a.m_side != agent.m_side && a.m_state == AgentState.Defending)
 	            {
@@ -255,7 +255,7 @@ public class _AIBrain : MonoBehaviour {
 	                    }
 	                }
 
-	                if (locationID < 99)
+	                if (locationID > -1)
 	                {
 	                    agent.WalkTo(Level.inst.placementLocations[locationID].pos, Level.inst.placementLocations[locationID].name);
 	                    agent.m_state = AgentState.Walking;
@@ -275,7 +275,7 @@ public class _AIBrain : MonoBehaviour {
 	        if (a != null)
 	        {
 	            float picked = 999.9f;
-	            int locationID = 99;
+	            int locationID = -1;
 
 	            if (a.m_side != agent.m_side && a.m_state == AgentState.Defending)
 	            {
@@ -299,7 +299,7 @@ public class _AIBrain : MonoBehaviour {
 	                    }
 	                }
 
-	                if (locationID < 99)
+	                if (locationID > -1)
 	                {
 	                    agent.WalkTo(Level.inst.placementLocations[locationID].pos, Level.inst.placementLocations[locationID].name);
 	                    agent.m_state = AgentState.Walking;
@@ -314,7 +314,7 @@ public class _AIBrain : MonoBehaviour {
 	{
 		agent.m_state = AgentState.Hold;
 		float picked = 9999.9f;		
-		int locationID = 99;
+		int locationID = -1;
 		
 		if(GameManager.connectionList.ContainsKey((int)agent.m_side))
 		{
@@ -335,7 +335,7 @@ public class _AIBrain : MonoBehaviour {
 			}
 		}
 		
-		if(locationID < 99)
+		if(locationID > -1)
 		{
 			agent.WalkTo(Level.inst.placementLocations[locationID].pos, Level.inst.placementLocations[locationID].name);
 			agent.m_state = AgentState.Walking;
@@ -349,7 +349,7 @@ public class _AIBrain : MonoBehaviour {
 	public void GetNewAltLocation(AgentMovement agent)
 	{
 		float picked = 999.9f;	
-		int locationID = 99;
+		int locationID = -1;
 
 		int id = (int)agent.m_side;
 		
@@ -384,7 +384,7 @@ public class _AIBrain : MonoBehaviour {
 			}	
 		}
 		
-		if(locationID < 99)
+		if(locationID > -1)
 		{
 			agent.WalkTo(Level.inst.placementLocations[locationID].pos, Level.inst.placementLocations[locationID].name);
 			agent.m_state = AgentState.Walking;
