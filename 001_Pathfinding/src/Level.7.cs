@@ -624,7 +624,7 @@ public partial class Level : Photon.MonoBehaviour {
 								}
 								if (bonusUsed[n]<99) {
 									// we're still showing the 'packageused' fader
-									Color c2=_PackageManager.inst.bonusColours[bonusUsed[n]-1];
+									Color c2=_PackageManager.inst.bonusColours.Length>0 ? _PackageManager.inst.bonusColours[bonusUsed[n]-1] : new Color(1f,1f,1f, 1f);
 									c2.a=bonusUsedTimer[n];
 									GUI.color=c2;
 									bonusUsedTimer[n]-=Time.deltaTime;

@@ -5,7 +5,7 @@ public partial class Level : Photon.MonoBehaviour
 {    
 	void RatingsUI( int posX, int posY ){
 		//GUI Code
-		int pX = sWidth/2-(posX - 7);
+		int pX = sWidth/2-(posX - 6);
 		GUI.BeginGroup(new Rect(sWidth/2 - posX,sHeight/2 + posY,160,90));
 		GUI.DrawTexture(new Rect(0,0,160,90), ratingsBack);
 	
@@ -14,7 +14,7 @@ public partial class Level : Photon.MonoBehaviour
 		if(GameManager.isIpadRetina) mPos *= 0.5f;
 		else mPos = new Vector2(mPos.x / GUI.matrix.m00, sHeight - (Screen.height - mPos.y) / GUI.matrix.m11);	// into the units the level GUI is drawn in
 	
-	    if (new Rect(pX, (sHeight - (sHeight / 2 + posY + 57)), 148, 38).Contains(mPos)) {
+	    if (new Rect(pX, (sHeight - (sHeight / 2 + posY + 61)), 148, 38).Contains(mPos)) {
 			if(mPos.x > pX+120)			rateX = 5;
 			else if(mPos.x > pX+90)		rateX = 4;
 			else if(mPos.x > pX+60)		rateX = 3;

@@ -116,12 +116,14 @@ public class _PackageManager : MonoBehaviour {
 			bonusSlots[ nextslot ]		= bonusType;
 			
 			// Blinks by switching between the type and 98 every 0.1 s, ending on the type after
-			// 0.4 s.
+			// 0.4 s; a bonus used meanwhile (slot freed to 99) ends the blink.
 			yield return new WaitForSeconds( 0.1f );
+			if ( bonusSlots[ nextslot ] == 99 ) yield break;
 			bonusSlots[ nextslot ]		= 98;
 			yield return new WaitForSeconds( 0.1f );
 			bonusSlots[ nextslot ]		= bonusType;
 			yield return new WaitForSeconds( 0.1f );
+			if ( bonusSlots[ nextslot ] == 99 ) yield break;
 			bonusSlots[ nextslot ]		= 98;
 			yield return new WaitForSeconds( 0.1f );
 			bonusSlots[ nextslot ]		= bonusType;
