@@ -59,8 +59,7 @@ public class LevelThemes : MonoBehaviour
     {
         if (success)
         {
-            // A successful response without "downloads" leaves both galleryReady and
-            // galleryErrorInternet false.
+            // A successful response without "downloads" has no themes and leaves the list empty.
             if (data.Contains("downloads"))
             {
                 levelThemeGallery = (IList<LevelTheme>)new JsonReader(data).Deserialize(typeof(IList<LevelTheme>));
@@ -85,11 +84,11 @@ public class LevelThemes : MonoBehaviour
                 {
                     Debug.Log("No themes found");
                 }
-
-                // Set even when the list is empty, so ready with zero items means no themes were
-                // found.
-                galleryReady = true;
             }
+
+            // Set even when the list is empty, so ready with zero items means no themes were
+            // found.
+            galleryReady = true;
         }
         else
         {

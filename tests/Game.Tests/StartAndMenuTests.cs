@@ -33,6 +33,18 @@ public class StartAndMenuTests
 	}
 
 	[Fact]
+	public void A_themes_page_with_no_themes_on_it_is_ready_and_empty()
+	{
+		TestWorld.StartGame();
+		TestWorld.Do("click THEMES", "wait 1.5");
+		Assert.Equal(2, LevelThemes.levelThemeGallery.Count);
+		LevelThemes.LoadLevelThemes(LevelThemes.galleryPage = 1);	// as NEXT does; the server's two themes are all on the first page
+		TestWorld.RunUntil(() => LevelThemes.galleryReady, 5);
+		Assert.Empty(LevelThemes.levelThemeGallery);
+		Assert.NotNull(Program.Find("CURRENT THEME: NONE"));
+	}
+
+	[Fact]
 	public void The_options_page_and_the_main_page_stay_inside_the_window_at_every_offered_size()
 	{
 		TestWorld.StartGame();
