@@ -84,7 +84,7 @@ public class RatingManager
 			if (tempStat.Length > 2){
 				Rating find_r = ratings.Find(delegate(Rating p){return p.level == tempStat[0].ToUpper();});
 				if (find_r != null){
-					find_r.averageRating = (int)System.Convert.ToDouble( tempStat[1]  );
+					find_r.averageRating = (int)System.Convert.ToDouble( tempStat[1], System.Globalization.CultureInfo.InvariantCulture );
 					find_r.userRating = Convert.ToInt32( tempStat[2]  );
 				}else{
 					// Unknown levels are created, then looked up again so the same assignment runs
@@ -93,7 +93,7 @@ public class RatingManager
 					
 					find_r = ratings.Find(delegate(Rating p){return p.level == tempStat[0].ToUpper();});
 					if (find_r != null){
-						find_r.averageRating = (int)System.Convert.ToDouble( tempStat[1]  );
+						find_r.averageRating = (int)System.Convert.ToDouble( tempStat[1], System.Globalization.CultureInfo.InvariantCulture );
 						find_r.userRating = Convert.ToInt32( tempStat[2]  );
 					}					
 				}

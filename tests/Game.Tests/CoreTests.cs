@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 using Xunit;
 
@@ -57,5 +58,21 @@ public class CoreTests
 		int before = ScoreManager.localScores.Count;
 		ScoreManager.AssignScoresAgainst(string.Empty);
 		Assert.Equal(before, ScoreManager.localScores.Count);
+	}
+
+	[Fact]
+	public void A_ratings_reply_with_no_ratings_or_a_trailing_comma_is_read_with_dot_decimal_averages_in_a_comma_locale()
+	{
+		CultureInfo culture = CultureInfo.CurrentCulture;
+		CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+		try {
+			RatingManager.AssignRatings("0|0:0|");
+			RatingManager.AssignRatings("3|2:10|L1:4.6:5,L2:2.5:0,");
+		} finally {
+			CultureInfo.CurrentCulture = culture;
+		}
+		Assert.Equal(4, RatingManager.GetAverageRating("L1"));
+		Assert.Equal(2, RatingManager.GetAverageRating("L2"));
+		Assert.DoesNotContain(RatingManager.ratings, r => r.level.Length == 0);
 	}
 }
