@@ -166,8 +166,8 @@ public class InputController : MonoBehaviour
 		jRH = "J{0}_RIGHT_HORIZONTAL_W";
 		jRV = "J{0}_RIGHT_VERTICAL_W";
 		
-		// Both triggers read one combined axis; GetLeftTrigger returns its signed raw value, and
-		// GetRightTrigger returns the absolute value.
+		// Both triggers read one combined axis: GetLeftTrigger returns its positive part, and
+		// GetRightTrigger its negative part as a positive value.
 		jLT = "J{0}_TRIGGERS_W";
 		jRT = "J{0}_TRIGGERS_W";
 
@@ -393,7 +393,7 @@ public class InputController : MonoBehaviour
     /// <summary>
     /// On Mac the result is 1 minus the raw value, so a raw 0.25 gives 0.75. A raw 0 would give 1,
     /// so while the flag is still set a reading of exactly 0 returns 0 instead. The first non-zero
-    /// reading clears the flag for good, and on Windows the raw signed value is returned.
+    /// reading clears the flag for good; Windows returns the positive part of the shared axis.
     /// </summary>
     public float GetLeftTrigger(int joystick)
     {
@@ -411,7 +411,7 @@ public class InputController : MonoBehaviour
         }
         else
         {
-            return Input.GetAxisRaw(string.Format(jLT, joystick));
+            return Mathf.Max(0f, Input.GetAxisRaw(string.Format(jLT, joystick)));
         }
     }
 
@@ -421,8 +421,8 @@ public class InputController : MonoBehaviour
     }
 
     /// <summary>
-    /// Works like GetLeftTrigger with its own flag, except that Windows returns the absolute value
-    /// of the shared trigger axis.
+    /// Works like GetLeftTrigger with its own flag, except that Windows returns the negative part
+    /// of the shared trigger axis, as a positive value.
     /// </summary>
     public float GetRightTrigger(int joystick)
     {
@@ -442,7 +442,7 @@ public class InputController : MonoBehaviour
         }
         else
         {
-            return Mathf.Abs(Input.GetAxisRaw(string.Format(jRT, joystick)));
+            return Mathf.Max(0f, -Input.GetAxisRaw(string.Format(jRT, joystick)));
         }
     }
 
