@@ -457,31 +457,31 @@ public class InputController : MonoBehaviour
     
     /// <summary>
     /// Left, right, up and down are tested in that order, and the first match wins; the directional
-    /// pad button and the left stick past 0.5 both count. A match pushes the next check 0.2 seconds
-    /// ahead, so holding a direction repeats every 0.2 seconds; for example, Left at time 10.0
-    /// makes calls before 10.2 return None. When nothing matches, the time is set slightly in the
-    /// past so the next call checks at once.
+    /// pad (its buttons on Mac, its axes on Windows) and the left stick past 0.5 both count. A match
+    /// pushes the next check 0.2 seconds ahead, so holding a direction repeats every 0.2 seconds;
+    /// for example, Left at time 10.0 makes calls before 10.2 return None. When nothing matches,
+    /// the time is set slightly in the past so the next call checks at once.
     /// </summary>
     public Navigation GetNavigation(int joystick)
     {
         if (nextNavigation < Time.time)
         {
-	        if (GetInput(joystick, "DPAD_LEFT") || GetAxisX(joystick, Sticks.Left) < -0.5f)
+	        if ((isMac ? GetInput(joystick, "DPAD_LEFT") : GetAxisButton(joystick, Sticks.DPadLeft)) || GetAxisX(joystick, Sticks.Left) < -0.5f)
 		    {
 		  		nextNavigation = Time.time + .2f;
 		        return Navigation.Left;
 		    }
-		    else if (GetInput(joystick, "DPAD_RIGHT") || GetAxisX(joystick, Sticks.Left) > 0.5f)
+		    else if ((isMac ? GetInput(joystick, "DPAD_RIGHT") : GetAxisButton(joystick, Sticks.DPadRight)) || GetAxisX(joystick, Sticks.Left) > 0.5f)
 		    {
 		    	nextNavigation = Time.time + .2f;
 		        return Navigation.Right;
 		    }
-		    else if (GetInput(joystick, "DPAD_UP") || GetAxisY(joystick, Sticks.Left) > 0.5f)
+		    else if ((isMac ? GetInput(joystick, "DPAD_UP") : GetAxisButton(joystick, Sticks.DPadUp)) || GetAxisY(joystick, Sticks.Left) > 0.5f)
 		    {
 		    	nextNavigation = Time.time + .2f;
 		        return Navigation.Up;
 		    }
-		    else if (GetInput(joystick, "DPAD_DOWN") || GetAxisY(joystick, Sticks.Left) < -0.5f)
+		    else if ((isMac ? GetInput(joystick, "DPAD_DOWN") : GetAxisButton(joystick, Sticks.DPadDown)) || GetAxisY(joystick, Sticks.Left) < -0.5f)
 		    {
 		    	nextNavigation = Time.time + .2f;
 		        return Navigation.Down;
