@@ -688,6 +688,7 @@ public class UserLevels : MonoBehaviour
                             // download helper.
                             if ( loadingImage != null )
                             {
+                                Destroy( level.thumbnail );
                                 level.thumbnail = loadingImage;
                             }
                             else
@@ -805,6 +806,7 @@ public class UserLevels : MonoBehaviour
                         {
                             if ( loadingImage != null )
                             {
+                                Destroy( level.thumbnail );
                                 level.thumbnail = loadingImage;
                             }
                             else

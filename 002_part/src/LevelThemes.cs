@@ -71,6 +71,7 @@ public class LevelThemes : MonoBehaviour
                         {
                             // The loading placeholder shows while the download runs. On failure,
                             // ThemeThumbailComplete swaps in errorImage.
+                            Destroy(theme.thumbnail);
                             theme.thumbnail = loadingImage;
                         }
                         else
