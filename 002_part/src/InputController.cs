@@ -166,8 +166,8 @@ public class InputController : MonoBehaviour
 		jRH = "J{0}_RIGHT_HORIZONTAL_W";
 		jRV = "J{0}_RIGHT_VERTICAL_W";
 		
-		// Both triggers read one combined axis; GetLeftTrigger returns its signed raw value, and
-		// GetRightTrigger returns the absolute value.
+		// Both triggers read one combined axis: GetLeftTrigger returns its positive part, and
+		// GetRightTrigger its negative part as a positive value.
 		jLT = "J{0}_TRIGGERS_W";
 		jRT = "J{0}_TRIGGERS_W";
 
@@ -393,7 +393,7 @@ public class InputController : MonoBehaviour
     /// <summary>
     /// On Mac the result is 1 minus the raw value, so a raw 0.25 gives 0.75. A raw 0 would give 1,
     /// so while the flag is still set a reading of exactly 0 returns 0 instead. The first non-zero
-    /// reading clears the flag for good, and on Windows the raw signed value is returned.
+    /// reading clears the flag for good; Windows returns the positive part of the shared axis.
     /// </summary>
     public float GetLeftTrigger(int joystick)
     {
@@ -411,7 +411,7 @@ public class InputController : MonoBehaviour
         }
         else
         {
-            return Input.GetAxisRaw(string.Format(jLT, joystick));
+            return Mathf.Max(0f, Input.GetAxisRaw(string.Format(jLT, joystick)));
         }
     }
 
@@ -421,8 +421,8 @@ public class InputController : MonoBehaviour
     }
 
     /// <summary>
-    /// Works like GetLeftTrigger with its own flag, except that Windows returns the absolute value
-    /// of the shared trigger axis.
+    /// Works like GetLeftTrigger with its own flag, except that Windows returns the negative part
+    /// of the shared trigger axis, as a positive value.
     /// </summary>
     public float GetRightTrigger(int joystick)
     {
@@ -442,7 +442,7 @@ public class InputController : MonoBehaviour
         }
         else
         {
-            return Mathf.Abs(Input.GetAxisRaw(string.Format(jRT, joystick)));
+            return Mathf.Max(0f, -Input.GetAxisRaw(string.Format(jRT, joystick)));
         }
     }
 
@@ -457,31 +457,31 @@ public class InputController : MonoBehaviour
     
     /// <summary>
     /// Left, right, up and down are tested in that order, and the first match wins; the directional
-    /// pad button and the left stick past 0.5 both count. A match pushes the next check 0.2 seconds
-    /// ahead, so holding a direction repeats every 0.2 seconds; for example, Left at time 10.0
-    /// makes calls before 10.2 return None. When nothing matches, the time is set slightly in the
-    /// past so the next call checks at once.
+    /// pad (its buttons on Mac, its axes on Windows) and the left stick past 0.5 both count. A match
+    /// pushes the next check 0.2 seconds ahead, so holding a direction repeats every 0.2 seconds;
+    /// for example, Left at time 10.0 makes calls before 10.2 return None. When nothing matches,
+    /// the time is set slightly in the past so the next call checks at once.
     /// </summary>
     public Navigation GetNavigation(int joystick)
     {
         if (nextNavigation < Time.time)
         {
-	        if (GetInput(joystick, "DPAD_LEFT") || GetAxisX(joystick, Sticks.Left) < -0.5f)
+	        if ((isMac ? GetInput(joystick, "DPAD_LEFT") : GetAxisButton(joystick, Sticks.DPadLeft)) || GetAxisX(joystick, Sticks.Left) < -0.5f)
 		    {
 		  		nextNavigation = Time.time + .2f;
 		        return Navigation.Left;
 		    }
-		    else if (GetInput(joystick, "DPAD_RIGHT") || GetAxisX(joystick, Sticks.Left) > 0.5f)
+		    else if ((isMac ? GetInput(joystick, "DPAD_RIGHT") : GetAxisButton(joystick, Sticks.DPadRight)) || GetAxisX(joystick, Sticks.Left) > 0.5f)
 		    {
 		    	nextNavigation = Time.time + .2f;
 		        return Navigation.Right;
 		    }
-		    else if (GetInput(joystick, "DPAD_UP") || GetAxisY(joystick, Sticks.Left) > 0.5f)
+		    else if ((isMac ? GetInput(joystick, "DPAD_UP") : GetAxisButton(joystick, Sticks.DPadUp)) || GetAxisY(joystick, Sticks.Left) > 0.5f)
 		    {
 		    	nextNavigation = Time.time + .2f;
 		        return Navigation.Up;
 		    }
-		    else if (GetInput(joystick, "DPAD_DOWN") || GetAxisY(joystick, Sticks.Left) < -0.5f)
+		    else if ((isMac ? GetInput(joystick, "DPAD_DOWN") : GetAxisButton(joystick, Sticks.DPadDown)) || GetAxisY(joystick, Sticks.Left) < -0.5f)
 		    {
 		    	nextNavigation = Time.time + .2f;
 		        return Navigation.Down;

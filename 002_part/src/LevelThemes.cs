@@ -59,8 +59,7 @@ public class LevelThemes : MonoBehaviour
     {
         if (success)
         {
-            // A successful response without "downloads" leaves both galleryReady and
-            // galleryErrorInternet false.
+            // A successful response without "downloads" has no themes and leaves the list empty.
             if (data.Contains("downloads"))
             {
                 levelThemeGallery = (IList<LevelTheme>)new JsonReader(data).Deserialize(typeof(IList<LevelTheme>));
@@ -72,6 +71,7 @@ public class LevelThemes : MonoBehaviour
                         {
                             // The loading placeholder shows while the download runs. On failure,
                             // ThemeThumbailComplete swaps in errorImage.
+                            Destroy(theme.thumbnail);
                             theme.thumbnail = loadingImage;
                         }
                         else
@@ -85,11 +85,11 @@ public class LevelThemes : MonoBehaviour
                 {
                     Debug.Log("No themes found");
                 }
-
-                // Set even when the list is empty, so ready with zero items means no themes were
-                // found.
-                galleryReady = true;
             }
+
+            // Set even when the list is empty, so ready with zero items means no themes were
+            // found.
+            galleryReady = true;
         }
         else
         {
