@@ -2189,6 +2189,7 @@ public class LevelGenerator : MonoBehaviour
         {
             pathfindingMessage += "\n\nPLEASE FIX THE ABOVE ERRORS!";
             placementData = string.Empty;
+            currentLevel.placementdata = placementData;
         }
         else
         {
