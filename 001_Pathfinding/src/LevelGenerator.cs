@@ -1618,7 +1618,7 @@ public class LevelGenerator : MonoBehaviour
         {
             if (tile)
             {
-                levelData += string.Format("{0},{1},{2},{3}|", tile.transform.name, tile.transform.localPosition.y, tile.transform.localScale.y, tile.type);
+                levelData += string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0},{1},{2},{3}|", tile.transform.name, tile.transform.localPosition.y, tile.transform.localScale.y, tile.type);
             }
         }
 
@@ -1626,7 +1626,7 @@ public class LevelGenerator : MonoBehaviour
         {
             if (spawn)
             {
-                levelData += string.Format("{0},{1},{2},{3}|", spawn.transform.name, spawn.transform.localPosition.y, spawn.transform.localScale.y, spawn.type);
+                levelData += string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0},{1},{2},{3}|", spawn.transform.name, spawn.transform.localPosition.y, spawn.transform.localScale.y, spawn.type);
             }
         }
 
@@ -1926,7 +1926,7 @@ public class LevelGenerator : MonoBehaviour
         {
             if (tile)
             {
-                levelData += string.Format("{0},{1},{2},{3}|", tile.transform.name, tile.transform.localPosition.y, tile.transform.localScale.y, tile.type);
+                levelData += string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0},{1},{2},{3}|", tile.transform.name, tile.transform.localPosition.y, tile.transform.localScale.y, tile.type);
             }
         }
 
@@ -1935,7 +1935,7 @@ public class LevelGenerator : MonoBehaviour
         {
             if (spawn)
             {
-                levelData += string.Format("{0},{1},{2},{3}|", spawn.transform.name, spawn.transform.localPosition.y, spawn.transform.localScale.y, spawn.type);
+                levelData += string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0},{1},{2},{3}|", spawn.transform.name, spawn.transform.localPosition.y, spawn.transform.localScale.y, spawn.type);
             }
         }
 
