@@ -1500,7 +1500,7 @@ public class AgentMovement : Photon.MonoBehaviour
 		
 		if(c.CompareTag("Projectile"))
 		{
-			IProjectile proj = c.GetComponent("IProjectile") as IProjectile;
+			IProjectile proj = c.GetComponent(typeof(IProjectile)) as IProjectile;
 			if(proj != null)
 			{
 				AgentMovement who = proj.GetOwner();
