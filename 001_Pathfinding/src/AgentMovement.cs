@@ -471,7 +471,8 @@ public class AgentMovement : Photon.MonoBehaviour
 					{
 						if(Heal_Target != null)
 						{
-							StartCoroutine(HealPlayerAgent());
+							StopCoroutine("HealPlayerAgent");
+							StartCoroutine("HealPlayerAgent");
 						}else if(nextFire < Time.time)
 						{
 							nextFire = Time.time + fireRate;
