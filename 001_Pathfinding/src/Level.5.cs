@@ -708,6 +708,7 @@ public partial class Level : Photon.MonoBehaviour {
 									for(int i = 0; i < agentUpdates.Count; i++) {
 										if(agentUpdates[i] == null) {
 											agentUpdates.RemoveAt(i);
+											i--;
 										}
 									}
 									cleantime = 5.0f;

@@ -142,6 +142,7 @@ public partial class Level : Photon.MonoBehaviour
                                 if (agentUpdates[i] == null)
                                 {
                                     agentUpdates.RemoveAt(i);
+                                    i--;
                                 }
                             }
                             cleantime = 5.0f;
