@@ -119,10 +119,10 @@ public class _SoundManager : MonoBehaviour {
 			laserPlay--;
 		}
 		
-		if ( laserPlay > 0 ) {
+		if ( laserPlay > 0 && play ) {
 			laser.volume								= GameManager.settings.opt_volumeSFX;
 			laser.Play();
-		} else {
+		} else if ( laserPlay <= 0 ) {
 			laser.Stop();
 			laserPlay								= 0;
 		}
