@@ -282,7 +282,7 @@ public partial class Level : Photon.MonoBehaviour
 		RatingsUI(80,117);
 
         GUI.enabled = true;
-        if(Event.current.type == EventType.Repaint) {
+        if(Event.current.type == EventType.Repaint || !GameManager.settings.opt_teams) {
             if(GameManager.settings.opt_teams) EndGameLadderUI_Teams(sHeight/2 - 260);
             else AchievementsUI(sHeight / 2 - 260);
             EndGameLadderUI_Network(sHeight/2 - 120);
