@@ -55,13 +55,13 @@ public class _PoolManager : MonoBehaviour {
 	public void DespawnBullet ( Bullet b ) {
 		
 		// A bullet is parked only while fewer than 150 are queued and it is not already in the
-		// queue; anything else is destroyed.
+		// queue; any other live one is destroyed.
 		if ( queueBullets.Count < 150 && b != null && !queueBullets.Contains( b ) ) {
 			b.gameObject.SetActive( false );
 			// Parked below the level and deactivated until the next spawn.
 			b.transform.position						= new Vector3( 0, -10, 0 );
 			queueBullets.Enqueue( b );
-		} else {
+		} else if ( b != null ) {
 			Bullet.Destroy( b.gameObject );	
 		}
 		
