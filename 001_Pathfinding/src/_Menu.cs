@@ -616,6 +616,7 @@ public partial class _Menu : Photon.MonoBehaviour {
 			www.Dispose();
 		}
 		else {			
+			www.Dispose();
 			if (GameManager.isAndroid) // massive timeout for android
 				yield return new WaitForSeconds(15);
 			else
