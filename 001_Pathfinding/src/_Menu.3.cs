@@ -355,7 +355,7 @@ public partial class _Menu : Photon.MonoBehaviour
 		
 		while (timer > 0 && !connection.isDone)
 		{
-			timer -= Time.deltaTime;
+			timer -= 0.5f;
 			yield return new WaitForSeconds(0.5f);
 		}
 			
