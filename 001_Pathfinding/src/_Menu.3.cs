@@ -379,6 +379,7 @@ public partial class _Menu : Photon.MonoBehaviour
 		{
 			D.Log("Error: getting Country from Cubemen Website");
 		}
+		connection.Dispose();
 	}	
 	
 	// load (over)downloadable theme
