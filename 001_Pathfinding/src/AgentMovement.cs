@@ -471,7 +471,8 @@ public class AgentMovement : Photon.MonoBehaviour
 					{
 						if(Heal_Target != null)
 						{
-							StartCoroutine(HealPlayerAgent());
+							StopCoroutine("HealPlayerAgent");
+							StartCoroutine("HealPlayerAgent");
 						}else if(nextFire < Time.time)
 						{
 							nextFire = Time.time + fireRate;
@@ -1500,7 +1501,7 @@ public class AgentMovement : Photon.MonoBehaviour
 		
 		if(c.CompareTag("Projectile"))
 		{
-			IProjectile proj = c.GetComponent("IProjectile") as IProjectile;
+			IProjectile proj = c.GetComponent(typeof(IProjectile)) as IProjectile;
 			if(proj != null)
 			{
 				AgentMovement who = proj.GetOwner();

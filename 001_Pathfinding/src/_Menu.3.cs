@@ -355,7 +355,7 @@ public partial class _Menu : Photon.MonoBehaviour
 		
 		while (timer > 0 && !connection.isDone)
 		{
-			timer -= Time.deltaTime;
+			timer -= 0.5f;
 			yield return new WaitForSeconds(0.5f);
 		}
 			
@@ -379,6 +379,7 @@ public partial class _Menu : Photon.MonoBehaviour
 		{
 			D.Log("Error: getting Country from Cubemen Website");
 		}
+		connection.Dispose();
 	}	
 	
 	// load (over)downloadable theme
