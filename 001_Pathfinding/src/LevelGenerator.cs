@@ -2378,6 +2378,7 @@ public class LevelGenerator : MonoBehaviour
 
         yield return null;
         Destroy(tex);
+        Destroy(thumbnail);     // the big one, encoded; the small one stays with the playlist
         yield return null;
 
 
