@@ -24,6 +24,7 @@ public partial class _Menu : Photon.MonoBehaviour
 		connectionDetails.pLives = 10;
 		GameManager.connectionList.Add (0, connectionDetails);
 		GameManager.connectionDetails = GameManager.connectionList [0];
+		GameManager.m_playerid = 0;		// an online game may have left another seat's id
 		GameManager.connectionDetails.SetMaterials ();
 		connectionDetails = null;
 		connectionDetails = new ConnectionDetails ();

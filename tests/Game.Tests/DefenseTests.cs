@@ -100,6 +100,7 @@ public class DefenseTests
 	[Fact]
 	public void A_unit_costs_its_cubes_only_on_a_free_placeable_tile_and_selling_it_refunds_half_and_its_price()
 	{
+		GameManager.m_playerid = 1;		// as an online game joined second leaves it
 		StartLevel("HELLO", "LIMITED PLAYERS");
 		Level level = Level.inst;
 
@@ -109,6 +110,7 @@ public class DefenseTests
 		PlayUntil(() => Playing() && level.lState == LevelState.None, 5);
 		Assert.Single(level.playerUpdates);
 		Assert.Equal(90, level.resources[0]);
+		TestWorld.RunUntil(() => Program.Find("0090") != null, 5);		// the HUD shows this player's cubes
 		Assert.Equal(1, level.unitCostIncrementer[0]);
 
 		// The tile now taken, and the spawner's block that is not on the placeable list, are refused.
