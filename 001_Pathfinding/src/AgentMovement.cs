@@ -1105,16 +1105,7 @@ public class AgentMovement : Photon.MonoBehaviour
 					}
 					else if(m_type == AgentType.Sapper) //AI[E8]
 					{
-						Transform t = (Transform)Instantiate(m_bullet, transform.position, Quaternion.identity);
-						if(t != null)
-						{
-							Sapper s = t.GetComponent<Sapper>();
-							if(s != null)
-							{
-								s.Fire(m_myPlayerID, m_side, this);
-							}
-						}
-						Death(m_myPlayerID);
+						Death(m_myPlayerID);	// Death spawns the bomb, here and (by NetworkKill) on the other clients
 					}
 					else if(m_type == AgentType.Mortar) //AI[E11]
 					{
@@ -1661,7 +1652,7 @@ public class AgentMovement : Photon.MonoBehaviour
 				m_specialWeapon.transform.parent = null;
 				m_specialWeapon.SendMessage("TurnOff");
 			}
-			if(m_type == AgentType.Sapper && teamID != m_myPlayerID)	// a sapper that fired has spawned its bomb already
+			if(m_type == AgentType.Sapper)
 			{
 				Transform t = (Transform)Instantiate(m_bullet, m_Transform.position, Quaternion.identity);
 				if(t != null)
