@@ -358,7 +358,7 @@ IEnumerator OpenDoors()
 			);
 
 	yield return new WaitForSeconds(0.25f);											// Wait a bit for the shutter to clear
-	_SoundManager.inst.PlaySFX((int)SFXQueue.GameStart, 0.5f);						// Automatically we set the Master SFX Volume to 5/10
+	_SoundManager.inst.PlaySFX(SoundEffects.slideOut, 0.5f);						// Automatically we set the Master SFX Volume to 5/10
 }
 
 // Turns Player 2 into an A.I.

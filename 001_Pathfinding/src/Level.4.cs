@@ -578,21 +578,21 @@ public partial class Level : Photon.MonoBehaviour
         while (tempCubesEarned < GameManager.connectionDetails.pCubesEarned)
         {
             tempCubesEarned += Mathf.Clamp((GameManager.connectionDetails.pCubesEarned - tempCubesEarned), 0, 15);
-            _SoundManager.inst.PlaySFX((int)SoundEffects.beep, .5f);
+            _SoundManager.inst.PlaySFX(SoundEffects.beep, .5f);
             yield return null;
         }
         yield return new WaitForSeconds(.5f);
         while (tempPlayersBought < GameManager.connectionDetails.pPlayersBought)
         {
             tempPlayersBought += Mathf.Clamp((GameManager.connectionDetails.pPlayersBought - tempPlayersBought), 0, 15);
-            _SoundManager.inst.PlaySFX((int)SoundEffects.beep, .5f);
+            _SoundManager.inst.PlaySFX(SoundEffects.beep, .5f);
             yield return null;
         }
         yield return new WaitForSeconds(.5f);
         while (tempPlayersSold < GameManager.connectionDetails.pPlayersSold)
         {
             tempPlayersSold += Mathf.Clamp((GameManager.connectionDetails.pPlayersSold - tempPlayersSold), 0, 15);
-            _SoundManager.inst.PlaySFX((int)SoundEffects.beep, .5f);
+            _SoundManager.inst.PlaySFX(SoundEffects.beep, .5f);
             yield return null;
         }
         yield return new WaitForSeconds(.5f);
@@ -606,33 +606,33 @@ public partial class Level : Photon.MonoBehaviour
                 tempAgentsKilledScore += GameManager.connectionDetails.pAgentsKilledScore[cnt];
                 cnt++;
             }
-            _SoundManager.inst.PlaySFX((int)SoundEffects.beep, .5f);
+            _SoundManager.inst.PlaySFX(SoundEffects.beep, .5f);
             yield return null;
         }
         yield return new WaitForSeconds(.5f);
         while (tempLivesLeft < lives[0])
         {
             tempLivesLeft += Mathf.Clamp((lives[0] - tempLivesLeft), 0, 15);
-            _SoundManager.inst.PlaySFX((int)SoundEffects.beep, .5f);
+            _SoundManager.inst.PlaySFX(SoundEffects.beep, .5f);
             yield return null;
         }
         yield return new WaitForSeconds(.5f);
         while (tempResourcesLeft < resources[0])
         {
             tempResourcesLeft += Mathf.Clamp((resources[0] - tempResourcesLeft), 0, 15);
-            _SoundManager.inst.PlaySFX((int)SoundEffects.beep, .5f);
+            _SoundManager.inst.PlaySFX(SoundEffects.beep, .5f);
             yield return null;
         }
         yield return new WaitForSeconds(.5f);
         while (tempPlayersKilled < GameManager.connectionDetails.pPlayersLost)
         {
             tempPlayersKilled += Mathf.Clamp((GameManager.connectionDetails.pPlayersLost - tempPlayersKilled), 0, 15);
-            _SoundManager.inst.PlaySFX((int)SoundEffects.beep, .5f);
+            _SoundManager.inst.PlaySFX(SoundEffects.beep, .5f);
             yield return null;
         }
         yield return new WaitForSeconds(.5f);
 
-        _SoundManager.inst.PlaySFX((int)SoundEffects.total, .5f);
+        _SoundManager.inst.PlaySFX(SoundEffects.total, .5f);
         tempFinalScore = Mathf.Clamp((((tempAgentsKilledScore) + (tempLivesLeft * 200) + (tempResourcesLeft * 10)) - (tempPlayersKilled * 10)), 0, 10000000);
 
         GameManager.connectionDetails.pScore = tempFinalScore;
@@ -812,7 +812,7 @@ public partial class Level : Photon.MonoBehaviour
         {
             GameManager.connectionDetails.pBaseTransform.SendMessage("Pulse"); ;
 
-            _SoundManager.inst.PlaySFX((int)SoundEffects.click);
+            _SoundManager.inst.PlaySFX(SoundEffects.click);
 
             AgentMovement go = null;
             GameObject go1 = null;
@@ -890,7 +890,7 @@ public partial class Level : Photon.MonoBehaviour
         else
         {
             lState = LevelState.Spawn;
-            _SoundManager.inst.PlaySFX((int)SoundEffects.error, .5f);
+            _SoundManager.inst.PlaySFX(SoundEffects.error, .5f);
         }
 
 
@@ -902,7 +902,7 @@ public partial class Level : Photon.MonoBehaviour
     {
         if (location == Vector3.zero)
             return;// no move spot found, abort
-        _SoundManager.inst.PlaySFX((int)SoundEffects.click);
+        _SoundManager.inst.PlaySFX(SoundEffects.click);
         object[] instanceData =
         {
             3,
@@ -919,7 +919,7 @@ public partial class Level : Photon.MonoBehaviour
     {
         if (location == Vector3.zero)
             return;// no move spot found, abort
-        _SoundManager.inst.PlaySFX((int)SoundEffects.click);
+        _SoundManager.inst.PlaySFX(SoundEffects.click);
 
         AgentMovement go = Instantiate(units_Players[playerid], spawnLocations[0].position, Quaternion.identity) as AgentMovement;
         go.m_side = (Side)teamID;

@@ -71,7 +71,7 @@ public partial class Level : Photon.MonoBehaviour {
 				// close button
 				if (GUI.Button(new Rect(sWidth/2-75, sHeight/2+35, 150, 40), "EXIT")) {
 					if (networkGame) { LogDisconnect(2); }
-					_SoundManager.inst.PlaySFX(8, 1.5f);
+					_SoundManager.inst.PlaySFX(SoundEffects.click, 1.5f);
 					StartCoroutine(ExitGame("__Menu", State.Menu));
 				}
 				return;
@@ -127,7 +127,7 @@ public partial class Level : Photon.MonoBehaviour {
 									if (p.pNetworkPlayerID==PhotonNetwork.player && !p.pReady) {
 										GUI.color=flashColor;
 										if (GUI.Button(new Rect(422, yy+1, 28, 28), "", "ButtonCheckbox")) {
-											_SoundManager.inst.PlaySFX(8, 1.5f);
+											_SoundManager.inst.PlaySFX(SoundEffects.click, 1.5f);
 											GameManager.connectionDetails.pReady=true;
 											
 											// update neighbour
@@ -165,7 +165,7 @@ public partial class Level : Photon.MonoBehaviour {
 							
 							yy+=10;
 							if (GUI.Button(new Rect(170, yy, 160, 45), "EXIT GAME")) {
-								_SoundManager.inst.PlaySFX(8, 1.5f);
+								_SoundManager.inst.PlaySFX(SoundEffects.click, 1.5f);
 								StartCoroutine(ExitGame("__Menu", State.Menu));
 							}
 							
@@ -240,7 +240,7 @@ public partial class Level : Photon.MonoBehaviour {
 					}
 					
 					if (	GUI.Button(new Rect(sWidth/2-30, sHeight/2+35, 230, 40), "START")) {
-						_SoundManager.inst.PlaySFX(9, 0.7f);
+						_SoundManager.inst.PlaySFX(SoundEffects.total, 0.7f);
 						if (GameManager.settings.opt_firstLevel && GameManager.settings.opt_playMode==PlayModes.Defense) {
 							GameManager.show_firstLevel=true;
 							StartCoroutine(ChangeState(State.FirstPlay));
@@ -251,7 +251,7 @@ public partial class Level : Photon.MonoBehaviour {
 					}
 					if (	GUI.Button(new Rect(sWidth/2-200, sHeight/2+35, 150, 40), "EXIT")) {
 						if (networkGame) { LogDisconnect(2); }
-						_SoundManager.inst.PlaySFX(8, 1.5f);
+						_SoundManager.inst.PlaySFX(SoundEffects.click, 1.5f);
 						StartCoroutine(ExitGame("__Menu", State.Menu));
 					}
 					break;
@@ -294,7 +294,7 @@ public partial class Level : Photon.MonoBehaviour {
 					}
 				
 					if (GUI.Button(new Rect(sWidth-58, sHeight-58, 50, 50), "", "PlayButton")) {
-						_SoundManager.inst.PlaySFX(8, 1.5f);
+						_SoundManager.inst.PlaySFX(SoundEffects.click, 1.5f);
 						switch(gSpeed) {
 							case GameSpeeds.Slow:
 								Time.timeScale=0.5f;
@@ -314,7 +314,7 @@ public partial class Level : Photon.MonoBehaviour {
 
 					int menuY=10;
 					if (GUI.Button(new Rect(10,menuY, 180,40), "CONTINUE") || Input.GetKeyUp(KeyCode.Escape)) {
-						_SoundManager.inst.PlaySFX(8, 1.5f);
+						_SoundManager.inst.PlaySFX(SoundEffects.click, 1.5f);
 						switch(gSpeed) {
 							case GameSpeeds.Slow:
 								Time.timeScale=0.5f;
@@ -331,13 +331,13 @@ public partial class Level : Photon.MonoBehaviour {
 					menuY+=50;
 					if (!networkGame) {
 						if (GUI.Button(new Rect(10,menuY, 180, 40), "RESTART LEVEL")) {
-							_SoundManager.inst.PlaySFX(8, 1.5f);
+							_SoundManager.inst.PlaySFX(SoundEffects.click, 1.5f);
 							StartCoroutine(ExitGame(Application.loadedLevelName , State.Menu));
 						}
 						menuY+=50;
 					}
 					if (GUI.Button(new Rect(10,menuY, 180,40), "EXIT GAME")) {
-						_SoundManager.inst.PlaySFX(8, 1.5f);
+						_SoundManager.inst.PlaySFX(SoundEffects.click, 1.5f);
 						StartCoroutine(ExitGame("__Menu" , State.Menu));
 					}
 					GUI.EndGroup();
@@ -346,7 +346,7 @@ public partial class Level : Photon.MonoBehaviour {
 				case State.NetworkGameDead:	
 					GUI.Label(new Rect(sWidth/2-200, sHeight/2-50, 400, 20), "NETWORK GAME DISCONNECTED", "message_c");
 					if (GUI.Button(new Rect(sWidth/2-90, sHeight/2, 180, 40), "EXIT TO MENU")) {
-						_SoundManager.inst.PlaySFX(8, 1.5f);
+						_SoundManager.inst.PlaySFX(SoundEffects.click, 1.5f);
 						StartCoroutine(ExitGame("__Menu" , State.Menu));
 					}
 					break;
@@ -372,7 +372,7 @@ public partial class Level : Photon.MonoBehaviour {
 					if (waves[waveNumber].waveCountdown>0f &&
 						GameManager.settings.opt_playMode==PlayModes.Defense) {
 						if (GUI.Button(new Rect(8, 8, waveCounterGraphic[0].width, waveCounterGraphic[0].height), "SEND\nNEXT\nWAVE", "WaveButton") || Input.GetKeyUp(KeyCode.W)) {
-							_SoundManager.inst.PlaySFX(8, 1.5f);
+							_SoundManager.inst.PlaySFX(SoundEffects.click, 1.5f);
 							waves[waveNumber].waveCountdown=0f;	// start next wave
 						}
 					}
@@ -445,7 +445,7 @@ public partial class Level : Photon.MonoBehaviour {
 						// pause button
 						GUI.color=new Color(1f,1f,1f, 0.7f);
 						if (GUI.Button(uiButtonRect, "", "PauseButton") || Input.GetKeyUp(KeyCode.Escape)) {
-							_SoundManager.inst.PlaySFX(8, 1.5f);
+							_SoundManager.inst.PlaySFX(SoundEffects.click, 1.5f);
 							StartCoroutine(ChangeState(State.Paused));
 						}
 						uiButtonRect.y-=58f;
@@ -455,7 +455,7 @@ public partial class Level : Photon.MonoBehaviour {
 						if (GUI.Button(uiButtonRect, "", (throwCamera==CamType.Ortho) ? "ButtonCamPers" : "ButtonCamOrtho") || Input.GetKeyUp(KeyCode.BackQuote) || Input.GetKeyUp(KeyCode.Backslash)) {
 							if (nextClick<Time.time)
 							{
-								_SoundManager.inst.PlaySFX(8, 1.5f);
+								_SoundManager.inst.PlaySFX(SoundEffects.click, 1.5f);
 								if (throwCamera==CamType.Normal) {
 									ThrowTheCamera(CamType.Ortho);
 								} else if (throwCamera==CamType.Ortho) {
@@ -472,7 +472,7 @@ public partial class Level : Photon.MonoBehaviour {
 								case GameSpeeds.Slow:
 									if (GUI.Button(uiButtonRect, "", "SpeedButtonSlow")
 									|| Input.GetKeyUp(KeyCode.Equals) || Input.GetKeyUp(KeyCode.Plus)) {
-										_SoundManager.inst.PlaySFX(8, 1.5f);
+										_SoundManager.inst.PlaySFX(SoundEffects.click, 1.5f);
 										gSpeed=GameSpeeds.Normal;
 										SetGameSpeed();
 									}
@@ -480,7 +480,7 @@ public partial class Level : Photon.MonoBehaviour {
 								case GameSpeeds.Normal:
 									if (GUI.Button(uiButtonRect, "", "SpeedButtonNormal")
 									|| Input.GetKeyUp(KeyCode.Equals) || Input.GetKeyUp(KeyCode.Plus)) {
-										_SoundManager.inst.PlaySFX(8, 1.5f);
+										_SoundManager.inst.PlaySFX(SoundEffects.click, 1.5f);
 										gSpeed=GameSpeeds.Fast;
 										SetGameSpeed();
 									}
@@ -488,7 +488,7 @@ public partial class Level : Photon.MonoBehaviour {
 								case GameSpeeds.Fast:
 									if (GUI.Button(uiButtonRect, "", "SpeedButtonFast")
 									|| Input.GetKeyUp(KeyCode.Equals) || Input.GetKeyUp(KeyCode.Plus)) {
-										_SoundManager.inst.PlaySFX(8, 1.5f);
+										_SoundManager.inst.PlaySFX(SoundEffects.click, 1.5f);
 										gSpeed=GameSpeeds.Slow;
 										SetGameSpeed();
 									}
@@ -500,7 +500,7 @@ public partial class Level : Photon.MonoBehaviour {
 						// player hp and info
 						if (GameManager.settings.opt_playMode!=PlayModes.Defense) {
 							if (GUI.Button(uiButtonRect, "", (GameManager.settings.opt_showUIInfo) ? "ButtonShowInfoOn" : "ButtonShowInfoOff") || Input.GetKeyUp(KeyCode.I)) {
-								_SoundManager.inst.PlaySFX(8, 1.5f);
+								_SoundManager.inst.PlaySFX(SoundEffects.click, 1.5f);
 								GameManager.settings.opt_showUIInfo=!GameManager.settings.opt_showUIInfo;
 								ShowPlayerNameTags();
 							}
@@ -513,7 +513,7 @@ public partial class Level : Photon.MonoBehaviour {
 							if (nextClick<Time.time)
 							{
 								nextClick=Time.time+1.0f;
-								_SoundManager.inst.PlaySFX(8, 1.5f);
+								_SoundManager.inst.PlaySFX(SoundEffects.click, 1.5f);
 								
 								if (adjustingAudio) {
 									GameManager.SaveSettings();
@@ -541,7 +541,7 @@ public partial class Level : Photon.MonoBehaviour {
 								case PlayModes.Defense:
 									GUI.Label(new Rect(10,60,170,40), "DEFENSE MUSIC", "UI_Right_10");
 									if (GUI.Button(new Rect(450,60,40,40), "", "PlayButton")) {
-										_SoundManager.inst.PlaySFX(8, 1.5f);
+										_SoundManager.inst.PlaySFX(SoundEffects.click, 1.5f);
 										GameManager.settings.opt_defaultMusicDefense++;
 										if (GameManager.settings.opt_defaultMusicDefense>5) {
 											GameManager.settings.opt_defaultMusicDefense=0;
@@ -550,7 +550,7 @@ public partial class Level : Photon.MonoBehaviour {
 									}
 									GUI.Label(new Rect(240,60,200,40), _MusicManager.inst.themeNames[GameManager.settings.opt_defaultMusicDefense].ToUpper(), "Button");
 									if (GUI.Button(new Rect(190,60,40,40), "", "RevButton")) {
-										_SoundManager.inst.PlaySFX(8, 1.5f);
+										_SoundManager.inst.PlaySFX(SoundEffects.click, 1.5f);
 										GameManager.settings.opt_defaultMusicDefense--;
 										if (GameManager.settings.opt_defaultMusicDefense<0) {
 											GameManager.settings.opt_defaultMusicDefense=5;
@@ -561,7 +561,7 @@ public partial class Level : Photon.MonoBehaviour {
 								case PlayModes.Skirmish:
 									GUI.Label(new Rect(10,60,170,40), "SKIRMISH MUSIC", "UI_Right_10");
 									if (GUI.Button(new Rect(450,60,40,40), "", "PlayButton")) {
-										_SoundManager.inst.PlaySFX(8, 1.5f);
+										_SoundManager.inst.PlaySFX(SoundEffects.click, 1.5f);
 										GameManager.settings.opt_defaultMusicSkirmish++;
 										if (GameManager.settings.opt_defaultMusicSkirmish>5) {
 											GameManager.settings.opt_defaultMusicSkirmish=0;
@@ -570,7 +570,7 @@ public partial class Level : Photon.MonoBehaviour {
 									}
 									GUI.Label(new Rect(240,60,200,40), _MusicManager.inst.themeNames[GameManager.settings.opt_defaultMusicSkirmish].ToUpper(), "Button");
 									if (GUI.Button(new Rect(190,60,40,40), "", "RevButton")) {
-										_SoundManager.inst.PlaySFX(8, 1.5f);
+										_SoundManager.inst.PlaySFX(SoundEffects.click, 1.5f);
 										GameManager.settings.opt_defaultMusicSkirmish--;
 										if (GameManager.settings.opt_defaultMusicSkirmish<0) {
 											GameManager.settings.opt_defaultMusicSkirmish=5;
@@ -581,7 +581,7 @@ public partial class Level : Photon.MonoBehaviour {
 								case PlayModes.Mayhem:
 									GUI.Label(new Rect(10,60,170,40), "MAYHEM MUSIC", "UI_Right_10");
 									if (GUI.Button(new Rect(450,60,40,40), "", "PlayButton")) {
-										_SoundManager.inst.PlaySFX(8, 1.5f);
+										_SoundManager.inst.PlaySFX(SoundEffects.click, 1.5f);
 										GameManager.settings.opt_defaultMusicMayhem++;
 										if (GameManager.settings.opt_defaultMusicMayhem>5) {
 											GameManager.settings.opt_defaultMusicMayhem=0;
@@ -590,7 +590,7 @@ public partial class Level : Photon.MonoBehaviour {
 									}
 									GUI.Label(new Rect(240,60,200,40), _MusicManager.inst.themeNames[GameManager.settings.opt_defaultMusicMayhem].ToUpper(), "Button");
 									if (GUI.Button(new Rect(190,60,40,40), "", "RevButton")) {
-										_SoundManager.inst.PlaySFX(8, 1.5f);
+										_SoundManager.inst.PlaySFX(SoundEffects.click, 1.5f);
 										GameManager.settings.opt_defaultMusicMayhem--;
 										if (GameManager.settings.opt_defaultMusicMayhem<0) {
 											GameManager.settings.opt_defaultMusicMayhem=5;
@@ -616,7 +616,7 @@ public partial class Level : Photon.MonoBehaviour {
 										GUI.color=new Color(1f,1f,1f, 1f);
 									}
 									if (GUI.Button(new Rect(sWidth-58, id+ (n*58), 50, 50), _PackageManager.inst.packageInitials[_PackageManager.inst.bonusSlots[n]-1], "bonusButton")) {
-										_SoundManager.inst.PlaySFX(8, 1.5f);
+										_SoundManager.inst.PlaySFX(SoundEffects.click, 1.5f);
 										bonusUsed[n]=_PackageManager.inst.bonusSlots[n];
 										_PackageManager.inst.UseBonus(n);
 										bonusUsedTimer[n]=1.1f;

@@ -175,19 +175,19 @@ public partial class Level : Photon.MonoBehaviour
 		if(tempFinalScore > -1){
 			int LotPosX = sWidth/2-280;
 			if(GUI.Button(new Rect(LotPosX,sHeight/2 + 220, 180, 40),"EXIT TO MENU")){
-				_SoundManager.inst.PlaySFX(8, 1.5f);
+				_SoundManager.inst.PlaySFX(SoundEffects.click, 1.5f);
                 StartCoroutine(ExitGame("__Menu",State.Menu));
 			}
 			
 			LotPosX += 190;
 			if(GUI.Button(new Rect(LotPosX,sHeight/2 + 220, 180, 40),"REPLAY LEVEL")){
-				_SoundManager.inst.PlaySFX(8, 1.5f);
+				_SoundManager.inst.PlaySFX(SoundEffects.click, 1.5f);
                 StartCoroutine(ExitGame(Application.loadedLevelName, State.Menu));
 			}
 			
 			LotPosX += 190;
 			if(GUI.Button(new Rect(LotPosX,sHeight/2 + 220, 180, 40),"PICK NEW LEVEL")){
-				_SoundManager.inst.PlaySFX(8, 1.5f);
+				_SoundManager.inst.PlaySFX(SoundEffects.click, 1.5f);
                 if(UserLevels.selectedUserLevel != null)
                     StartCoroutine(ExitGame("__Menu", State.LevelFavourites));
                 else StartCoroutine(ExitGame("__Menu", State.GameSelection));
@@ -219,19 +219,19 @@ public partial class Level : Photon.MonoBehaviour
             EndGameLadderUI_Network(sHeight/2 - 40);
             if(!networkDisconnected) {
                 if(GUI.Button(new Rect(sWidth/2-280, sHeight/2 + 220, 180, 40),"EXIT TO MENU")){
-                    _SoundManager.inst.PlaySFX(8, 1.5f);
+                    _SoundManager.inst.PlaySFX(SoundEffects.click, 1.5f);
                     StartCoroutine(ExitGame("__Menu",State.Menu));
                 }
                 
                 if(GUI.Button(new Rect(sWidth/2-90, sHeight/2 + 220, 180, 40),"RE-MATCH")){
-                    _SoundManager.inst.PlaySFX(8, 1.5f);
+                    _SoundManager.inst.PlaySFX(SoundEffects.click, 1.5f);
                     if(PhotonNetwork.isMasterClient)
                         _NetworkManager.inst.LoadNetworkLevel(Application.loadedLevelName, true);
                     else photonView.RPC("ReMatch", PhotonTargets.MasterClient, GameManager.settings.opt_levelnameMP);
                 }
                 
                 if(GUI.Button(new Rect(sWidth/2+100, sHeight/2 + 220, 180, 40),"PICK NEW LEVEL")){
-                    _SoundManager.inst.PlaySFX(8, 1.5f);
+                    _SoundManager.inst.PlaySFX(SoundEffects.click, 1.5f);
                     if(UserLevels.selectedUserLevel != null)
                         StartCoroutine(ExitGame("__Menu", State.LevelFavourites));
                     else StartCoroutine( ExitGame("__Menu", State.GameSelection) );
@@ -240,12 +240,12 @@ public partial class Level : Photon.MonoBehaviour
             else {
                 GUI.Label(new Rect(sWidth/2 - 200, sHeight/2 + 190,400,20),"NETWORK GAME DISCONNECTED", "message_c");
                 if(GUI.Button(new Rect(sWidth/2-185, sHeight/2 + 220, 180, 40),"EXIT TO MENU")){
-                    _SoundManager.inst.PlaySFX(8, 1.5f);
+                    _SoundManager.inst.PlaySFX(SoundEffects.click, 1.5f);
                     StartCoroutine(ExitGame("__Menu",State.Menu));
                 }
                 
                 if(GUI.Button(new Rect(sWidth/2+5, sHeight/2 + 220, 180, 40),"PICK NEW LEVEL")){
-                    _SoundManager.inst.PlaySFX(8, 1.5f);
+                    _SoundManager.inst.PlaySFX(SoundEffects.click, 1.5f);
                     if(UserLevels.selectedUserLevel != null)
                         StartCoroutine(ExitGame("__Menu", State.LevelFavourites));
                     else StartCoroutine( ExitGame("__Menu", State.GameSelection) );
@@ -255,17 +255,17 @@ public partial class Level : Photon.MonoBehaviour
 	    else {
             EndGameLadderUI_Network( sHeight/2 -40 );
 		    if(GUI.Button(new Rect(sWidth/2-280, sHeight/2 + 220, 180, 40),"EXIT TO MENU")){
-			    _SoundManager.inst.PlaySFX(8, 1.5f);
+			    _SoundManager.inst.PlaySFX(SoundEffects.click, 1.5f);
                 StartCoroutine(ExitGame("__Menu",State.Menu));
 		    }
     		
 		    if(GUI.Button(new Rect(sWidth/2-90, sHeight/2 + 220, 180, 40),"REPLAY LEVEL")){
-			    _SoundManager.inst.PlaySFX(8, 1.5f);
+			    _SoundManager.inst.PlaySFX(SoundEffects.click, 1.5f);
 			    StartCoroutine(ExitGame(Application.loadedLevelName, State.Menu));
 		    }
     		
 		    if(GUI.Button(new Rect(sWidth/2+100, sHeight/2 + 220, 180, 40),"PICK NEW LEVEL")){
-			    _SoundManager.inst.PlaySFX(8, 1.5f);
+			    _SoundManager.inst.PlaySFX(SoundEffects.click, 1.5f);
                 if(UserLevels.selectedUserLevel != null)
                     StartCoroutine(ExitGame("__Menu", State.LevelFavourites));
                 else StartCoroutine(ExitGame("__Menu", State.GameSelection));
@@ -290,31 +290,31 @@ public partial class Level : Photon.MonoBehaviour
 
 		if(!networkDisconnected){
 			if(GUI.Button(new Rect(sWidth/2-280, sHeight/2 + 220, 180, 40),"EXIT TO MENU")){
-				_SoundManager.inst.PlaySFX(8, 1.5f);
+				_SoundManager.inst.PlaySFX(SoundEffects.click, 1.5f);
                 StartCoroutine(ExitGame("__Menu",State.Menu));
 			}
 			
 			if(GUI.Button(new Rect(sWidth/2-90, sHeight/2 + 220, 180, 40),"RE-MATCH")){
-				_SoundManager.inst.PlaySFX(8, 1.5f);
+				_SoundManager.inst.PlaySFX(SoundEffects.click, 1.5f);
 				if(PhotonNetwork.isMasterClient)
 					_NetworkManager.inst.LoadNetworkLevel(Application.loadedLevelName, true);
 				else photonView.RPC("ReMatch", PhotonTargets.MasterClient, GameManager.settings.opt_levelnameMH);
 			}
 			
 			if(GUI.Button(new Rect(sWidth/2+100, sHeight/2 + 220, 180, 40),"PICK NEW LEVEL")){
-				_SoundManager.inst.PlaySFX(8, 1.5f);
+				_SoundManager.inst.PlaySFX(SoundEffects.click, 1.5f);
 				StartCoroutine(ExitGame("__Menu", State.GameSelection));
 			}
 		}
 		else {
 			GUI.Label(new Rect(sWidth/2 - 200, sHeight/2 + 190,400,20),"NETWORK GAME DISCONNECTED", "message_c");
  			if(GUI.Button(new Rect(sWidth/2-185, sHeight/2 + 220, 180, 40),"EXIT TO MENU")){
-				_SoundManager.inst.PlaySFX(8, 1.5f);
+				_SoundManager.inst.PlaySFX(SoundEffects.click, 1.5f);
 				StartCoroutine(ExitGame("__Menu",State.Menu));
 			}
 			
 			if(GUI.Button(new Rect(sWidth/2+5, sHeight/2 + 220, 180, 40),"PICK NEW LEVEL")){
-				_SoundManager.inst.PlaySFX(8, 1.5f);
+				_SoundManager.inst.PlaySFX(SoundEffects.click, 1.5f);
 				StartCoroutine(ExitGame("__Menu", State.GameSelection));
 			}
 		}

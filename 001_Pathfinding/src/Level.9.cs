@@ -205,7 +205,7 @@ public partial class Level : Photon.MonoBehaviour
 					if((GUI.Button(new Rect(playerSelection.x, playerSelection.y, 210, playerUnitButtonHeight), string.Empty, "PlayerButtonWide"))
 					   || CheckKey((i + 1)))
 					{
-						_SoundManager.inst.PlaySFX(SfxTypes.KEY_PRESS, 1.5f);
+						_SoundManager.inst.PlaySFX(SoundEffects.click, 1.5f);
 						SetPlayerSpawnID(99);
 						lState = LevelState.None;
 						this.brush.GetComponent<Renderer>().enabled = false;
@@ -256,7 +256,7 @@ public partial class Level : Photon.MonoBehaviour
 						if((GUI.Button(playerButtonRectClosed, new GUIContent(string.Empty, GUI.enabled ? i.ToString() : string.Empty), "PlayerButton"))
 						   || CheckKey((i + 1)))
 						{
-							_SoundManager.inst.PlaySFX(SfxTypes.KEY_PRESS, 1.5f);
+							_SoundManager.inst.PlaySFX(SoundEffects.click, 1.5f);
 							this.playerSpawnID = i;
 							this.lState = LevelState.Spawn;
 							this.brush.GetComponent<Renderer>().enabled = true;

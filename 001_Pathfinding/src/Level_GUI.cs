@@ -74,7 +74,7 @@ void OnGUI()
 			} else if ( ScoreManager.scoresErrorInternet ) { 
 				if ( GUI.Button(new Rect(sWidth/2 + 30, sHeight/2-85+245, 300, 40), "TRY TO SAVE AGAIN?"))
 				{
-					_SoundManager.inst.PlaySFX(8, 1.5f);
+					_SoundManager.inst.PlaySFX(SoundEffects.click, 1.5f);
 					// A selected user-made level is saved under its own name, otherwise under the
 					// built-in level name, both uppercased.
 					if ( UserLevels.selectedUserLevel != null )
@@ -84,7 +84,7 @@ void OnGUI()
 				}
 			} else if ( GUI.Button(new Rect(sWidth/2 + 30, sHeight/2-85+245, 220, 40), "SAVE GLOBAL SCORE"))
 			{
-				_SoundManager.inst.PlaySFX(8, 1.5f);
+				_SoundManager.inst.PlaySFX(SoundEffects.click, 1.5f);
 				if ( UserLevels.selectedUserLevel != null )
 					ScoreManager.SaveInternetScore(UserLevels.selectedUserLevel.name.ToUpper(), GameManager.connectionDetails.pScore, GameManager.settings.opt_gameMode, Level.inst.waveNumberEndless, Level.inst.awardedMedal );
 				else
@@ -100,7 +100,7 @@ void OnGUI()
 				
 				if ( GUI.Button(new Rect(sWidth/2 - 60, sHeight/2-85+245, 300, 40), "TRY TO SAVE SCORE AGAIN"))
 				{
-					_SoundManager.inst.PlaySFX(8, 1.5f);
+					_SoundManager.inst.PlaySFX(SoundEffects.click, 1.5f);
 					// Mathf.Abs(m_playerid-1) selects the other player in a two-player game: id 0
 					// gives 1, id 1 gives 0.
 					if ( UserLevels.selectedUserLevel != null )
@@ -110,7 +110,7 @@ void OnGUI()
 				}
 			} else if ( GUI.Button(new Rect(sWidth/2 - 60, sHeight/2-85+245, 300, 40), "SAVE SCORE ON GLOBAL SERVER"))
 			{
-				_SoundManager.inst.PlaySFX(8, 1.5f);
+				_SoundManager.inst.PlaySFX(SoundEffects.click, 1.5f);
 				if ( UserLevels.selectedUserLevel != null )
 					ScoreManager.SaveInternetSkirmishScore(UserLevels.selectedUserLevel.name.ToUpper(),GameManager.connectionDetails.pScore, GameManager.score[ Mathf.Abs(GameManager.m_playerid-1)], Level.inst.waveNumberEndless, Level.inst.lives[GameManager.m_playerid], Level.inst.lives[ Mathf.Abs(GameManager.m_playerid-1 ) ] );
 				else

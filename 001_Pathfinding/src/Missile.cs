@@ -185,7 +185,7 @@ public class Missile : MonoBehaviour {
 	}
 	
 	private IEnumerator Explode() {
-		_SoundManager.inst.PlaySFX(demo.mortar,0.15f);
+		_SoundManager.inst.PlaySFX(SoundEffects.explosion,0.15f);
 		
 		// Detach smoke, so we can watch it go without the missle
 		if(m_Smoke != null) {

@@ -115,7 +115,7 @@ public class Mortar : MonoBehaviour {
 	}
 	
 	private IEnumerator Explode() {
-		_SoundManager.inst.PlaySFX(demo.mortar,0.25f);
+		_SoundManager.inst.PlaySFX(SoundEffects.explosion,0.25f);
 		
 		while(m_numSchrapnel > 0 && m_Schrapnel != null) {
 			

@@ -1,6 +1,5 @@
 /*
- * Names for the effect clips in _SoundManager.sfxClips. The game passes these both as plain ints
- * (PlaySFX(SoundEffects.click, ...)) and cast ((int)SoundEffects.beep), so they are int constants.
+ * Names for the effect clips in _SoundManager.sfxClips, int constants passed straight to PlaySFX.
  * The clip list, judged from the literal indices played at the same moments:
  *   0 score tally beep, 1 error buzz, 2 sell/cash, 3 gun shot, 4 rocket launch, 5 freeze,
  *   6 shutters closing, 7 shutters opening, 8 button click, 9 start/total chime,
@@ -8,7 +7,7 @@
  */
 
 /// <summary>
-/// Menu and score-screen sounds.
+/// Effect clips named by what they sound like.
 /// </summary>
 public static class SoundEffects
 {
@@ -18,4 +17,5 @@ public static class SoundEffects
 	public const int slideOut = 7;
 	public const int click = 8;
 	public const int total = 9;
+	public const int explosion = 11;
 }

@@ -64,7 +64,7 @@ public partial class _Menu : Photon.MonoBehaviour
 					{
 						if (skirmishPasswordRoom == _NetworkManager.PasswordHash(skirmishPassword, details[5]))
 						{
-							_SoundManager.inst.PlaySFX(8, 1.5f);
+							_SoundManager.inst.PlaySFX(SoundEffects.click, 1.5f);
 							var mID = Convert.ToInt32(details[7]);
 							if (mID > -1)
 							{
@@ -79,14 +79,14 @@ public partial class _Menu : Photon.MonoBehaviour
 						}
 						else
 						{
-							_SoundManager.inst.PlaySFX(8, 1.5f);
+							_SoundManager.inst.PlaySFX(SoundEffects.click, 1.5f);
 							skirmishPassword = string.Empty;
 							skirmishPasswordRoom = string.Empty;
 						}
 					}
 					if (GUI.Button(new Rect(520, 0 + yPos, 90, 28), "CANCEL"))
 					{
-						_SoundManager.inst.PlaySFX(8, 1.5f);
+						_SoundManager.inst.PlaySFX(SoundEffects.click, 1.5f);
 						skirmishPassword = string.Empty;
 						skirmishPasswordRoom = string.Empty;
 					}					
@@ -100,7 +100,7 @@ public partial class _Menu : Photon.MonoBehaviour
 						{
 							if (GUI.Button(new Rect(520, 0 + yPos, 90, 28), "PRIVATE")) // join
 							{
-								_SoundManager.inst.PlaySFX(8, 1.5f);
+								_SoundManager.inst.PlaySFX(SoundEffects.click, 1.5f);
 								skirmishPasswordRoom = details[6];
 							}
 						}
@@ -108,7 +108,7 @@ public partial class _Menu : Photon.MonoBehaviour
 						{
 							if (GUI.Button(new Rect(520, 0 + yPos, 90, 28), "JOIN")) // join
 							{
-								_SoundManager.inst.PlaySFX(8, 1.5f);
+								_SoundManager.inst.PlaySFX(SoundEffects.click, 1.5f);
 								var mID = Convert.ToInt32(details[7]);
 								if (mID > -1)
 								{
@@ -203,7 +203,7 @@ public partial class _Menu : Photon.MonoBehaviour
 					{
 						if (mayhemPasswordRoom == _NetworkManager.PasswordHash(mayhemPassword, details[6]))
 						{
-							_SoundManager.inst.PlaySFX(8, 1.5f);
+							_SoundManager.inst.PlaySFX(SoundEffects.click, 1.5f);
 							var mID = Convert.ToInt32(details[8]);
 							if (mID > -1)
 							{
@@ -218,14 +218,14 @@ public partial class _Menu : Photon.MonoBehaviour
 						}
 						else
 						{
-							_SoundManager.inst.PlaySFX(8, 1.5f);
+							_SoundManager.inst.PlaySFX(SoundEffects.click, 1.5f);
 							mayhemPassword = string.Empty;
 							mayhemPasswordRoom = string.Empty;
 						}
 					}
 					if (GUI.Button(new Rect(620, 0 + yPos, 90, 28), "CANCEL"))
 					{
-						_SoundManager.inst.PlaySFX(8, 1.5f);
+						_SoundManager.inst.PlaySFX(SoundEffects.click, 1.5f);
 						mayhemPassword = string.Empty;
 						mayhemPasswordRoom = string.Empty;
 					}					
@@ -238,7 +238,7 @@ public partial class _Menu : Photon.MonoBehaviour
 						{
 							if (GUI.Button(new Rect(620, 0 + yPos, 90, 28), "PRIVATE")) 
 							{
-								_SoundManager.inst.PlaySFX(8, 1.5f);
+								_SoundManager.inst.PlaySFX(SoundEffects.click, 1.5f);
 								mayhemPasswordRoom = details[7];
 							}
 						}
@@ -246,7 +246,7 @@ public partial class _Menu : Photon.MonoBehaviour
 						{
 							if (GUI.Button(new Rect(610, 0 + yPos, 80, 28), "JOIN")) // join
 							{
-								_SoundManager.inst.PlaySFX(8, 1.5f);
+								_SoundManager.inst.PlaySFX(SoundEffects.click, 1.5f);
 								var mID = Convert.ToInt32(details[8]);
 								if (mID > -1)
 								{

@@ -31,7 +31,7 @@ public partial class Level : Photon.MonoBehaviour
 					
 					if (GUI.Button(new Rect(playerSelection.x,playerSelection.y,210,58), string.Empty, "PlayerButtonWide") || CheckKey(i+1))
 					{
-						_SoundManager.inst.PlaySFX(8,1.5f);
+						_SoundManager.inst.PlaySFX(SoundEffects.click,1.5f);
 						SetPlayerSpawnID(99);
 						lState = LevelState.None;
 						brush.GetComponent<Renderer>().enabled =  false;
@@ -94,7 +94,7 @@ public partial class Level : Photon.MonoBehaviour
 						
 						if (GUI.Button(playerButtonRectClosed, new GUIContent(string.Empty, (GUI.enabled ? i.ToString() : string.Empty) ), "PlayerButton") || CheckKey(i+1))
 						{
-							_SoundManager.inst.PlaySFX(8,1.5f);
+							_SoundManager.inst.PlaySFX(SoundEffects.click,1.5f);
 							playerSpawnID = i;
 							lState = LevelState.Spawn;
 							brush.GetComponent<Renderer>().enabled =  true;
