@@ -401,7 +401,7 @@ public class AgentMovement : Photon.MonoBehaviour
 		isReady = true;
 	}
 	
-	private void LU_Part_01()
+	private void StepAlongPath()
 	{
 		//***** Distance left until the end of the path *****
 		if(m_step > 0)
@@ -586,13 +586,13 @@ public class AgentMovement : Photon.MonoBehaviour
 			{
 				if(!m_Dead)
 				{
-					LU_TargetStuff();
+					UpdateTargeting();
 				}
 			}
 		}
 	}
 	
-	void LU_TargetStuff_A()
+	void FindTarget()
 	{
 		if(nextTarget < Time.time)
 		{
@@ -690,7 +690,7 @@ public class AgentMovement : Photon.MonoBehaviour
 		}
 	}
 	
-	void LU_TargetStuff_B_Inside_A()
+	void DropTarget()
 	{
 		try{
 			if(Level.inst.selectedPlayer != null && Level.inst.selectedPlayer == this)
@@ -715,7 +715,7 @@ public class AgentMovement : Photon.MonoBehaviour
 		}
 	}
 
-	void LU_TargetStuff_B_Inside_B()
+	void SendFireAtTarget()
 	{
 		try{
 			if(	PhotonNetwork.connectionState == ConnectionState.Connected && 
@@ -731,7 +731,7 @@ public class AgentMovement : Photon.MonoBehaviour
 		}		
 	}
 
-	void LU_TargetStuff_B()
+	void EngageTarget()
 	{
 		if(Enemy_Target != null)
 		{
@@ -746,12 +746,12 @@ public class AgentMovement : Photon.MonoBehaviour
 				{
 					if(Vector3.Distance(colPos, m_Transform.position) > fireRange + 1)
 					{
-						LU_TargetStuff_B_Inside_A();
+						DropTarget();
 					}
 					else if(Enemy_Target != null && nextFire < Time.time)
 					{
 						StartCoroutine(FirePrimary());
-						LU_TargetStuff_B_Inside_B();
+						SendFireAtTarget();
 					}
 				}
 
@@ -759,7 +759,7 @@ public class AgentMovement : Photon.MonoBehaviour
 		}
 	}
 	
-	void LU_TargetStuff()
+	void UpdateTargeting()
 	{
 		viewIsMine = photonView.isMine;
 		//****** SHOOT AT TARGET IF READY *****
@@ -771,11 +771,11 @@ public class AgentMovement : Photon.MonoBehaviour
 			{
 				if(Enemy_Target == null)
 				{
-					LU_TargetStuff_A();
+					FindTarget();
 				}
 				else if(m_canShoot && Enemy_Target != null) //WE HAVE A TARGET...
 				{
-					LU_TargetStuff_B();
+					EngageTarget();
 				}
 			}else{ //Hold the fire frame because this is someone elses...
 				if(m_canShoot && Enemy_Target != null) //WE HAVE A TARGET...
@@ -788,7 +788,7 @@ public class AgentMovement : Photon.MonoBehaviour
 		}
 	}
 	
-	void LU_Part_02()
+	void MoveTowardWaypoint()
 	{
 		//RISE UP - Moving to you
 		if(!m_bArrived)
@@ -860,7 +860,7 @@ public class AgentMovement : Photon.MonoBehaviour
 		}
 	}
 	
-	void LU_Part_03()
+	void AimUpperBody()
 	{
 		//Move Gun Arm and Head To Point
 		if(Enemy_Target != null && m_state != AgentState.Climbing && m_state != AgentState.Defending)
@@ -878,11 +878,11 @@ public class AgentMovement : Photon.MonoBehaviour
 		if(!isReady || GameManager.GameState == State.PreGameOver || m_Dead || (GameManager.GameState != State.Game && PhotonNetwork.offlineMode))
 			return;
 
-		LU_Part_01();
+		StepAlongPath();
 
-		LU_Part_02();
+		MoveTowardWaypoint();
 		
-		LU_Part_03();
+		AimUpperBody();
 
 	}//END OF LATE UPDATE FUNCTION
 	
