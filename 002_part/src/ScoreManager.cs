@@ -877,10 +877,10 @@ public class ScoreManager
 		WWWForm form = new WWWForm();
 		form.AddField("userid", GameManager.personalIdentifier); 
 		
-		CoroutineHandler.DataConnection(form, "http://scores.example/scores/v11_stats_skirmish.php", LoadKirmishStatsComplete);	
+		CoroutineHandler.DataConnection(form, "http://scores.example/scores/v11_stats_skirmish.php", LoadSkirmishStatsComplete);	
 	}
 	
-	public static void LoadKirmishStatsComplete(string data, bool success)
+	public static void LoadSkirmishStatsComplete(string data, bool success)
 	{
 		if(success)
 		{
