@@ -34,7 +34,7 @@ public class Settings
     /// </summary>
     public int opt_selectedThemeID = -1;
     /// <summary>
-    /// opt_sortLevelID is used as an index into UserLevels.themeSortCodes, so it must stay within 0
+    /// opt_sortLevelID is used as an index into UserLevels.levelSortCodes, so it must stay within 0
     /// to 4; opt_modeLevelID is sent unchanged as the gallery "type" field.
     /// </summary>
     public int opt_sortThemeID;
@@ -591,7 +591,7 @@ public class UserLevels : MonoBehaviour
     /// Sent verbatim as the "order" field, chosen by opt_sortLevelID (0 sorts by name, 1 by
     /// downloads, 2 by date, 3 by rating, 4 sends "*").
     /// </summary>
-    private static string[] themeSortCodes = new string[]
+    private static string[] levelSortCodes = new string[]
 	{
 		"NAME ASC",
 		"DOWNLOADS DESC, NAME ASC",
@@ -645,7 +645,7 @@ public class UserLevels : MonoBehaviour
         userLevelGallery = new List<UserLevel>();
         WWWForm form = new WWWForm();
         form.AddField( "userid", GameManager.personalIdentifier );
-        form.AddField("order", themeSortCodes[GameManager.settings.opt_sortLevelID]);
+        form.AddField("order", levelSortCodes[GameManager.settings.opt_sortLevelID]);
         form.AddField("type", GameManager.settings.opt_modeLevelID.ToString());
         form.AddField("page", (startIndex * numItems));
         CoroutineHandler.DataConnection( form,
@@ -743,7 +743,7 @@ public class UserLevels : MonoBehaviour
         ClearGalleryForSearch();
         WWWForm form = new WWWForm();
         form.AddField( "userid", GameManager.personalIdentifier );
-        form.AddField("order", themeSortCodes[GameManager.settings.opt_sortLevelID]);
+        form.AddField("order", levelSortCodes[GameManager.settings.opt_sortLevelID]);
         form.AddField("type", GameManager.settings.opt_modeLevelID.ToString());
         form.AddField("page", (page * numItems));
         form.AddField("term", term);
@@ -773,7 +773,7 @@ public class UserLevels : MonoBehaviour
         userLevelPlaylist = new List<UserLevel>();
         WWWForm form = new WWWForm();
         form.AddField( "userid", GameManager.personalIdentifier );
-        form.AddField("order", themeSortCodes[GameManager.settings.opt_sortLevelID]);
+        form.AddField("order", levelSortCodes[GameManager.settings.opt_sortLevelID]);
         form.AddField("type", GameManager.settings.opt_modeLevelID.ToString());
         form.AddField("page", (startIndex * numItems));
         CoroutineHandler.DataConnection( form,
