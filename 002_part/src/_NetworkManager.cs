@@ -213,7 +213,7 @@ public class _NetworkManager : Photon.MonoBehaviour
 				GameManager.networkCancel = false;
 				yield break;
 			}
-			PhotonNetwork.ConnectUsingSettings(GameManager.networkVersion.ToString());
+			PhotonNetwork.ConnectUsingSettings(GameManager.networkVersion);
 			networkMessage = "AUTHENTICATING";
 			while(connectTimer > 0 && PhotonNetwork.connectionStateDetailed != PeerState.Authenticated)
 			{
