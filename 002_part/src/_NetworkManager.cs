@@ -600,8 +600,7 @@ public class _NetworkManager : Photon.MonoBehaviour
 			// FILL GAMES WITH AI 
 			if(GameManager.settings.opt_networkFillAI)
 			{
-				int loop = GameManager.connectionList.Count;
-				int ai_loop = loop;
+				int ai_loop = GameManager.connectionList.Count;
 				while(ai_loop < GameManager.settings.opt_numNetworkPlayers)
 				{
 					ConnectionDetails c = new ConnectionDetails();
