@@ -213,7 +213,7 @@ public class _NetworkManager : Photon.MonoBehaviour
 				GameManager.networkCancel = false;
 				yield break;
 			}
-			PhotonNetwork.ConnectUsingSettings(GameManager.networkVersion.ToString());
+			PhotonNetwork.ConnectUsingSettings(GameManager.networkVersion);
 			networkMessage = "AUTHENTICATING";
 			while(connectTimer > 0 && PhotonNetwork.connectionStateDetailed != PeerState.Authenticated)
 			{
@@ -600,8 +600,7 @@ public class _NetworkManager : Photon.MonoBehaviour
 			// FILL GAMES WITH AI 
 			if(GameManager.settings.opt_networkFillAI)
 			{
-				int loop = GameManager.connectionList.Count;
-				int ai_loop = loop;
+				int ai_loop = GameManager.connectionList.Count;
 				while(ai_loop < GameManager.settings.opt_numNetworkPlayers)
 				{
 					ConnectionDetails c = new ConnectionDetails();
