@@ -319,7 +319,7 @@ public partial class Level : Photon.MonoBehaviour {
 		
 		// positin the players bases to spawn locations
 		for (int i=0; i<spawnLocations.Count; i++) {
-			Transform baseTransPos = (Transform)spawnLocations[i];
+			Transform baseTransPos = spawnLocations[i];
 			baseTransPos.SendMessage("SetBase",false);
 			if (GameManager.settings.opt_playMode == PlayModes.Skirmish) {
 				GameManager.connectionList[1].pBaseTransform = baseTransPos;

@@ -182,7 +182,7 @@ public partial class Level : Photon.MonoBehaviour
 			for (int i = 0; i < units_Players.Length; i++)
 			{
 				// IF player can afford group
-				GUI.enabled = (bool)(units_Players[i].m_cost + unitCostIncrementer[i] <= resources[GameManager.m_playerid]);
+				GUI.enabled = units_Players[i].m_cost + unitCostIncrementer[i] <= resources[GameManager.m_playerid];
 
 				// offline pvp limits how many units can be on the field
 				if(GameManager.settings.opt_playMode == PlayModes.Defense && GameManager.settings.opt_gameMode == GameModes.LimitedPlayers

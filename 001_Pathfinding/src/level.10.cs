@@ -7,7 +7,7 @@ public partial class Level : Photon.MonoBehaviour
 	{
 		if (PlayerIconsGO.position.x > -60)
 		{
-			playerSelection.x = PlayerIconsGO.position.x;;
+			playerSelection.x = PlayerIconsGO.position.x;
 			
 			for (int i=0;i<units_Players.Length;i++)
 			{
@@ -393,7 +393,7 @@ public partial class Level : Photon.MonoBehaviour
 					bx = selectedAlternatePos.x;
 					by = selectedAlternatePos.y;
 					
-					bx = bx - Mathf.Clamp(bx - ((int)(sWidth/2)) , 0 ,130);
+					bx = bx - Mathf.Clamp(bx - (sWidth/2) , 0 ,130);
 					
 					if (by < ((int)(sHeight / 4.0f)))
 					{
@@ -437,7 +437,7 @@ public partial class Level : Photon.MonoBehaviour
 					bx = selectedPlayerPos.x;
 					by = selectedPlayerPos.y;
 					
-					bx = bx - Mathf.Clamp(bx - ((int)(sWidth/2)) , 0 ,130);
+					bx = bx - Mathf.Clamp(bx - (sWidth/2) , 0 ,130);
 					
 					if (by < ((int)(sHeight / 4.0f)))
 					{
