@@ -297,19 +297,19 @@ public partial class Level : Photon.MonoBehaviour
 			// lets split it down into the parts now...
 			// 100,30,10,3|0,12,15,16,17 
 			for (int i = 0; i < waveparts.Length; i++) {
-				string[] skipCheck = waveparts [i].Split ("|" [0]);
-				string[] waves = skipCheck [0].Split ("," [0]);
+				string[] sections = waveparts [i].Split ("|" [0]);
+				string[] header = sections [0].Split ("," [0]);
 				WaveDetails wd = new WaveDetails ();
-				wd.waveNumber = System.Convert.ToInt32 (waves [0]);
-				wd.waveCountdown = float.Parse (waves [1], CultureInfo.InvariantCulture);
-				wd.waveSpawnTime = float.Parse (waves [2], CultureInfo.InvariantCulture);
-				if (waves.Length > 3) {
-					 wd.waveDifficulty = System.Convert.ToInt32(waves[3]);
+				wd.waveNumber = System.Convert.ToInt32 (header [0]);
+				wd.waveCountdown = float.Parse (header [1], CultureInfo.InvariantCulture);
+				wd.waveSpawnTime = float.Parse (header [2], CultureInfo.InvariantCulture);
+				if (header.Length > 3) {
+					 wd.waveDifficulty = System.Convert.ToInt32(header[3]);
 				}
 				wd.waveAgents = new List<WaveAgents>();
-				for (int j = 1; j < skipCheck.Length; j++) {
+				for (int j = 1; j < sections.Length; j++) {
 					WaveAgents agent = new WaveAgents ();
-					string[] split = skipCheck [j].Split ("," [0]);
+					string[] split = sections [j].Split ("," [0]);
 					agent.spawner = System.Convert.ToInt32 (split [0]);
 					agent.agents = new int[split.Length - 1];
 					for (int k = 1; k < split.Length; k++) {
