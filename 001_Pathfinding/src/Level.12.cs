@@ -101,13 +101,13 @@ public partial class Level : Photon.MonoBehaviour
             int dex = 0;
             float depth = 1;
             float yLevel = 0;
-            int thet = 0;
+            int cellType = 0;
             if (param.Length == 3)
             {
                 index = param[0];
                 dex = Convert.ToInt32(index);
                 depth = float.Parse(param[1], System.Globalization.CultureInfo.InvariantCulture);
-                thet = Convert.ToInt32(param[2]);
+                cellType = Convert.ToInt32(param[2]);
                 yLevel = 0;                
             }
             else if (param.Length == 4)
@@ -116,7 +116,7 @@ public partial class Level : Photon.MonoBehaviour
                 dex = Convert.ToInt32(index);
                 yLevel = float.Parse(param[1], System.Globalization.CultureInfo.InvariantCulture);
                 depth = float.Parse(param[2], System.Globalization.CultureInfo.InvariantCulture);
-                thet = Convert.ToInt32(param[3]);
+                cellType = Convert.ToInt32(param[3]);
             }            
 
             int x = GetWidth(dex, (int)height) - Mathf.RoundToInt(width / 2f);
@@ -129,7 +129,7 @@ public partial class Level : Photon.MonoBehaviour
             {
                 maxHeight = yLevel + depth;
             }
-            if (depth > 1 || (yLevel > 0 && thet < 50))
+            if (depth > 1 || (yLevel > 0 && cellType < 50))
             {
                 if (yLevel == 0)
                 {
@@ -175,7 +175,7 @@ public partial class Level : Photon.MonoBehaviour
 
             int towerNum = dex;
 
-            if (thet == 99) //spawn
+            if (cellType == 99) //spawn
             {
                 if (GameManager.settings.opt_playMode != PlayModes.Mayhem || spawnCount < 6)
                 {
@@ -229,7 +229,7 @@ public partial class Level : Photon.MonoBehaviour
                     //
                 }
             }
-            else if (thet == 98) //end
+            else if (cellType == 98) //end
             {
                 Transform spawnTile = null;
                 
@@ -281,7 +281,7 @@ public partial class Level : Photon.MonoBehaviour
                     numPositions--;
                 }
             }
-            else if (thet == 97) //tower                       
+            else if (cellType == 97) //tower                       
             {
                 Transform spawnTile = (Transform)Instantiate(cubeTower, new Vector3(y + levelOffset, yLevel - 0.5f, x + levelOffset), Quaternion.identity);
                 Destroy(spawnTile.GetComponent<Special>());
@@ -289,7 +289,7 @@ public partial class Level : Photon.MonoBehaviour
                 spawnTile.name = param[0];
                 spawnTile.parent = this.transform;                
             }
-            else if (thet == 96) //placement grid
+            else if (cellType == 96) //placement grid
             {                
                 Transform groundtile = (Transform)Instantiate(planeTile, new Vector3(y, yLevel, x), Quaternion.identity);
                 groundtile.parent = placementGrid.transform;
