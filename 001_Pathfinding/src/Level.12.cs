@@ -485,12 +485,12 @@ public partial class Level : Photon.MonoBehaviour
         }
 
         //---
-        foreach (Transform option_temp in spawnLocations)
+        foreach (Transform spawnTile in spawnLocations)
         {
-            option_temp.SendMessage("SetBase", false);
+            spawnTile.SendMessage("SetBase", false);
             if (GameManager.settings.opt_playMode == PlayModes.Skirmish)
             {
-                GameManager.connectionList[1].pBaseTransform = option_temp;
+                GameManager.connectionList[1].pBaseTransform = spawnTile;
             }
         }
 
