@@ -74,13 +74,13 @@ public partial class Level : Photon.MonoBehaviour {
 				int cellId = 0;
 				float heightStart = 1.0f;
 				float heightStart2 = 0.0f;
-				int placementId = 0;
+				int cellType = 0;
 				
 				if (placementArray.Length==3) {
 					groupName = placementArray[0];
 					cellId = Convert.ToInt32(groupName);
 					heightStart = float.Parse(placementArray[1],CultureInfo.InvariantCulture);
-					placementId = Convert.ToInt32(placementArray[2]);
+					cellType = Convert.ToInt32(placementArray[2]);
 					heightStart2 = 0.0f;
 					groupName = groupName + "_" + heightStart2;
 				} else if (placementArray.Length==4) {
@@ -88,7 +88,7 @@ public partial class Level : Photon.MonoBehaviour {
 					cellId = Convert.ToInt32(groupName);
 					heightStart2 = float.Parse(placementArray[1],CultureInfo.InvariantCulture);
 					heightStart = float.Parse(placementArray[2],CultureInfo.InvariantCulture);
-					placementId = Convert.ToInt32(placementArray[3]);
+					cellType = Convert.ToInt32(placementArray[3]);
 					groupName = groupName + "_" + heightStart2;
 				}
 				
@@ -101,7 +101,7 @@ public partial class Level : Photon.MonoBehaviour {
 				if(loadLevelMesh) {
 					float heightStart1 = heightStart;
 					float levelHeight = 0;
-					if(heightStart > 1 || (heightStart2 > 0 && placementId<50)) {
+					if(heightStart > 1 || (heightStart2 > 0 && cellType<50)) {
 						if(heightStart2 == 0) {
 							levelHeight = 1;
 							heightStart1 -= 1;
@@ -122,7 +122,7 @@ public partial class Level : Photon.MonoBehaviour {
 					}
 				}
 				
-				if (placementId==99) {
+				if (cellType==99) {
 					if (GameManager.settings.opt_playMode!=PlayModes.Mayhem || baseCount < 6) {
 						
 						Transform tb = null;
@@ -167,7 +167,7 @@ public partial class Level : Photon.MonoBehaviour {
 						baseCount++;
 					}
 					
-				} else if (placementId==98) {
+				} else if (cellType==98) {
 					
 					Transform ts = null;
 					
@@ -214,13 +214,13 @@ public partial class Level : Photon.MonoBehaviour {
 						numPositions-=1;
 					}
 					
-				} else if (placementId==97) {
+				} else if (cellType==97) {
 					Transform tt = (Transform)Instantiate(cubeTower, new Vector3(h+levelOffset, heightStart2 - 0.5f, w+levelOffset), Quaternion.identity);
 					Destroy(tt.GetComponent<Special>());
 					tt.position += new Vector3(0,heightStart,0);
 					tt.name = groupName;
 					tt.parent = transform;
-				} else if (placementId==96) {
+				} else if (cellType==96) {
 					Placement p = new Placement();
 					p.id = placementLocations.Count;
 					p.pos = new Vector3(h+levelOffset, heightStart2, w+levelOffset);
@@ -230,7 +230,7 @@ public partial class Level : Photon.MonoBehaviour {
 					gridCanPlace[p.name] = 1;
 					gridOccupants[p.name] = 0;
 					p = null;
-				} else if (placementId== 95) {
+				} else if (cellType== 95) {
 					
 					Transform tbonus = (Transform)Instantiate(cubeBonus, new Vector3(h+levelOffset, heightStart2 - 0.5f, w+levelOffset), Quaternion.identity);
 					Destroy(tbonus.GetComponent<Special>());
