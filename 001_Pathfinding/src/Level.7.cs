@@ -536,7 +536,7 @@ public partial class Level : Photon.MonoBehaviour {
 							GUI.Label(new Rect(260,10,130,40), (Mathf.RoundToInt(GameManager.settings.opt_volumeSFX*10f)>0) ? string.Format("SFX VOL {0}", Mathf.RoundToInt(GameManager.settings.opt_volumeSFX*10f)) : "SFX IS OFF", "UI_Right_10");
 							GameManager.settings.opt_volumeSFX=GUI.HorizontalSlider(new Rect(400, 10, 90, 40), GameManager.settings.opt_volumeSFX, 0f, 1f);
 							
-							GUI.enabled=!_MusicManager.inst.switchTingTheme;
+							GUI.enabled=!_MusicManager.inst.switchingTheme;
 							switch (GameManager.settings.opt_playMode) {
 								case PlayModes.Defense:
 									GUI.Label(new Rect(10,60,170,40), "DEFENSE MUSIC", "UI_Right_10");

@@ -3,7 +3,7 @@
  * on the idle source just before the playing one ends, then the two swap roles. Start first calls
  * SwitchTitle, whose coroutine loads the title theme's clips, sets ready and fades in, and only
  * then enters the swap loop. PlayTheme and SwitchTheme swap the active clip array, fade out and
- * fade back in. The shared switchTingTheme flag pauses the swap loop and blocks new switches until
+ * fade back in. The shared switchingTheme flag pauses the swap loop and blocks new switches until
  * mainVolumeUp clears it after the fade-in (or a switch without a fade ends).
  */
 using UnityEngine;
@@ -61,7 +61,7 @@ public class _MusicManager : MonoBehaviour {
 	/// Set at the start of every switch coroutine and cleared by mainVolumeUp, or at once by a
 	/// switch that does not fade.
 	/// </summary>
-	public bool								switchTingTheme;
+	public bool								switchingTheme;
 	/// <summary>
 	/// Set by SwitchTitleNow once clips are loaded; Start blocks on it.
 	/// </summary>
@@ -94,7 +94,7 @@ public class _MusicManager : MonoBehaviour {
 		}
 		
 		while ( canLoop ) {
-			if ( !switchTingTheme ) {
+			if ( !switchingTheme ) {
 				oldLoopChannel = currentLoopChannel;
 				oldClip = levelMusicTrack[ currentLoopChannel ].clip;				
 				
@@ -178,7 +178,7 @@ public class _MusicManager : MonoBehaviour {
 	}
 	
 	public void SwitchTheme ( int dir ) {
-		if ( switchTingTheme )
+		if ( switchingTheme )
 			return;
 		
 		StartCoroutine( SwitchThemeNow( dir, false ) );
@@ -186,7 +186,7 @@ public class _MusicManager : MonoBehaviour {
 	
 	private IEnumerator SwitchThemeNow ( int dir, bool force ) {
 			
-		switchTingTheme = true;
+		switchingTheme = true;
 		
 		// Wraps within 0–5: 5 + 1 gives 0 and 0 - 1 gives 5.
 		currentTheme += dir;
@@ -241,7 +241,7 @@ public class _MusicManager : MonoBehaviour {
 			StartCoroutine ( mainVolumeUp () );
 		} else {
 			// Nothing fades, so the switch ends here.
-			switchTingTheme = false;
+			switchingTheme = false;
 		}
 	}
 	
@@ -290,7 +290,7 @@ public class _MusicManager : MonoBehaviour {
 		
 		// Returns early when a switch is running or the title theme is already current, so
 		// repeated calls do not restart the fade.
-		if ( switchTingTheme || currentTheme == GameManager.settings.opt_defaultMusicTitle ) {
+		if ( switchingTheme || currentTheme == GameManager.settings.opt_defaultMusicTitle ) {
 			return;
 		}
 		
@@ -302,7 +302,7 @@ public class _MusicManager : MonoBehaviour {
 	
 	private IEnumerator SwitchTitleNow () {
 		
-		switchTingTheme = true;
+		switchingTheme = true;
 		
 		currentTheme = GameManager.settings.opt_defaultMusicTitle;
 		
@@ -360,9 +360,9 @@ public class _MusicManager : MonoBehaviour {
 		// Snaps to the exact target, since the last step can overshoot.
 		levelMusicTrack[0].volume = GameManager.settings.opt_volumeMusic;
 		
-		if ( switchTingTheme ) {
+		if ( switchingTheme ) {
 			// Ends the switch, so the swap loop and new switch requests resume.
-			switchTingTheme = false;
+			switchingTheme = false;
 		}
 	}
 	

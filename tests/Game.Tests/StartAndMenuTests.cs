@@ -18,7 +18,7 @@ public class StartAndMenuTests
 			Assert.NotNull(Program.Find(button));
 
 		// the title music fades in: both channels, the one queued next too, at the music volume
-		TestWorld.RunUntil(() => !_MusicManager.inst.switchTingTheme, 10);
+		TestWorld.RunUntil(() => !_MusicManager.inst.switchingTheme, 10);
 		foreach (AudioSource channel in _MusicManager.inst.levelMusicTrack)
 			Assert.Equal(GameManager.settings.opt_volumeMusic, channel.volume);
 	}
