@@ -90,25 +90,25 @@ public class ShowLevel : MonoBehaviour {
 			
 			string[] go = build[i].Split(',');
 			
-			int go_Limit = 0;
+			int go_Index = 0;
 			float go_Height = 1f;
 			float go_posy = 0f;
 			// Three fields give index and height on the floor, and four give index, y position and
 			// height. Any other count grows block 0 at height 1.
 			switch(go.Length) {
 			case 3:
-				go_Limit = System.Convert.ToInt32(go[0]);
+				go_Index = System.Convert.ToInt32(go[0]);
 				go_Height = float.Parse(go[1],CultureInfo.InvariantCulture);
 				go_posy = 0f;
 				break;
 			case 4:
 				gameObject.name = go[0];
-				go_Limit = System.Convert.ToInt32(go[0]);
+				go_Index = System.Convert.ToInt32(go[0]);
 				go_posy = float.Parse(go[1],CultureInfo.InvariantCulture);
 				go_Height = float.Parse(go[2],CultureInfo.InvariantCulture);
 				break;
 			}
-			GrowBlock(go_Limit,go_Height,go_posy);
+			GrowBlock(go_Index,go_Height,go_posy);
 		}
 		
 		yield return null;
