@@ -27,8 +27,7 @@ public class _SoundManager : MonoBehaviour {
 		// The eight channels are added to this GameObject, which DontDestroyOnLoad keeps across
 		// scenes.
 		for (int s=0;s<8;s++) {
-			AudioSource newSFX							= gameObject.AddComponent< AudioSource >();
-			sfxChannels[s]								= newSFX;
+			sfxChannels[s]								= gameObject.AddComponent< AudioSource >();
 		}
 	}
 	
