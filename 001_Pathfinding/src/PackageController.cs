@@ -57,7 +57,7 @@ void DoPackage( Collider trigger )
 	{
 		pickedup = true;
 		Go.killAllTweensWithTarget( transform );
-		_PackageManager.inst.AddBonus( (int)(float) type );
+		_PackageManager.inst.AddBonus( (int) type );
 		switch ( type )
 		{
 			case PackageTypes.Destroy:
@@ -71,7 +71,7 @@ void DoPackage( Collider trigger )
 				break;
 		}
 		Level.inst.CheckPackageAchievements();
-		if ( (bool) stream )
+		if ( stream )
 		{
 			stream.transform.parent = null;	// detach the stream from the box to let it linger and die off.
 			stream.emit = false;
