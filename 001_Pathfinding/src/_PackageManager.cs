@@ -81,7 +81,7 @@ public class _PackageManager : MonoBehaviour {
 			// The package spawns 16.5 units above the location and is tweened down 16 over 1.5 s,
 			// landing 0.5 above it.
 			Transform newPackage				= ( Transform ) Object.Instantiate( packagePrefab, new Vector3( Level.inst.bonusLocations[targetLocation].position.x, Level.inst.bonusLocations[targetLocation].position.y + 16.5f, Level.inst.bonusLocations[targetLocation].position.z ), Quaternion.identity );
-			PackageController packageController	= newPackage.GetComponent<PackageController>() as PackageController;
+			PackageController packageController	= newPackage.GetComponent<PackageController>();
 			packageController.Setup( targetLocation, packages[0]._life );
 			
 			Vector3 setPos						= newPackage.position;
