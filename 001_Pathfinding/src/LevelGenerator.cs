@@ -1959,7 +1959,7 @@ public class LevelGenerator : MonoBehaviour
 
     public int GetWidth(int index, int width)
     {
-        int result = (int)(index / width);
+        int result = index / width;
         return result;
     }
 
