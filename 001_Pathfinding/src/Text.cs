@@ -15,7 +15,7 @@ public class Text : MonoBehaviour
 		{
 			rect = new Rect((Screen.width / 2) - (text.width / 2 * scale), (Screen.height / 2) - (text.height / 2) * scale, text.width * scale, text.height * scale);
 			alpha.a = 0.0f;
-			StartCoroutine(DoSlpash());
+			StartCoroutine(DoSplash());
 		}
 		else
 		{
@@ -23,7 +23,7 @@ public class Text : MonoBehaviour
 		}
 	}
 	
-	IEnumerator DoSlpash()
+	IEnumerator DoSplash()
 	{
 		while(alpha.a < 1.0f)
 		{
