@@ -378,7 +378,7 @@ public partial class Level : Photon.MonoBehaviour
                         else
                             c.pWinState = WinState.Win;
                     }
-                    index1 = 1;
+                    firstPlaceTeam = 1;
                     index2 = 0;
                 }
                 else if (teamLives_0 > 0 && teamLives_1 == 0)//Team 0 wins, Team 1 loses
@@ -390,7 +390,7 @@ public partial class Level : Photon.MonoBehaviour
                         else
                             c.pWinState = WinState.Win;
                     }
-                    index1 = 0;
+                    firstPlaceTeam = 0;
                     index2 = 1;
                 }
                 else if (teamScore_0 > teamScore_1)//Team 0 wins due to score
@@ -402,7 +402,7 @@ public partial class Level : Photon.MonoBehaviour
                         else
                             c.pWinState = WinState.Win;
                     }
-                    index1 = 0;
+                    firstPlaceTeam = 0;
                     index2 = 1;
                 }
                 else if (teamScore_0 < teamScore_1)//Team 1 wins due to score
@@ -414,7 +414,7 @@ public partial class Level : Photon.MonoBehaviour
                         else
                             c.pWinState = WinState.Win;
                     }
-                    index1 = 1;
+                    firstPlaceTeam = 1;
                     index2 = 0;
                 }
                 else if (teamScore_0 == teamScore_1)//Score tie so match lives
@@ -428,7 +428,7 @@ public partial class Level : Photon.MonoBehaviour
                             else
                                 c.pWinState = WinState.Win;
                         }
-                        index1 = 0;
+                        firstPlaceTeam = 0;
                         index2 = 1;
                     }
                     else if (teamLives_0 < teamLives_1)//Team 1 wins due to lives
@@ -440,7 +440,7 @@ public partial class Level : Photon.MonoBehaviour
                             else
                                 c.pWinState = WinState.Win;
                         }
-                        index1 = 1;
+                        firstPlaceTeam = 1;
                         index2 = 0;
                     }
                     else//Draw
@@ -449,7 +449,7 @@ public partial class Level : Photon.MonoBehaviour
                         {
                             c.pWinState = WinState.Draw;
                         }
-                        index1 = 0;
+                        firstPlaceTeam = 0;
                         index2 = 1;
                         index3 = 1;
                     }

@@ -131,7 +131,7 @@ public partial class Level : Photon.MonoBehaviour {
 	private float mainBottomHeight = 168f;
 	private float mainTopHeight = 100f;
 
-	private int index1;
+	private int firstPlaceTeam;
 	private int index2;
 	private int index3;
 
