@@ -379,7 +379,7 @@ public partial class Level : Photon.MonoBehaviour
                             c.pWinState = WinState.Win;
                     }
                     firstPlaceTeam = 1;
-                    index2 = 0;
+                    secondPlaceTeam = 0;
                 }
                 else if (teamLives_0 > 0 && teamLives_1 == 0)//Team 0 wins, Team 1 loses
                 {
@@ -391,7 +391,7 @@ public partial class Level : Photon.MonoBehaviour
                             c.pWinState = WinState.Win;
                     }
                     firstPlaceTeam = 0;
-                    index2 = 1;
+                    secondPlaceTeam = 1;
                 }
                 else if (teamScore_0 > teamScore_1)//Team 0 wins due to score
                 {
@@ -403,7 +403,7 @@ public partial class Level : Photon.MonoBehaviour
                             c.pWinState = WinState.Win;
                     }
                     firstPlaceTeam = 0;
-                    index2 = 1;
+                    secondPlaceTeam = 1;
                 }
                 else if (teamScore_0 < teamScore_1)//Team 1 wins due to score
                 {
@@ -415,7 +415,7 @@ public partial class Level : Photon.MonoBehaviour
                             c.pWinState = WinState.Win;
                     }
                     firstPlaceTeam = 1;
-                    index2 = 0;
+                    secondPlaceTeam = 0;
                 }
                 else if (teamScore_0 == teamScore_1)//Score tie so match lives
                 {
@@ -429,7 +429,7 @@ public partial class Level : Photon.MonoBehaviour
                                 c.pWinState = WinState.Win;
                         }
                         firstPlaceTeam = 0;
-                        index2 = 1;
+                        secondPlaceTeam = 1;
                     }
                     else if (teamLives_0 < teamLives_1)//Team 1 wins due to lives
                     {
@@ -441,7 +441,7 @@ public partial class Level : Photon.MonoBehaviour
                                 c.pWinState = WinState.Win;
                         }
                         firstPlaceTeam = 1;
-                        index2 = 0;
+                        secondPlaceTeam = 0;
                     }
                     else//Draw
                     {
@@ -450,7 +450,7 @@ public partial class Level : Photon.MonoBehaviour
                             c.pWinState = WinState.Draw;
                         }
                         firstPlaceTeam = 0;
-                        index2 = 1;
+                        secondPlaceTeam = 1;
                         index3 = 1;
                     }
                 }

@@ -69,19 +69,19 @@ public partial class Level : Photon.MonoBehaviour
 			GUI.Label (new Rect (xx + 15, yy + 10, 80, 32), "DRAW", "UI_Left_8");
 		}
 
-		GUI.color = _NetworkManager.inst.unitColorSwatches[index2];
+		GUI.color = _NetworkManager.inst.unitColorSwatches[secondPlaceTeam];
 		GUI.DrawTexture (new Rect (xx + 140, yy + 6, 40, 16), _NetworkManager.inst.whiteSwatch);
 		
 		GUI.color = new Color(1.0f, 1.0f, 1.0f, 1.0f);
-		GUI.Label (new Rect (xx + 200, yy + 10, 40, 32), tempTeamAgentKills[index2].ToString(), "UI_Center_8_Mid");
+		GUI.Label (new Rect (xx + 200, yy + 10, 40, 32), tempTeamAgentKills[secondPlaceTeam].ToString(), "UI_Center_8_Mid");
 		
-		GUI.Label (new Rect (xx + 260, yy + 10, 40, 32), tempTeamKills[index2].ToString(), "UI_Center_8_Mid");
-		GUI.Label (new Rect (xx + 320, yy + 10, 40, 32), tempTeamLost[index2].ToString(), "UI_Center_8_Mid");
+		GUI.Label (new Rect (xx + 260, yy + 10, 40, 32), tempTeamKills[secondPlaceTeam].ToString(), "UI_Center_8_Mid");
+		GUI.Label (new Rect (xx + 320, yy + 10, 40, 32), tempTeamLost[secondPlaceTeam].ToString(), "UI_Center_8_Mid");
 		
 		
-		GUI.Label (new Rect (xx + 380, yy + 10, 40, 32), tempTeamLives[index2].ToString(), "UI_Center_8_Mid");
+		GUI.Label (new Rect (xx + 380, yy + 10, 40, 32), tempTeamLives[secondPlaceTeam].ToString(), "UI_Center_8_Mid");
 		
-		GUI.Label (new Rect (xx + 410, yy, 90, 32), tempTeamScore[index2].ToString(), "Score_Right_10");
+		GUI.Label (new Rect (xx + 410, yy, 90, 32), tempTeamScore[secondPlaceTeam].ToString(), "Score_Right_10");
 		
 		GUI.color = new Color(1.0f, 1.0f, 1.0f, 1.0f);
 		

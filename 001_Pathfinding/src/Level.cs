@@ -132,7 +132,7 @@ public partial class Level : Photon.MonoBehaviour {
 	private float mainTopHeight = 100f;
 
 	private int firstPlaceTeam;
-	private int index2;
+	private int secondPlaceTeam;
 	private int index3;
 
 	//NEW ENEMY VARIABLES//
