@@ -451,7 +451,7 @@ public partial class Level : Photon.MonoBehaviour
                         }
                         firstPlaceTeam = 0;
                         secondPlaceTeam = 1;
-                        index3 = 1;
+                        teamsDrawn = 1;
                     }
                 }
                 D.Log("Win state done");

@@ -37,7 +37,7 @@ public partial class Level : Photon.MonoBehaviour
 		GUI.Label (new Rect (xx, yy - 2, width, 32), string.Empty, "black");
 		GUI.Label (new Rect (xx, yy - 2, width, 32), string.Empty, "black");
 		
-		if(index3 < 1){
+		if(teamsDrawn < 1){
 			GUI.Label (new Rect (xx + 15, yy + 10, 80, 32), "WINNING TEAM", "UI_Left_8");
 		}else{
 			GUI.Label (new Rect (xx + 15, yy + 10, 80, 32), "DRAW", "UI_Left_8");
@@ -63,7 +63,7 @@ public partial class Level : Photon.MonoBehaviour
 		GUI.Label (new Rect (xx, yy - 2, width, 32), string.Empty, "black");
 		GUI.Label (new Rect (xx, yy - 2, width, 32), string.Empty, "black");
 		
-		if(index3 < 1){
+		if(teamsDrawn < 1){
 			GUI.Label (new Rect (xx + 15, yy + 10, 80, 32), "LOSING TEAM", "UI_Left_8");
 		}else{
 			GUI.Label (new Rect (xx + 15, yy + 10, 80, 32), "DRAW", "UI_Left_8");

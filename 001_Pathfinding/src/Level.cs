@@ -133,7 +133,7 @@ public partial class Level : Photon.MonoBehaviour {
 
 	private int firstPlaceTeam;
 	private int secondPlaceTeam;
-	private int index3;
+	private int teamsDrawn;
 
 	//NEW ENEMY VARIABLES//
 	public Texture2D newEnemyBack;
