@@ -281,7 +281,7 @@ void SetupSlotsForEverything() {
 				tempResources[i] = resources[i];
 			} else {
 				// Network resources always start at 100 no matter what so the hack to play with doesn't mean anything
-				if (resources[i] < 25) resources[i] = System.Convert.ToInt32(GameManager.testStartResources);	// Make sure we start with RESOURCES so the user has noidea what they are missing out on
+				if (resources[i] < 25) resources[i] = GameManager.testStartResources;	// Make sure we start with RESOURCES so the user has noidea what they are missing out on
 
 				tempResources[i] = resources[i];
 			}
@@ -297,7 +297,7 @@ void SetupSlotsForEverything() {
 	} else if (GameManager.settings.opt_playMode == PlayModes.Skirmish) {					// Same thing except slightly different numbers
 		waitForWaveToStart = new bool[resources.Length];									// In this run we need to set the 'Ready' ready state for this user
 		for (int i = 0; i < resources.Length; i++) {
-			if (resources[i] < 25) resources[i] = System.Convert.ToInt32(GameManager.testStartResources);
+			if (resources[i] < 25) resources[i] = GameManager.testStartResources;
 			tempResources[i] = resources[i];
 			lives[i] = 10 + startLivesBonus;
 			startLives[i] = lives[i];
