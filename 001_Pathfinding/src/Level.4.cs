@@ -705,7 +705,7 @@ public partial class Level : Photon.MonoBehaviour
                 achievementsThisSession.Add(medalString);
 
             // PLATINUM_5
-            if (awardedMedal == 4)
+            if (awardedMedal == (int)Medals.Platinum)
             {
                 if(ScoreManager.GetPlatinumMedalCount() == 5)
                 {
