@@ -674,7 +674,7 @@ public partial class Level : Photon.MonoBehaviour
             if (ScoreManager.CheckAllDefenseLevelsPlayed())
             {
                 if (AchievementManager.Award("WIN_ALL_LEVELS"))
-                    achievementsThisSession.Add("WIN_ALL_LEVELS"); ;
+                    achievementsThisSession.Add("WIN_ALL_LEVELS");
             }
         }
 
@@ -810,7 +810,7 @@ public partial class Level : Photon.MonoBehaviour
 
         if (m_canPlace == PlacementState.Good)
         {
-            GameManager.connectionDetails.pBaseTransform.SendMessage("Pulse"); ;
+            GameManager.connectionDetails.pBaseTransform.SendMessage("Pulse");
 
             _SoundManager.inst.PlaySFX(SoundEffects.click);
 
