@@ -604,18 +604,18 @@ public partial class Level : Photon.MonoBehaviour {
 						}			
 						GUI.enabled=true;
 						if (_PackageManager.inst!=null && GameManager.settings.opt_playMode==PlayModes.Defense) {
-							int id=sHeight/2-58-46;
+							int bonusY=sHeight/2-58-46;
 							for (int n=0; n<_PackageManager.inst.bonusSlots.Length; n++) {
 								if (_PackageManager.inst.bonusSlots[n]>90) {
 									GUI.color=new Color(1f, 1f, 1f,0.3f);
-									GUI.DrawTexture(new Rect(sWidth-58, id+ (n*58), 50, 50), _PackageManager.inst.bonusPlaceholder);
+									GUI.DrawTexture(new Rect(sWidth-58, bonusY+ (n*58), 50, 50), _PackageManager.inst.bonusPlaceholder);
 								} else {
 									if (_PackageManager.inst.bonusColours.Length>0) {
 										GUI.color=_PackageManager.inst.bonusColours[_PackageManager.inst.bonusSlots[n]-1];
 									} else {
 										GUI.color=new Color(1f,1f,1f, 1f);
 									}
-									if (GUI.Button(new Rect(sWidth-58, id+ (n*58), 50, 50), _PackageManager.inst.packageInitials[_PackageManager.inst.bonusSlots[n]-1], "bonusButton")) {
+									if (GUI.Button(new Rect(sWidth-58, bonusY+ (n*58), 50, 50), _PackageManager.inst.packageInitials[_PackageManager.inst.bonusSlots[n]-1], "bonusButton")) {
 										_SoundManager.inst.PlaySFX(SoundEffects.click, 1.5f);
 										bonusUsed[n]=_PackageManager.inst.bonusSlots[n];
 										_PackageManager.inst.UseBonus(n);
@@ -628,7 +628,7 @@ public partial class Level : Photon.MonoBehaviour {
 									c2.a=bonusUsedTimer[n];
 									GUI.color=c2;
 									bonusUsedTimer[n]-=Time.deltaTime;
-									GUI.Label(new Rect(sWidth-198, id+ (n*58), 132, 50), _PackageManager.inst.packageStrings[bonusUsed[n]-1],"bonusButton");
+									GUI.Label(new Rect(sWidth-198, bonusY+ (n*58), 132, 50), _PackageManager.inst.packageStrings[bonusUsed[n]-1],"bonusButton");
 									if (bonusUsedTimer[n]<0f) {
 										bonusUsedTimer[n]=0f;
 										bonusUsed[n]=99;
