@@ -82,15 +82,15 @@ public partial class Level : Photon.MonoBehaviour
 
                                 spawnIndex = Mathf.Clamp(spawnIndex, 0, units_Agents.Length - 1);
 
-                                int spawnAmount = Mathf.Clamp((w.agents[spawnIndex] + endlessEscalate), 0, units_Agents.Length - 1);
+                                int escalate = Mathf.Clamp((w.agents[spawnIndex] + endlessEscalate), 0, units_Agents.Length - 1);
 
                                 string name;
 
                                 if (GameManager.connectionDetails.pLives > 0)
                                 {
-                                    name = string.Format("Agent {0} {1} {2}", (Side)GameManager.connectionDetails.pTeam, units_Agents[spawnAmount].m_type, agentIndex++);
+                                    name = string.Format("Agent {0} {1} {2}", (Side)GameManager.connectionDetails.pTeam, units_Agents[escalate].m_type, agentIndex++);
                                     object[] data = { 1, GameManager.connectionDetails.pTeam, name, baseTransform.name, GameManager.connectionDetails.pIndex };
-                                    tempAgentObj = PhotonNetwork.Instantiate(units_Agents[spawnAmount].name, baseTransform.position, baseTransform.rotation, 0, data);
+                                    tempAgentObj = PhotonNetwork.Instantiate(units_Agents[escalate].name, baseTransform.position, baseTransform.rotation, 0, data);
 
                                     baseTransform.SendMessage("SetSparks");
                                 }
@@ -113,9 +113,9 @@ public partial class Level : Photon.MonoBehaviour
                                                 w.agents[spawnIndex] = units_Agents.Length - 1;
                                             }
 
-                                            name = string.Format("Agent {0} {1} {2}", (Side)cd.pTeam, units_Agents[spawnAmount].m_type, agentIndex++);
+                                            name = string.Format("Agent {0} {1} {2}", (Side)cd.pTeam, units_Agents[escalate].m_type, agentIndex++);
                                             object[] data = { 1, cd.pTeam, name, baseTransform.name, cd.pIndex };
-                                            tempAgentObj = PhotonNetwork.InstantiateSceneObject(units_Agents[spawnAmount].name, baseTransform.position, baseTransform.rotation, 0, data);
+                                            tempAgentObj = PhotonNetwork.InstantiateSceneObject(units_Agents[escalate].name, baseTransform.position, baseTransform.rotation, 0, data);
 
                                             baseTransform.SendMessage("SetSparks");
                                         }
