@@ -173,20 +173,20 @@ public partial class Level : Photon.MonoBehaviour
 		
 		GUI.enabled = true;
 		if(tempFinalScore > -1){
-			int LotPosX = sWidth/2-280;
-			if(GUI.Button(new Rect(LotPosX,sHeight/2 + 220, 180, 40),"EXIT TO MENU")){
+			int buttonX = sWidth/2-280;
+			if(GUI.Button(new Rect(buttonX,sHeight/2 + 220, 180, 40),"EXIT TO MENU")){
 				_SoundManager.inst.PlaySFX(SoundEffects.click, 1.5f);
                 StartCoroutine(ExitGame("__Menu",State.Menu));
 			}
 			
-			LotPosX += 190;
-			if(GUI.Button(new Rect(LotPosX,sHeight/2 + 220, 180, 40),"REPLAY LEVEL")){
+			buttonX += 190;
+			if(GUI.Button(new Rect(buttonX,sHeight/2 + 220, 180, 40),"REPLAY LEVEL")){
 				_SoundManager.inst.PlaySFX(SoundEffects.click, 1.5f);
                 StartCoroutine(ExitGame(Application.loadedLevelName, State.Menu));
 			}
 			
-			LotPosX += 190;
-			if(GUI.Button(new Rect(LotPosX,sHeight/2 + 220, 180, 40),"PICK NEW LEVEL")){
+			buttonX += 190;
+			if(GUI.Button(new Rect(buttonX,sHeight/2 + 220, 180, 40),"PICK NEW LEVEL")){
 				_SoundManager.inst.PlaySFX(SoundEffects.click, 1.5f);
                 if(UserLevels.selectedUserLevel != null)
                     StartCoroutine(ExitGame("__Menu", State.LevelFavourites));
