@@ -15,8 +15,8 @@ public partial class Level : Photon.MonoBehaviour
 			Time.timeScale = 1f;
 			if (Level_GUI)
 				Level_GUI.SetActive (false);
-			Go.to (GOtop.transform, 0.25f, new TweenConfig ().position (new Vector3 (0f, GameManager.topClosed, 0f), false).setEaseType (EaseType.easeInCirc));
-			Go.to (GObottom.transform, 0.25f, new TweenConfig ().position (new Vector3 (0f, GameManager.bottomClosed, 0f), false).setEaseType (EaseType.easeInCirc));
+			Go.to (GOtop.transform, 0.25f, new TweenConfig ().position (new Vector3 (0f, GameManager.topClosed, 0f), false).setEaseType (EaseType.CircIn));
+			Go.to (GObottom.transform, 0.25f, new TweenConfig ().position (new Vector3 (0f, GameManager.bottomClosed, 0f), false).setEaseType (EaseType.CircIn));
 			_SoundManager.inst.PlaySFX (6, 0.5f);
 			yield return new WaitForSeconds (0.5f);
 
@@ -85,9 +85,9 @@ public partial class Level : Photon.MonoBehaviour
 	{
 		showingAchievement = true;
 		_SoundManager.inst.PlayAchievement ();
-		Go.to (achievementGO, 1f, new TweenConfig ().position (new Vector3 (0f, sHeight - 70f, 0f), false).setEaseType (EaseType.easeInCirc));
+		Go.to (achievementGO, 1f, new TweenConfig ().position (new Vector3 (0f, sHeight - 70f, 0f), false).setEaseType (EaseType.CircIn));
 		yield return new WaitForSeconds (4f);
-		Go.to (achievementGO, 1f, new TweenConfig ().position (new Vector3 (0f, sHeight + 10f, 0f), false).setEaseType (EaseType.easeOutCirc));
+		Go.to (achievementGO, 1f, new TweenConfig ().position (new Vector3 (0f, sHeight + 10f, 0f), false).setEaseType (EaseType.CircOut));
 		yield return new WaitForSeconds (1f);
 		achievementText.RemoveAt (0);
 		yield return null;
@@ -99,12 +99,12 @@ public partial class Level : Photon.MonoBehaviour
 		if (!showingNewEnemy) {
 			showingNewEnemy = true;
 			if (GameManager.settings.opt_gameMode == GameModes.Classic) {
-				Go.to (newEnemyGO, 1f, new TweenConfig ().position (new Vector3 (0f, 10f, 0f), false).setEaseType (EaseType.easeInCirc));
+				Go.to (newEnemyGO, 1f, new TweenConfig ().position (new Vector3 (0f, 10f, 0f), false).setEaseType (EaseType.CircIn));
 			} else {
-				Go.to (newEnemyGO, 1f, new TweenConfig ().position (new Vector3 (0f, 30f, 0f), false).setEaseType (EaseType.easeInCirc));
+				Go.to (newEnemyGO, 1f, new TweenConfig ().position (new Vector3 (0f, 30f, 0f), false).setEaseType (EaseType.CircIn));
 			}
 			yield return new WaitForSeconds (6f);
-			Go.to (newEnemyGO, 1f, new TweenConfig ().position (new Vector3 (0f, -120f, 0f), false).setEaseType (EaseType.easeOutCirc));
+			Go.to (newEnemyGO, 1f, new TweenConfig ().position (new Vector3 (0f, -120f, 0f), false).setEaseType (EaseType.CircOut));
 			yield return new WaitForSeconds (7f);
 			showingNewEnemy = false;
 		}
@@ -122,19 +122,19 @@ public partial class Level : Photon.MonoBehaviour
 
 		Vector3 scale2 = transform.localScale;
 		scale2.y = 1f;
-		Go.to (transform, 1.6f, new TweenConfig ().scale (scale2, false).setEaseType (EaseType.easeOutElastic));
+		Go.to (transform, 1.6f, new TweenConfig ().scale (scale2, false).setEaseType (EaseType.ElasticOut));
 		yield return new WaitForSeconds (1f);
 		float delayOffset = 0f;
 		foreach (Transform t in spawnLocations) {
 			Vector3 dest = t.position;
 			dest.y = dest.y - 16f;
-			Go.to (t, 1.5f, new TweenConfig ().position (dest, false).setEaseType (EaseType.easeOutElastic).setDelay (delayOffset));
+			Go.to (t, 1.5f, new TweenConfig ().position (dest, false).setEaseType (EaseType.ElasticOut).setDelay (delayOffset));
 			delayOffset += 0.2f;
 		}
 		foreach (Transform t in baseLocations) {
 			Vector3 dest = t.position;
 			dest.y = dest.y - 16f;
-			Go.to (t, 1.5f, new TweenConfig ().position (dest, false).setEaseType (EaseType.easeOutElastic).setDelay (delayOffset));
+			Go.to (t, 1.5f, new TweenConfig ().position (dest, false).setEaseType (EaseType.ElasticOut).setDelay (delayOffset));
 			delayOffset += 0.2f;
 		}
 		yield return new WaitForSeconds (1.5f + delayOffset);
@@ -160,7 +160,7 @@ public partial class Level : Photon.MonoBehaviour
 		float achievementWait = 0f;
 		if (achievementGO.position.y < sHeight) {
 			achievementWait = 1.25f;
-			Go.to (achievementGO, 1f, new TweenConfig ().position (new Vector3 (0f, sHeight + 10f, 0f), false).setEaseType (EaseType.easeOutCirc));
+			Go.to (achievementGO, 1f, new TweenConfig ().position (new Vector3 (0f, sHeight + 10f, 0f), false).setEaseType (EaseType.CircOut));
 		}
 
 		if (GameManager.settings.opt_playMode == PlayModes.Mayhem && GameManager.settings.opt_firstMayhem && !GameManager.settings.opt_teams) {
@@ -185,13 +185,13 @@ public partial class Level : Photon.MonoBehaviour
 		}
 
 		if (nextHint.Length > 0)
-			Go.to (achievementGO, 1f, new TweenConfig ().position (new Vector3 (0f, sHeight - 130f, 0f), false).setEaseType (EaseType.easeInCirc).setDelay(achievementWait));
+			Go.to (achievementGO, 1f, new TweenConfig ().position (new Vector3 (0f, sHeight - 130f, 0f), false).setEaseType (EaseType.CircIn).setDelay(achievementWait));
 	}
 
 	void CloseHint()
 	{
 		if (achievementGO.position.y < sHeight) {
-			Go.to (achievementGO.transform, 1f, new TweenConfig ().position (new Vector3 (0f, sHeight + 10f, 0f), false).setEaseType (EaseType.easeInCirc));
+			Go.to (achievementGO.transform, 1f, new TweenConfig ().position (new Vector3 (0f, sHeight + 10f, 0f), false).setEaseType (EaseType.CircIn));
 		}
 		StartCoroutine(CloseHintClear());
 	}

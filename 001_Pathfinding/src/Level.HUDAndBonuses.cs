@@ -542,12 +542,12 @@ public partial class Level : Photon.MonoBehaviour
 		
 		if (throwCamera == CamType.Normal)
 		{
-			cameraT.shake(0.3f, new Vector3(0.2f,0.2f,0), ShakeType.RandomlyTiltAround, 1, true);
+			cameraT.shake(0.3f, new Vector3(0.2f,0.2f,0), ShakeType.Eulers, 1, true);
 		}
 		else
 		if (throwCamera == CamType.Ortho)
 		{
-			cameraOrthT.shake(0.3f, new Vector3(0.2f,0.2f,0), ShakeType.RandomlyTiltAround, 1, true);
+			cameraOrthT.shake(0.3f, new Vector3(0.2f,0.2f,0), ShakeType.Eulers, 1, true);
 		}
 		
 		for (int c = 0; c < agentUpdates.Count; c++)

@@ -80,7 +80,7 @@ public class ShowLevel : MonoBehaviour {
 		int levelz = System.Convert.ToInt32(firstIndex[1]);
 		
 		levelBase.gameObject.SetActive(true);
-		Go.to(levelBase,0.2f,new TweenConfig().scale(new Vector3(levelz+2,1,levelx+2),useLocalScale: false).setEaseType(GoEaseType.BackOut));
+		Go.to(levelBase,0.2f,new TweenConfig().scale(new Vector3(levelz+2,1,levelx+2),useLocalScale: false).setEaseType(EaseType.BackOut));
 		
 		yield return new WaitForSeconds(0.2f);
 		

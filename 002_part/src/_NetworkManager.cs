@@ -72,7 +72,7 @@ public class _NetworkManager : Photon.MonoBehaviour
 		splash.color = new Color(0.5f,0.5f,0.5f,0);
 		inst = this;
 		
-		Go.duplicatePropertyRule = DuplicatePropertyRuleType.RetainValues;
+		Go.duplicatePropertyRule = DuplicatePropertyRuleType.RemoveRunningProperty;
 
 		GameManager.networkCancel = false;
 		

@@ -3,20 +3,18 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 
-public enum EaseType { SineIn, SineOut, BounceOut, easeInCirc, easeOutCirc, easeOutElastic }
+public enum EaseType { SineIn, SineOut, BounceOut, BackOut, CircIn, CircOut, ElasticOut }
 
-public enum GoEaseType { BackOut }
-
-public enum ShakeType { Position, Scale, RandomlyTiltAround }
+public enum ShakeType { Position, Scale, Eulers }
 
 public enum MaterialColorType { Color }
 
 /// <summary>
 /// What Go.to does when a running tween already animates the same property of the same target:
-/// None lets both run; RetainValues stops the old one, so the new one carries on from the value
+/// None lets both run; RemoveRunningProperty stops the old one, so the new one carries on from the value
 /// the property has now.
 /// </summary>
-public enum DuplicatePropertyRuleType { None, RetainValues }
+public enum DuplicatePropertyRuleType { None, RemoveRunningProperty }
 
 public static class Go {
 
@@ -36,7 +34,7 @@ public static class Go {
 			UnityEngine.Object.DontDestroyOnLoad(go);
 			driver = go.AddComponent<GoDriver>();
 		}
-		if (duplicatePropertyRule == DuplicatePropertyRuleType.RetainValues) {
+		if (duplicatePropertyRule == DuplicatePropertyRuleType.RemoveRunningProperty) {
 			tweens.RemoveAll(old => old.target == target && old.properties.Exists(p => config.properties.Exists(n => n.name == p.name)));
 		}
 		GoTween tween = new GoTween(target, duration, config);
@@ -206,18 +204,18 @@ public class TweenConfig {
 			case EaseType.SineIn: ease = t => 1f - Mathf.Cos(t * Mathf.PI / 2f); break;
 			case EaseType.SineOut: ease = t => Mathf.Sin(t * Mathf.PI / 2f); break;
 			case EaseType.BounceOut: ease = BounceOut; break;
-			case EaseType.easeInCirc: ease = t => 1f - Mathf.Sqrt(1f - t * t); break;
-			case EaseType.easeOutCirc: ease = t => Mathf.Sqrt(1f - (t - 1f) * (t - 1f)); break;
-			case EaseType.easeOutElastic: ease = t => t <= 0f || t >= 1f ? t : Mathf.Pow(2f, -10f * t) * Mathf.Sin((t * 10f - 0.75f) * (2f * Mathf.PI / 3f)) + 1f; break;
+			case EaseType.BackOut: ease = BackOut; break;
+			case EaseType.CircIn: ease = t => 1f - Mathf.Sqrt(1f - t * t); break;
+			case EaseType.CircOut: ease = t => Mathf.Sqrt(1f - (t - 1f) * (t - 1f)); break;
+			case EaseType.ElasticOut: ease = t => t <= 0f || t >= 1f ? t : Mathf.Pow(2f, -10f * t) * Mathf.Sin((t * 10f - 0.75f) * (2f * Mathf.PI / 3f)) + 1f; break;
 		}
 		return this;
 	}
 
-	public TweenConfig setEaseType (GoEaseType easeType) {
-		// BackOut: overshoots the end a little, then settles
+	// Overshoots the end a little, then settles
+	static float BackOut (float t) {
 		const float overshoot = 1.70158f;
-		ease = t => 1f + (overshoot + 1f) * Mathf.Pow(t - 1f, 3f) + overshoot * Mathf.Pow(t - 1f, 2f);
-		return this;
+		return 1f + (overshoot + 1f) * Mathf.Pow(t - 1f, 3f) + overshoot * Mathf.Pow(t - 1f, 2f);
 	}
 
 	// Falls to the end and bounces back up three times, each bounce lower
