@@ -605,11 +605,11 @@ public class AgentMovement : Photon.MonoBehaviour
 			m_enemiesInRange = Physics.OverlapSphere(m_Transform.position, fireRange, m_enemyMask);
 			if(m_enemiesInRange.Length > 0)
 			{
-				float closestDistance = 999;
+				float distance = 999;
 				float distTarget = 999;
 				if(!targetClose) //Highest Dist = 0 
 				{
-					closestDistance = 0;
+					distance = 0;
 					distTarget = 0;
 				}
 				Collider closestCol = null;
@@ -626,10 +626,10 @@ public class AgentMovement : Photon.MonoBehaviour
 						!nextCol.CompareTag("Base") && nextCol.gameObject.layer != gameObject.layer)
 					{
 						colPos = nextCol.transform.position;
-						closestDistance = Vector3.Distance(colPos, m_Transform.position); 
+						distance = Vector3.Distance(colPos, m_Transform.position); 
 
-						if(	(targetClose && closestDistance < distTarget) || 
-							(!targetClose && closestDistance > distTarget) )
+						if(	(targetClose && distance < distTarget) || 
+							(!targetClose && distance > distTarget) )
 						{
 							if(m_amPlayer && m_type != AgentType.Mortar && m_shoot != null)
 							{
@@ -637,17 +637,17 @@ public class AgentMovement : Photon.MonoBehaviour
 								{
 									if(!laserHit.collider.CompareTag("Level"))
 									{
-										distTarget = closestDistance;
+										distTarget = distance;
 										closestCol = nextCol;
 									}
 								}
 								else{
-									distTarget = closestDistance;
+									distTarget = distance;
 									closestCol = nextCol;
 								}
 							}else
 							{
-								distTarget = closestDistance;
+								distTarget = distance;
 								closestCol = nextCol;
 							}
 						}
